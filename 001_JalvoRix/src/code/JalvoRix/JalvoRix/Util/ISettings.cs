@@ -1,0 +1,9 @@
+namespace JalvoRix.Util
+{
+    public interface ISettings
+    {
+        string Get(string key, string defaultValue);
+
+        void Set(string key, string value);
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using VehicleDiagnostics;
+
+namespace VehicleDiagnostics.Services.ELM327Services
+{
+    public class ELM327Service : ELM327BaseService<string>
+    {
+        public ELM327Service(ICommand command):base(command)
+        {
+            
+        }
+
+
+
+        protected override void ValidateResponse()
+        {
+            //  validate that the response contains the command
+            if (Command.Command.Equals(string.Empty) || Response.ToUpperInvariant().Contains(Command.Command.ToUpperInvariant())) { Result = 0; return; }
+
+            Result = (int)VehicleDiagnostics.Defines.ErrorCode.VCI_RESPONSE_ERROR;
+        }
+
+        protected override void ConvertResponse()
+        {
+            ConvertedResponse = Response;
+
+
+            if (!Command.Command.Equals(string.Empty))
+            {
+                var responses = new List<string>(Response?.Split('\r'));
+                foreach (var resp in responses)
+                {
+                    if (resp.ToUpperInvariant().Equals(Command.Command.ToUpperInvariant()))
+                    {
+                        ConvertedResponse = resp;
+                        Result = 0;
+                        return;
+                    }
+                    else
+                    {
+                        Result = -1;
+                    }
+                }
+                
+            }
+
+        }
+    }
+}

@@ -1,0 +1,131 @@
+namespace VehicleDiagnostics.Diag.Obd2
+{
+    public class ObdCommand : ICommand
+    {
+        public string CommandJson { get; set; }
+
+        public string Command { get; set; }
+
+        public string NegativeResponse { get; set; }
+
+        /// <summary>
+        /// Inquiry wait time in milliseconds.
+        /// </summary>
+        public int Timeout { get; set; }
+
+        public override string ToString()
+        {
+            return CommandJson;
+        }
+
+        public ObdCommand(byte mode)
+        {
+            CommandJson = string.Format("{0:x2}", mode);
+            Command = string.Format("{0:x2}", (0x40 | mode));
+            NegativeResponse = string.Format("7F{0:x2}", mode);
+        }
+
+        public ObdCommand(byte mode, byte pid, byte? subfunction = null)
+        {
+            NegativeResponse = string.Format("7F{0:x2}", mode);
+
+            if (subfunction == null)
+            {
+                CommandJson = string.Format("{0:x2}{1:x2}", mode, pid);
+                Command = string.Format("{0:x2}{1:x2}", (0x40 | mode), pid);
+            }
+            else
+            {
+                CommandJson = string.Format("{0:x2}{1:x2}{2:x2}", mode, pid, subfunction);
+                Command = string.Format("{0:x2}{1:x2}{2:x2}", (0x40 | mode), pid, subfunction);
+            }
+        }
+
+        public ObdCommand() { }
+
+        
+    }
+
+    /// <summary>
+    /// Defines an OBD Mode $04 request.
+    /// </summary>
+    public class ClearCodesCommand : ObdCommand
+    {
+        public ClearCodesCommand() : base(Constants.Mode04)
+        { }
+    }
+
+    /// <summary>
+    /// Defines an OBD Mode $03 request.
+    /// </summary>
+    public class ActiveCodesCommand : ObdCommand
+    {
+        public ActiveCodesCommand() : base(Constants.Mode03)
+        { }
+    }
+
+    /// <summary>
+    /// Defines an OBD Mode $07 request.
+    /// </summary>
+    public class PendingCodesCommand : ObdCommand
+    {
+        public PendingCodesCommand() : base(Constants.Mode07)
+        { }
+    }
+
+    /// <summary>
+    /// Defines a permanent codes request.
+    /// </summary>
+    public class PermanentCodesCommand : ObdCommand
+    {
+        public PermanentCodesCommand() : base(0x10)
+        { }
+    }
+
+    /// <summary>
+    /// Defines an OBD Mode $01 PID $01 request.
+    /// </summary>
+    public class MonitorStatusCommand : ObdCommand
+    {
+        public MonitorStatusCommand() : base(Constants.Mode01, Constants.PID_Monitor_Status)
+        {
+            Timeout = 250; // msec
+        }
+    }
+
+    /// <summary>
+    /// Defines an OBD Mode $01 PID $41 request.
+    /// </summary>
+    public class MonitorCycleStatusCommand : ObdCommand
+    {
+        public MonitorCycleStatusCommand() : base(Constants.Mode01, Constants.PID_Monitor_Cycle_Status)
+        {
+            Timeout = 250; // msec
+        }
+    }
+
+    public class MonitorTestResultCommand : ObdCommand
+    {
+        public MonitorTestResultCommand(byte mtId) : base(Constants.Mode06, mtId)
+        {
+            Timeout = 250; // msec
+        }
+    }
+
+    public class FreezeFrameDtcCommand : ObdCommand
+    {
+        public FreezeFrameDtcCommand() : base(Constants.Mode01, 0x02)
+        {
+            Timeout = 1000; // msec
+        }
+    }
+
+    /// <summary>
+    /// Defines an OBD Mode $09 PID $02 request.
+    /// </summary>
+    public class ObdVinCommand : ObdCommand
+    {
+        public ObdVinCommand() : base(Constants.Mode09, Constants.PID_VIN)
+        { }
+    }
+}

@@ -1,0 +1,37 @@
+namespace VehicleDiagnostics
+{
+    public enum ConfigurationParameters
+    {
+        LINE_FEED,
+        LOOPBACK,
+        AUTO_RECV_ADDRESS,
+        ALLOW_LONG_MESSAGES,
+        SHOW_HEADERS,
+        CAN_AUTO_FORMAT,
+        EXT_ADDR_ON_OFF,
+        FLOW_CONTROL_ON_OFF,
+        PRINT_SPACES,
+        TESTER_ADDRESS,
+        TIMEOUT_MS,
+        ADAPTIVE_TIMING,
+        EXTENDED_ADDRESS,
+        CAN_ID_FILTER,
+        CAN_ID_MASK,
+        CAN_RECV_ADDRESS,
+        RECV_ADDRESS,
+        CAN_PRIORITY,
+        FLOW_CONTROL_MSG,
+        FLOW_CONTROL_HEADER,
+        FLOW_CONTROL_MODE,
+        SET_PROTOCOL,
+        SET_INIT_ADDR,
+        SET_BAUD_RATE,
+        SET_DEFAULTS,
+        SET_KEEP_ALIVE_MSG,
+        SET_HEADER,
+        RESET_VCI,
+        WARM_RESET,
+        CLEAR_RX_BUFFER,
+        CLEAR_TX_BUFFER
+    }
+}

@@ -1,0 +1,8 @@
+namespace VehicleDiagnostics
+{
+    public enum DiagnosticAddressing
+    {
+        Physical = 1,
+        Functional = 2
+    }
+}

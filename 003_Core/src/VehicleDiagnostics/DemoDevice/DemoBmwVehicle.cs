@@ -1,0 +1,220 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System;
+
+using VehicleDiagnostics.BelroVio;
+using static VehicleDiagnostics.DemoHardware.ParameterData;
+using VehicleDiagnostics.Defines;
+
+namespace VehicleDiagnostics.DemoDevice
+{
+	public partial class DemoBmwVehicle : DemoVehicleData
+	{
+		private static readonly string VehicleSettingsResponseJson = "{\"info\": \"VEHICLE_SETTINGS\",\"ssid\": \"DemoWifi\",\"password\": \"12345\","+
+			"\"devices\": [\"Main\",\"Backup1\",\"Backup2\"],\"current_device\": \"Demo\",\"end_of_month\": true, \"mileage\": 16902}";
+
+		private static readonly string EnhancedPowertrainSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"Engine Control Modules 61 sps/dst\",\"sensors\":[]}";
+		private static readonly string ABS_CANSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"BMW VE30 DSC M7131.0.1 CAN\",\"sensors\":[]}";
+		private static readonly string GearSelectorSwitchSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"GEAR_SELECTOR_SWITCH Not Supported\",\"sensors\":[]}";
+		private static readonly string TransmissionSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"BMW 6HP19_175XX Transmission\",\"sensors\":[]}";
+		private static readonly string CrashSafetyModuleSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"CRASH_SAFETY_MODULE Not Supported\",\"sensors\":[]}";
+		private static readonly string ActiveCruiseControlAccSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"ACTIVE_CRUISE_CONTROL Not Supported\",\"sensors\":[]}";
+		private static readonly string AllAroundCameraTrsvcSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"ALL_AROUND_CAMERA_TRSVC Not Supported\",\"sensors\":[]}";
+		private static readonly string AmplifierHiTopSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"AMPLIFIER_HI_TOP Not Supported\",\"sensors\":[]}";
+		private static readonly string CameraBasedDriverAssistSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"CAMERA_BASED_DRIVER_ASSIST Not Supported\",\"sensors\":[]}";
+		private static readonly string CentralGatewayModuleSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"CENTRAL_GATEWAY_MODULE Not Supported\",\"sensors\":[]}";
+		private static readonly string ControllerZbe06System = "{\"command\":\"connect_vehicle\",\"final_msg\":\"CONTROLLER_ZBE06 Not Supported\",\"sensors\":[]}";
+		private static readonly string ElectroMechanicalPowerSteeringSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"ELECTROMECHANICAL_POWER_STEERING Not Supported\",\"sensors\":[]}";
+		private static readonly string FrontalLightElectronicsLeft = "{\"command\":\"connect_vehicle\",\"final_msg\":\"FRONTAL_LIGHT_ELECTRONICS_LEFT Not Supported\",\"sensors\":[]}";
+		private static readonly string FrontalLightElectronicsRight = "{\"command\":\"connect_vehicle\",\"final_msg\":\"FRONTAL_LIGHT_ELECTRONICS_RIGHT Not Supported\",\"sensors\":[]}";
+		private static readonly string FunctionCenterRoofsystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"FUNCTION_CENTER_ROOF_G11 Not Supported\",\"sensors\":[]}";
+		private static readonly string HubHSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"HUB_H Not Supported\",\"sensors\":[]}";
+		private static readonly string IntegratedAutomaticHeatingSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"INTEGRATED_AUTOMATIC_HEATING Not Supported\",\"sensors\":[]}";
+		private static readonly string InstrumentClusterKOMBISystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"INSTRUMENT_CLUSTER_KOMBI Not Supported\",\"sensors\":[]}";
+		private static readonly string PowerControlModuleSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"POWER_CONTROL_MODULE Not Supported\",\"sensors\":[]}";
+		private static readonly string SeatModuleDriverG11System = "{\"command\":\"connect_vehicle\",\"final_msg\":\"SEAT_MODULE_DRIVER_G11 Not Supported\",\"sensors\":[]}";
+		private static readonly string BodyDomainControllerBDCSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"BODY_DOMAIN_CONTROLLER_BDC Not Supported\",\"sensors\":[]}";
+
+		private static readonly string AllSystemsDTCList = "{\"command\": \"read_dtcs\",\"final_msg\": \"\",\"result\": \"true\",\"dtcs\": "
+			 +"[{ \"description\": \"\",\"status\":\"\",\"standard\": true, \"system\":\"Vehicle\"}, "
+			 +"{ \"description\": \"EBCM Electronic Controller - current data signal(s) out of self-test range\",\"status\":\"\",\"standard\": true, \"system\":\"Vehicle\"},"
+			 +"{ \"description\": \"EBCM Electronic Controller - CAN C invalid data received from Main CPU\",\"status\":\"\",\"standard\": true, \"system\":\"Vehicle\"}, "
+			 +"{ \"description\": \"Stop/Start Coordinator - frequency data signal(s) out of self-test range\",\"status\":\"\",\"standard\": true, \"system\":\"Vehicle\"}]}";
+
+		private static readonly string EnhancedPowertrainSystemDTCList = "{\"command\": \"read_dtcs\",\"final_msg\": \"\",\"result\": \"true\",\"dtcs\": "+
+			"[{ \"description\": \"\",\"status\":\"\",\"standard\": true, \"system\":\"Engine\"}, "+
+			"{ \"description\": \"Clutch Comfort Switch - No signal\",\"status\":\"\",\"standard\": true, \"system\":\"Engine\"}, "+
+			"{ \"description\": \"Clutch Comfort Switch - frequency data signal(s) out of self-test range\",\"status\":\"\",\"standard\": true, \"system\":\"Engine\"}, "+
+			"{ \"description\": \"Clutch Comfort Switch - multiple signals of the same type but different states received\",\"status\":\"\",\"standard\": true, \"system\":\"Engine\"}, "+
+			"{ \"description\": \"Brake Pressure Sensor 1 - current data signal(s) out of self-test range\",\"status\":\"\",\"standard\": true, \"system\":\"Engine\"}, "+
+			"{ \"description\": \"Engine Coolant Level - frequency data signal(s) out of self-test range\",\"status\":\"\",\"standard\": true, \"system\":\"Engine\"}, "+
+			"{ \"description\": \"Oil Pressure Sensor - current data signal(s) out of self-test range\",\"status\":\"\",\"standard\": true, \"system\":\"Engine\"}]}";
+		public static readonly string GenericPowertrainSystemDTCList = "{\"command\": \"read_dtcs\",\"final_msg\": \"\",\"result\": \"true\",\"dtcs\": "+
+			"[{ \"description\": \"\",\"status\":\"\",\"standard\": true, \"system\":\"Engine\"}, "+
+			"{ \"description\": \"Catalyst System Efficiency Below Threshold (Bank 1) - Multiple Owner Configuration Blocks\",\"status\":\"\",\"standard\": true, \"system\":\"Engine\"}, "+
+			"{ \"description\": \"Catalyst System Efficiency Below Threshold (Bank 2) - Multiple Method Configuration Blocks\",\"status\":\"\",\"standard\": true, \"system\":\"Engine\"}]}";
+		public static readonly string IPCSystemDtcList = "{\"command\": \"read_dtcs\",\"final_msg\": \"\",\"result\": \"true\",\"dtcs\": "+
+			"[{ \"description\": \"\",\"status\":\"\",\"standard\": true, \"system\":\"Instrument Cluster\"}, "+
+			"{ \"description\": \"Instrument Cluster - Application SW\",\"status\":\"\",\"standard\": true, \"system\":\"Instrument Cluster\"}]}";
+		public static readonly string ACCSystemDtcList = "{\"command\": \"read_dtcs\",\"final_msg\": \"\",\"result\": \"true\",\"dtcs\": "+
+			"[{ \"description\": \"\",\"status\":\"\",\"standard\": true, \"system\":\"Active Cruise Control\"}, "+
+			"{ \"description\": \"Instrument Cluster - Application SW\",\"status\":\"\",\"standard\": true, \"system\":\"Active Cruise Control\"}]}";
+
+		private static readonly string OnBoardTestInfo = "{\"command\":\"read_onboard_test_information\",\"final_msg\":\"\",\"result\":\"true\",\"monitor\":[]}";
+
+		public DemoBmwVehicle() : base("BMW")
+        {
+			SystemDtcsJson = GenericPowertrainSystemDTCList;
+			VehicleWideDtcsJson = AllSystemsDTCList;
+			VehicleSettingsJson = VehicleSettingsResponseJson;
+			SetVehicleSettings(VehicleSettingsResponseJson);
+		}
+
+		public override ConnectVehicleResponse SetSystemDiagInfo(string system) 
+		{
+			SystemName = system;
+			string jsonFile = GenericConnectVehicleResponseJson;
+			LiveDataFrameInfoFileName = "GenericPowertrainFrameData.json.gz";
+			List<ResponseSensor> paramsForSystem = GenericPowertrainSystem();
+			SystemDtcsJson = EmptyDTCList.Replace("***SystemName***", system);
+			switch(SystemName)
+			{
+				case GENERIC_POWERTRAIN:
+					SystemDtcsJson = GenericPowertrainSystemDTCList;
+					LiveDataFrameInfoFileName = "GenericPowertrainFrameData.json.gz";
+					break;
+				case ENHANCED_POWERTRAIN_B46:
+					jsonFile = EnhancedPowertrainSystem;
+					SystemDtcsJson = EnhancedPowertrainSystemDTCList;
+					paramsForSystem = DemoHardware.ParameterData.EnhancedPowertrainSystem();
+					LiveDataFrameInfoFileName = "EnhancedPowertrainFrameData.json.gz";
+					break;
+				case ABS_DSC:
+					jsonFile = ABS_CANSystem;
+					paramsForSystem = ElectronciBrakeControlModuleParameters();
+					LiveDataFrameInfoFileName = "EBCMFrameData.json.gz";
+					break;
+				case GEAR_SELECTOR_SWITCH:
+					jsonFile = GearSelectorSwitchSystem;
+					break;
+				case TRANSMISSION_6HP:
+					jsonFile = TransmissionSystem;
+					paramsForSystem = TransmissionControlModuleParameters();
+					LiveDataFrameInfoFileName = "TransmissionControlModuleFrameData.json.gz";
+					break;
+				case CRASH_SAFETY_MODULE:
+					jsonFile = CrashSafetyModuleSystem;
+					break;
+				case ACTIVE_CRUISE_CONTROL_ACC:
+					SystemDtcsJson = ACCSystemDtcList;
+					jsonFile = ActiveCruiseControlAccSystem;
+					break;
+				case ALL_AROUND_CAMERA_TRSVC:
+					jsonFile = AllAroundCameraTrsvcSystem;
+					break;
+				case AMPLIFIER_HI_TOP:
+					jsonFile = AmplifierHiTopSystem;
+					break;
+				case CAMERA_BASED_DRIVER_ASSIST:
+					jsonFile = CameraBasedDriverAssistSystem;
+					break;
+				case CENTRAL_GATEWAY_MODULE:
+					jsonFile = CentralGatewayModuleSystem;
+					break;
+				case CONTROLLER_ZBE06:
+					jsonFile = ControllerZbe06System;
+					break;
+				case ELECTROMECHANICAL_POWER_STEERING:
+					jsonFile = ElectroMechanicalPowerSteeringSystem;
+					break;
+				case FRONTAL_LIGHT_ELECTRONICS_LEFT:
+					jsonFile = FrontalLightElectronicsLeft;
+					break;
+				case FRONTAL_LIGHT_ELECTRONICS_RIGHT:
+					jsonFile = FrontalLightElectronicsRight;
+					break;
+				case FUNCTION_CENTER_ROOF_G11:
+					jsonFile = FunctionCenterRoofsystem;
+					break;
+				case HUB_H:
+					jsonFile = HubHSystem;
+					break;
+				case INTEGRATED_AUTOMATIC_HEATING:
+					jsonFile = IntegratedAutomaticHeatingSystem;
+					break;
+				case INSTRUMENT_CLUSTER_KOMBI:
+					SystemDtcsJson = IPCSystemDtcList;
+					jsonFile = InstrumentClusterKOMBISystem;
+					break;
+				case POWER_CONTROL_MODULE:
+					jsonFile = PowerControlModuleSystem;
+					break;
+				case SEAT_MODULE_DRIVER_G11:
+					jsonFile = SeatModuleDriverG11System;
+					break;
+				case SEAT_MODULE_PASSENGER_G11:
+					jsonFile = SeatModuleDriverG11System;
+					break;
+				case BODY_DOMAIN_CONTROLLER_BDC:
+					jsonFile = BodyDomainControllerBDCSystem;
+					break;
+				case TELEMATIC_COMMUNICATION_BOX:
+					jsonFile = GenericConnectVehicleResponseJson;
+					break;
+			}
+
+			_connectVehicleResponse = JsonConvert.DeserializeObject<ConnectVehicleResponse>(jsonFile);
+			if (_connectVehicleResponse.sensors.Count == 0)
+			{
+				_connectVehicleResponse.sensors = paramsForSystem;
+			}
+			else //Need to update the Indices of the sensor data
+			{
+				for (ushort index = 0; index < _connectVehicleResponse.sensors.Count; index++)
+				{
+					_connectVehicleResponse.sensors[index].index = index.ToString();
+				}
+			}
+			return _connectVehicleResponse;
+		}
+
+		public override JsonMonitorSet ReadOnBoardTestInformation()
+		{
+			return new JsonMonitorSet(JsonConvert.DeserializeObject<OnboardTestInformationResponse>(OnBoardTestInfo));
+		}
+
+		public override ResponseStatus ActivateSystemTest(string indexString)
+		{
+			_systemTestName = _connectVehicleResponse.system_tests[Convert.ToInt32(indexString)].name;
+			Task.Run(async () =>
+			{
+				await Task.Delay(3000);
+				ResponseActivateSystemTest activateSystemTestResp = new ResponseActivateSystemTest
+				{
+					command = "activate_system_test",
+					final_msg = "System Test " + _systemTestName + " Execution not supported in Demo Mode",
+					result = "true"
+			};
+				ActivateSystemTestRespWrapper(activateSystemTestResp);
+			});
+			return new ResponseStatus(0);
+		}
+
+		public override int DeactivateSystemTest()
+		{
+			return 0;
+		}
+
+		public override int SystemTestComboBoxSelectionUpdate(string input)
+		{
+			return 0;
+		}
+
+		public override int SystemTestUserInputUpdate(SystemTestUserInputCommand input)
+		{
+			return 0;
+		}
+
+	}
+}
