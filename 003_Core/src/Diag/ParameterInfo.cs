@@ -39,8 +39,8 @@ namespace VehicleDiagnostics.Diag
         public object ParameterData { get; set; }
 
         //Parameter Information constructor
-        public ParameterInfo(ushort did, string displayText, int dataLength, string _imperialUnits,
-                string _siUnits, bool _displayable = true, bool _isGraphable = false, ParameterType _type = ParameterType.Numeric, 
+        public ParameterInfo(ushort did, string displayText, int dataLength, string _imperialUnits = "",
+                string _siUnits = "", bool _displayable = true, bool _isGraphable = false, ParameterType _type = ParameterType.Numeric, 
                 string _category = "Generic Powertrain", ushort? pid = null, string _fullName = "", double _minRange = 0.0, double _maxRange = 0.0,
                 double _graphingScaling = 1)
         {

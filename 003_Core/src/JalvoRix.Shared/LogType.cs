@@ -9,6 +9,12 @@ namespace JalvoRix.Shared
 		Sensors = 2,
 		Callback = 3,
 		Battery = 4,
-		JavaScript = 5
+		JavaScript = 5,
+		DEBUG = 6,
+		ERROR = 7,
+		VERBOSE = 8,
+		System = 9,
+		APP_DEBUG = 10,
+		APP_DEBUG_NO_LOGCAT = 11
     }
 }

@@ -272,8 +272,8 @@ namespace VehicleDiagnostics.Diag.Obd2
                             string name = parameterInfo.DisplayText;
                             string unit_english = parameterInfo.ImperialUnits;
                             string unit_metric = parameterInfo.SIUnits;
-                            float min = parameterInfo.MinValue;
-                            float max = parameterInfo.MaxValue;
+                            float min = (float)parameterInfo.MinValue;
+                            float max = (float)parameterInfo.MaxValue;
                             string group = parameterInfo.Category;
 
                             JsonSensorDefinition jsonDefinition = new JsonSensorDefinition()

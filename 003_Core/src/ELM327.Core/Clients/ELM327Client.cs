@@ -7,12 +7,10 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using VehicleDiagnostics.Diag;
-using VehicleDiagnostics.IO;
 using VehicleDiagnostics.Services;
 using VehicleDiagnostics.Services.DiagServices;
 using VehicleDiagnostics.Services.DiagServices.Obd;
 using VehicleDiagnostics.Services.ELM327Services;
-using VehicleDiagnostics.UDS;
 
 namespace VehicleDiagnostics
 {
@@ -141,7 +139,7 @@ namespace VehicleDiagnostics
         public ELM327Client(Stream inputStream, Stream outputStream, ILogger logger = null)
             : this(null, logger)
         {
-            _deviceStream = new IO.DeviceStream(inputStream, outputStream);
+            _deviceStream = new DeviceStream(inputStream, outputStream);
         }
 
 
@@ -959,7 +957,7 @@ namespace VehicleDiagnostics
         /// <param name="expectedResponses">0 = not specified</param>
         /// <param name="isLogging">A flag indicating if the service should be logged.</param>
         /// <returns>A status code.  0 is returned if the service is executed properly.</returns>
-        public async Task<int> ExecuteVcommServiceAsync<T>(BaseDiagService<T> service, int expectedResponses = 0, bool isLogging = true)
+        public async Task<int> ExecuteVcommServiceAsync<T>(BaseDiagService<T> service, int expectedResponses = 0, bool isLogging = true) where T : class
         {
             service.Command.Timeout = VCOMM_BLOCK_TIMEOUT_MS;
             if (0 != expectedResponses)

@@ -558,4 +558,14 @@ namespace VehicleDiagnostics
         }
 
     }
+
+    public enum NegativeResult
+    {
+        NO_ERROR = Defines.ResponseCodes.SUCCESS
+    }
+
+    public enum JsonServiceResponse
+    {
+        DIAGNOSTIC_ACTIVE = Defines.ResponseCodes.ERR_BUFFER_EMPTY /* still working, keep waiting */
+    }
 }

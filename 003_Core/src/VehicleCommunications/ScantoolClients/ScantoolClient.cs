@@ -19,6 +19,13 @@ namespace VehicleDiagnostics
     /// </summary>
     public abstract class ScantoolClient
     {
+        public const string ELM327_RESET_CMD = "ATZ";
+        public const string ELM327_ATRV = "ATRV";
+        public const string ELM327_STI = "STI";
+        public const string ELM327_STDI = "STDI";
+        public const string ELM327_STMFR = "STMFR";
+        public const string ELM327_STSN = "STSN";
+
         public ILogger Logger { get; set; }
 
         /// <summary>
@@ -87,12 +94,12 @@ namespace VehicleDiagnostics
                     _readCancelToken = new CancellationTokenSource();
                     _readTask = Task.Factory.StartNew(ReceiveDataTask, _readCancelToken.Token, _readCancelToken.Token);
                     Logger?.Log("Reading task started.", LogType.VCI);
-                    return ResponseCodes.NO_ERROR;
+                    return ResponseCodes.SUCCESS;
                 }
                 Logger?.Log("Device is already in use.", LogType.VCI);
-                return ResponseCodes.DEVICE_IS_ALREADY_IN_USE;
+                return ResponseCodes.DEVICE_IN_USE;
             }
-            return ResponseCodes.DEVICE_SETUP_NOT_CALLED;
+            return ResponseCodes.ERR_DEVICE_NOT_CONNECTED;
         }
 
         /// <summary>
@@ -119,10 +126,10 @@ namespace VehicleDiagnostics
         /// <param name="message">Message to Transmit to device.</param>
         public virtual int TransmitMessage(string message, bool isLogging = true)
         {
-            int status = ResponseCodes.READ_TIMEOUT;
+            int status = ResponseCodes.ERR_BUFFER_EMPTY;
 
             status = WriteMessage(message);
-            if (status == ResponseCodes.LOST_COMMUNICATIONS)
+            if (status == ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE)
             {
                 OnCommLostWithDevice?.Invoke(this, "Lost communications with vehicle interface");
             }
@@ -159,7 +166,7 @@ namespace VehicleDiagnostics
         /// <param name="isLogging">Flag to control logging</param>
         public virtual int ReceiveMessage(out string response, int? timeout = null, int numRetries = 0, bool isLogging = true)
         {
-            int status = ResponseCodes.OTHER_ERROR;
+            int status = ResponseCodes.ERR_FAILED;
             bool cont = true;
 
             response = string.Empty;
@@ -167,7 +174,7 @@ namespace VehicleDiagnostics
             {
                 status = ReadMessageFromMessageBuffer(out response, timeout);
 
-                if (status != ResponseCodes.READ_TIMEOUT)
+                if (status != ResponseCodes.ERR_BUFFER_EMPTY)
                 {
                     break;
                 }
@@ -288,39 +295,39 @@ namespace VehicleDiagnostics
                 {
                     if (_messageBuffer.TryTake(out response, timeoutToUse))
                     {
-                        return ResponseCodes.NO_ERROR;
+                        return ResponseCodes.SUCCESS;
                     }
                     else
                     {
-                        return (_messageBuffer.Count == 0) ? ResponseCodes.READ_TIMEOUT : ResponseCodes.OTHER_ERROR;
+                        return (_messageBuffer.Count == 0) ? ResponseCodes.ERR_BUFFER_EMPTY : ResponseCodes.ERR_FAILED;
                     }
                 }
             }
             catch (NullReferenceException)
             {
                 Logger?.Log($"Exception in ReadMessage. Message Buffer was null.", LogType.Error);
-                return ResponseCodes.DEVICE_SETUP_NOT_CALLED;
+                return ResponseCodes.ERR_DEVICE_NOT_CONNECTED;
             }
             catch (ObjectDisposedException)
             {
                 Logger?.Log($"Object Disposed Exception in ReadMessage.", LogType.Error);
-                return ResponseCodes.DEVICE_SETUP_NOT_CALLED;
+                return ResponseCodes.ERR_DEVICE_NOT_CONNECTED;
             }
 
             catch (InvalidOperationException)
             {
                 Logger?.Log($"Invalid Operation Exception in ReadMessage.", LogType.Error);
-                return ResponseCodes.DEVICE_SETUP_NOT_CALLED;
+                return ResponseCodes.ERR_DEVICE_NOT_CONNECTED;
             }
             catch (ArgumentOutOfRangeException)
             {
                 Logger?.Log($"Exception in ReadMessage. Timer argument out of range.", LogType.Error);
-                return ResponseCodes.INVALID_RESPONSE_TIMEOUT;
+                return ResponseCodes.ERR_INVALID_PARAMETERS;
             }
             catch (Exception e)
             {
                 Logger?.Log($"Exception in ReadMessage. Message: " + e.Message, LogType.Error);
-                return ResponseCodes.OTHER_ERROR;
+                return ResponseCodes.ERR_FAILED;
             }
         }
 
@@ -329,9 +336,9 @@ namespace VehicleDiagnostics
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="service"></param>
-        protected virtual async Task<int> ExecuteServiceAsync<T> (BaseService<T> service, bool isLogging = true)
+        protected virtual async Task<int> ExecuteServiceAsync<T> (BaseService<T> service, bool isLogging = true) where T : class
         {
-            service.Result = ResponseCodes.OTHER_ERROR;
+            service.Result = ResponseCodes.ERR_FAILED;
 
 
             service.ServiceStatus = ServiceStatus.SERVICE_RUNNING;
@@ -358,9 +365,9 @@ namespace VehicleDiagnostics
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="service"></param>
-        protected virtual void ExecuteService<T>(BaseService<T> service, bool isLogging = true)
+        protected virtual void ExecuteService<T>(BaseService<T> service, bool isLogging = true) where T : class
         {
-            service.Result = ResponseCodes.OTHER_ERROR;
+            service.Result = ResponseCodes.ERR_FAILED;
             string response = string.Empty;
 
             service.ServiceCancelTokenSource = new CancellationTokenSource();
@@ -386,7 +393,7 @@ namespace VehicleDiagnostics
                 //
                 // Receive the message
                 //
-                if ((service.Result == ResponseCodes.NO_ERROR) || (ServiceType.RECEIVE_ONLY == service.ServiceType))
+                if ((service.Result == ResponseCodes.SUCCESS) || (ServiceType.RECEIVE_ONLY == service.ServiceType))
                 {
                     if (ServiceType.SEND_ONLY != service.ServiceType)
                     {
@@ -394,15 +401,15 @@ namespace VehicleDiagnostics
                         while (cancel)
                         {
                             service.Result = ReceiveMessage(out response, service.Command.Timeout, service.NumRxRetries, isLogging);
-                            if (service.Result == ResponseCodes.NO_ERROR)
+                            if (service.Result == ResponseCodes.SUCCESS)
                             {
                                 service.Response = response;
                                 service.ProcessResponse();
-                                if ((service.Result == ResponseCodes.NEGATIVE_RESPONSE) || (service.Result == ResponseCodes.RESPONSE_PENDING))
+                                if ((service.Result == ResponseCodes.NEGATIVE_RESP) || (service.Result == ResponseCodes.NEGATIVE_RESP_PENDING))
                                 {
                                     if (cancellationToken.IsCancellationRequested)
                                     {
-                                        service.Result = ResponseCodes.SERVICE_CANCELLED;
+                                        service.Result = ResponseCodes.ERR_REQUEST_CANCELLED;
                                         service.ServiceStatus = ServiceStatus.SERVICE_CANCELLED;
                                         cancel = false;
                                     }

@@ -11,7 +11,7 @@ namespace VehicleDiagnostics
             IVehicleConnection vehicleConnection;
             switch (obdDevice.ObdType)
             {
-                case ObdType.Integrated:
+                case ObdType.Obd:
                     vehicleConnection = (obdDevice.IsDemoDevice)? new DemoVehicleConnection(obdDevice, logger) : new VehicleConnection(obdDevice, logger);
                     break;
                 case ObdType.Enhanced:

@@ -4,13 +4,37 @@ using System.Threading.Tasks;
 using System;
 
 using VehicleDiagnostics.BelroVio;
-using static VehicleDiagnostics.DemoHardware.ParameterData;
+using static VehicleDiagnostics.DemoDevice.DemoHardware.ParameterData;
 using VehicleDiagnostics.Defines;
 
 namespace VehicleDiagnostics.DemoDevice
 {
 	public partial class DemoBmwVehicle : DemoVehicleData
 	{
+		public const string ENHANCED_POWERTRAIN_B46 = "Enhanced Powertrain B46";
+		public const string ABS_DSC = "ABS / DSC";
+		public const string GEAR_SELECTOR_SWITCH = "Gear Selector Switch";
+		public const string TRANSMISSION_6HP = "Transmission 6HP";
+		public const string CRASH_SAFETY_MODULE = "Crash Safety Module";
+		public const string ACTIVE_CRUISE_CONTROL_ACC = "Active Cruise Control (ACC)";
+		public const string ALL_AROUND_CAMERA_TRSVC = "All Around Camera (TRSVC)";
+		public const string AMPLIFIER_HI_TOP = "Amplifier Hi-Top";
+		public const string CAMERA_BASED_DRIVER_ASSIST = "Camera Based Driver Assist";
+		public const string CENTRAL_GATEWAY_MODULE = "Central Gateway Module";
+		public const string CONTROLLER_ZBE06 = "Controller (ZBE06)";
+		public const string ELECTROMECHANICAL_POWER_STEERING = "Electromechanical Power Steering";
+		public const string FRONTAL_LIGHT_ELECTRONICS_LEFT = "Frontal Light Electronics Left";
+		public const string FRONTAL_LIGHT_ELECTRONICS_RIGHT = "Frontal Light Electronics Right";
+		public const string FUNCTION_CENTER_ROOF_G11 = "Function Center Roof (G11)";
+		public const string HUB_H = "Hub H";
+		public const string INTEGRATED_AUTOMATIC_HEATING = "Integrated Automatic Heating";
+		public const string INSTRUMENT_CLUSTER_KOMBI = "Instrument Cluster (KOMBI)";
+		public const string POWER_CONTROL_MODULE = "Power Control Module";
+		public const string SEAT_MODULE_DRIVER_G11 = "Seat Module Driver (G11)";
+		public const string SEAT_MODULE_PASSENGER_G11 = "Seat Module Passenger (G11)";
+		public const string BODY_DOMAIN_CONTROLLER_BDC = "Body Domain Controller (BDC)";
+		public const string TELEMATIC_COMMUNICATION_BOX = "Telematic Communication Box";
+
 		private static readonly string VehicleSettingsResponseJson = "{\"info\": \"VEHICLE_SETTINGS\",\"ssid\": \"DemoWifi\",\"password\": \"12345\","+
 			"\"devices\": [\"Main\",\"Backup1\",\"Backup2\"],\"current_device\": \"Demo\",\"end_of_month\": true, \"mileage\": 16902}";
 

@@ -54,7 +54,7 @@ namespace VehicleDiagnostics.DemoDevice
 			this.isEnhanced = obdDevice.ObdType == ObdType.Enhanced;
 		}
 
-		public Task<(ResponseStatus status, JsonDeviceInitInfo deviceInitInfo)> InitDiagnosticInterfaceAsync()
+		public Task<(ResponseStatus status, JsonDeviceInitInfo initInfo)> InitDiagnosticInterfaceAsync()
 		{
 
 			return Task.FromResult((new ResponseStatus(), DemoDeviceData.DeviceInitInfo(isEnhanced)));
@@ -98,7 +98,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return result;
 		}
 
-		public Task<(ResponseStatus status, JsonDeviceSettingsInfo deviceSettingsInfo)> GetDeviceSettingsAsync()
+		public Task<(ResponseStatus status, JsonDeviceSettingsInfo settingInfo)> GetDeviceSettingsAsync()
 		{
 			return Task.FromResult((new ResponseStatus(), DemoDeviceData.DeviceSettingsInfo(isEnhanced)));
 		}
@@ -115,7 +115,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return Task.FromResult(result);
 		}
 
-		public Task<(ResponseStatus status, JsonVehicleSettings vehicleSettings)> SetMakeAsync(string make)
+		public Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetMakeAsync(string make)
 		{
 			this.demoVehicleData = null;
 			if (this.isEnhanced)
@@ -156,7 +156,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return VehicleSettings();
 		}
 
-		public Task<(ResponseStatus status, JsonVehicleSettings vehicleSettings)> SetVinAsync(string vin)
+		public Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetVinAsync(string vin)
 		{
 			if (this.demoVehicleData != null)
 			{
@@ -177,7 +177,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return Task.FromResult(result);
 		}
 
-		public Task<(ResponseStatus status, JsonVehicleSettings vehicleSettings)> SetEngineAsync(string engine)
+		public Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetEngineAsync(string engine)
 		{
 			if (this.demoVehicleData != null)
 			{
@@ -186,7 +186,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return VehicleSettings();
 		}
 
-		public Task<(ResponseStatus status, JsonVehicleSettings vehicleSettings)> SetModelAsync(string model)
+		public Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetModelAsync(string model)
 		{
 			if (this.demoVehicleData != null)
 			{
@@ -195,7 +195,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return VehicleSettings();
 		}
 
-		public Task<(ResponseStatus status, JsonVehicleSettings vehicleSettings)> SetModelYearAsync(string modelYear)
+		public Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetModelYearAsync(string modelYear)
 		{
 			if (this.demoVehicleData != null)
 			{
@@ -204,7 +204,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return VehicleSettings();
 		}
 
-		public Task<(ResponseStatus status, JsonVehicleSettings vehicleSettings)> SetProductLineAsync(string productLine)
+		public Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetProductLineAsync(string productLine)
 		{
 			if (this.demoVehicleData != null)
 			{
@@ -213,7 +213,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return VehicleSettings();
 		}
 
-		public Task<(ResponseStatus status, JsonVehicleSettings vehicleSettings)> SetTransferCaseAsync(string transferCase)
+		public Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetTransferCaseAsync(string transferCase)
 		{
 			if (this.demoVehicleData != null)
 			{
@@ -222,7 +222,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return VehicleSettings();
 		}
 
-		public Task<(ResponseStatus status, JsonVehicleSettings vehicleSettings)> SetTransmissionAsync(string transmission)
+		public Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetTransmissionAsync(string transmission)
 		{
 			if (this.demoVehicleData != null)
 			{
@@ -231,12 +231,12 @@ namespace VehicleDiagnostics.DemoDevice
 			return VehicleSettings();
 		}
 
-		public Task<(ResponseStatus status, JsonVehicleSettings vehicleSettings)> ReadVehicleInfoAsync()
+		public Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> ReadVehicleInfoAsync()
 		{
 			return VehicleSettings();
 		}
 
-		public Task<(ResponseStatus status, SystemDiagnosticInfo systemInfo)> ConnectToVehicleAsync(string system)
+		public Task<(ResponseStatus status, SystemDiagnosticInfo diagnosticInfo)> ConnectToVehicleAsync(string system)
 		{
 			var connectedDiagnosticInfo = new TaskCompletionSource<(ResponseStatus status, SystemDiagnosticInfo systemInfo)>();
 
@@ -293,7 +293,7 @@ namespace VehicleDiagnostics.DemoDevice
 			});
 		}
 
-		public Task<(ResponseStatus status, List<JsonSystemTroubleCodes> dtcInfo)> ReadTroubleCodeInformationAsync(ScanningOptions scanningOptions)
+		public Task<(ResponseStatus status, List<JsonSystemTroubleCodes> codeData)> ReadTroubleCodeInformationAsync(ScanningOptions scanningOptions)
 		{
 			var connectedDiagnosticInfo = new TaskCompletionSource<(ResponseStatus status, List<JsonSystemTroubleCodes> dtcInfo)>();
 
@@ -462,7 +462,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return result;
 		}
 
-		public Task<(ResponseStatus status, JsonMilInformation milInfo)> RetrieveMilInformationAsync()
+		public Task<(ResponseStatus status, JsonMilInformation milInformation)> RetrieveMilInformationAsync()
 		{
 			var milInformation = new TaskCompletionSource<(ResponseStatus status, JsonMilInformation milInfo)>();
 			try
@@ -544,7 +544,7 @@ namespace VehicleDiagnostics.DemoDevice
 			//nothing to do here as the completion of this action will remove the running thread
 		}
 
-		public async Task<(ResponseStatus status, JsonEmissionMonitors emissionMonitors)> RetrieveEmissionMonitorInformationAsync()
+		public async Task<(ResponseStatus status, JsonEmissionMonitors monitorResults)> RetrieveEmissionMonitorInformationAsync()
 		{
 			//Not Used in Demo Mode
 			int result = -1;
@@ -555,7 +555,7 @@ namespace VehicleDiagnostics.DemoDevice
 			});
 		}
 
-		public async Task<(ResponseStatus status, JsonEmissionMonitors emissionMonitors)> RetrieveEmissionMonitorInformationThisCycleAsync()
+		public async Task<(ResponseStatus status, JsonEmissionMonitors monitorInformation)> RetrieveEmissionMonitorInformationThisCycleAsync()
 		{
 			//Not Used in Demo Mode
 			int result = -1;
@@ -570,7 +570,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return false;
 		}
 
-		public Task<(ResponseStatus status, JsonMonitorSet info)> RetrieveOnboardTestInformationAsync()
+		public Task<(ResponseStatus status, JsonMonitorSet monitorInformation)> RetrieveOnboardTestInformationAsync()
 		{
 			var monitorTestInformation = new TaskCompletionSource<(ResponseStatus status, JsonMonitorSet info)>();
 			try
@@ -584,7 +584,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return monitorTestInformation.Task;
 		}
 
-		public Task<(ResponseStatus status, List<JsonNVInformation> performanceMetrics)> RetrieveInPerformanceTrackingAsync()
+		public Task<(ResponseStatus status, List<JsonNVInformation> inPerformanceDataList)> RetrieveInPerformanceTrackingAsync()
 		{
 			var metrics = new List<JsonNVInformation>();
 			return Task.FromResult((status: new ResponseStatus(1794), performanceMetrics: metrics));
@@ -596,7 +596,7 @@ namespace VehicleDiagnostics.DemoDevice
 			return Task.FromResult((status: new ResponseStatus(1794), moduleInformation: info));
 		}
 
-		public Task<(ResponseStatus status, List<JsonNVInformation> fuelSystemStatus)> RetrieveFuelSystemStatusAsync()
+		public Task<(ResponseStatus status, List<JsonNVInformation> statusList)> RetrieveFuelSystemStatusAsync()
 		{
 			var fss = new List<JsonNVInformation>();
 			return Task.FromResult((status: new ResponseStatus(1794), fuelSystemStatus: fss));

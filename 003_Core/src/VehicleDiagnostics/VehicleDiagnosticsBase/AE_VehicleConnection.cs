@@ -404,7 +404,7 @@ namespace VehicleDiagnostics
         /// This method retrieves the current settings that are set on the device.
         /// </summary>
         /// <returns>Task</returns>
-        public async Task<(ResponseStatus responseStatus, JsonDeviceSettingsInfo deviceSettings)> GetDeviceSettingsAsync()
+        public async Task<(ResponseStatus status, JsonDeviceSettingsInfo settingInfo)> GetDeviceSettingsAsync()
         {
             JsonDeviceSettingsInfo deviceSettings = null;
 
@@ -487,7 +487,7 @@ namespace VehicleDiagnostics
         /// After the Make, Model, and Year have been set, then this method is to be called.
         /// </summary>
         /// <returns>Task<int></returns>
-        public async Task<(ResponseStatus, JsonVehicleSettings jsonVehicleSettings)> SetVinAsync(string vin)
+        public async Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetVinAsync(string vin)
         {
             JsonVehicleSettings jsonVehicleSettings = null;
 
@@ -552,7 +552,7 @@ namespace VehicleDiagnostics
                     }
 
                     var initResponse = await SetMakeAsync(vehicleInfo.make);
-                    if (initResponse.responseStatus.Code == (int)ResponseStatusCodes.RESULT_SUCCESS)
+                    if (initResponse.status.Code == (int)ResponseStatusCodes.RESULT_SUCCESS)
                     {
                         var infoResponse = await SetVinAsync(vehicleSettings.vin);
                         responseCode = infoResponse.Item1.Code;
@@ -632,7 +632,7 @@ namespace VehicleDiagnostics
         /// This must be called before setting the model.
         /// </summary>
         /// <returns>Task<int></returns>
-        public async Task<(ResponseStatus responseStatus, JsonVehicleSettings jsonVehicleSettings)> SetMakeAsync(string make)
+        public async Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetMakeAsync(string make)
         {
             (int responseCode, JsonVehicleSettings jsonVehicleSettings) = await SetVehicleSetting("set_vehicle_make", make);
             ResponseStatus responseStatus = new ResponseStatus(responseCode);
@@ -649,7 +649,7 @@ namespace VehicleDiagnostics
         /// This must be called before setting the year.
         /// </summary>
         /// <returns>Task<int></returns>
-        public async Task<(ResponseStatus responseStatus, JsonVehicleSettings jsonVehicleSettings)> SetModelAsync(string model)
+        public async Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetModelAsync(string model)
         {
             (int responseCode, JsonVehicleSettings jsonVehicleSettings) = await SetVehicleSetting("set_vehicle_model", model);
             ResponseStatus responseStatus = new ResponseStatus(responseCode);
@@ -666,7 +666,7 @@ namespace VehicleDiagnostics
         /// This method sets the current model year for the currently connected vehicle.
         /// </summary>
         /// <returns>Task<int></returns>
-        public async Task<(ResponseStatus responseStatus, JsonVehicleSettings jsonVehicleSettings)> SetModelYearAsync(string modelYear)
+        public async Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetModelYearAsync(string modelYear)
         {
             (int responseCode, JsonVehicleSettings jsonVehicleSettings) = await SetVehicleSetting("set_vehicle_year", modelYear);
             ResponseStatus responseStatus = new ResponseStatus(responseCode);
@@ -684,7 +684,7 @@ namespace VehicleDiagnostics
         /// This must be called after Make, Model, and Year have been set.
         /// </summary>
         /// <returns>Task<int></returns>
-        public async Task<(ResponseStatus responseStatus, JsonVehicleSettings jsonVehicleSettings)> SetEngineAsync(string engine)
+        public async Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetEngineAsync(string engine)
         {
             (int responseCode, JsonVehicleSettings jsonVehicleSettings) = await SetVehicleSetting("set_engine_type", engine);
             ResponseStatus responseStatus = new ResponseStatus(responseCode);
@@ -701,7 +701,7 @@ namespace VehicleDiagnostics
         /// This must be called after Make, Model, and Year have been set.
         /// </summary>
         /// <returns>Task<int></returns>        
-        public async Task<(ResponseStatus responseStatus, JsonVehicleSettings jsonVehicleSettings)> SetTransmissionAsync(string transmission)
+        public async Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetTransmissionAsync(string transmission)
         {
             (int responseCode, JsonVehicleSettings jsonVehicleSettings) = await SetVehicleSetting("set_transmission", transmission);
             ResponseStatus responseStatus = new ResponseStatus(responseCode);
@@ -719,7 +719,7 @@ namespace VehicleDiagnostics
         /// This must be called after Make, Model, and Year have been set.
         /// </summary>
         /// <returns>Task<int></returns>     
-        public async Task<(ResponseStatus responseStatus, JsonVehicleSettings jsonVehicleSettings)> SetTransferCaseAsync(string transferCase)
+        public async Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetTransferCaseAsync(string transferCase)
         {
             (int responseCode, JsonVehicleSettings jsonVehicleSettings) = await SetVehicleSetting("set_transfer_case", transferCase);
             ResponseStatus responseStatus = new ResponseStatus(responseCode);
@@ -736,7 +736,7 @@ namespace VehicleDiagnostics
         /// This method sets the current Product Line for the currently connected vehicle.
         /// </summary>
         /// <returns>Task<int></returns>
-        public async Task<(ResponseStatus responseStatus, JsonVehicleSettings jsonVehicleSettings)> SetProductLineAsync(string productLine)
+        public async Task<(ResponseStatus status, JsonVehicleSettings jsonVehicleSettings)> SetProductLineAsync(string productLine)
         {
             (int responseCode, JsonVehicleSettings jsonVehicleSettings) = await SetVehicleSetting("set_product_line", productLine);
             ResponseStatus responseStatus = new ResponseStatus(responseCode);
@@ -1074,7 +1074,7 @@ namespace VehicleDiagnostics
         /// on the currently connected system.
         /// </summary>
         /// <returns>Task<JsonMonitorSet></returns>
-        public async Task<(ResponseStatus responseStatus, JsonMonitorSet monitorSet)> RetrieveOnboardTestInformationAsync()
+        public async Task<(ResponseStatus status, JsonMonitorSet monitorInformation)> RetrieveOnboardTestInformationAsync()
         {
             JsonMonitorSet jsonMonitorSet = null;
             ResponseStatus responseStatus = new ResponseStatus(-1);

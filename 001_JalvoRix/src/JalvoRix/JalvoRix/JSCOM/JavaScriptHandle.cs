@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.Dependency(typeof(JalvoRix.Shared.Util.DefaultLogger))]
+[assembly: Xamarin.Forms.Dependency(typeof(JalvoRix.JSCOM.JavaScriptHandle))]
 namespace JalvoRix.JSCOM
 {
 	#region Using Statements
@@ -191,11 +193,11 @@ namespace JalvoRix.JSCOM
                     _sessionLogRecord.sessionLog.deviceDescription = deviceDescription;
                     _sessionLogRecord.Actions.Add(new ActionConnectToDevice()
                     {
-                        result = (connectResult == (int)ResponseCodes.Ok ? "true" : "false"),
+                        result = (connectResult == (int)ResponseCodes.SUCCESS ? "true" : "false"),
                         resultResponse = ResponseCodes.GetStatusMessage((int)connectResult)
                     });
 
-                    if (connectResult == (int)ResponseCodes.Ok)
+                    if (connectResult == (int)ResponseCodes.SUCCESS)
                     {
                         DeviceConnectionManager.DisconnectedBlePeripheralEvent += DeviceConnectionManager_DisconnectedPeripheralEvent;
                         device.LastConnectDate = Settings.Instance.SetLastConnectDate(device.Address);
@@ -264,7 +266,7 @@ namespace JalvoRix.JSCOM
                     var jsonResponse = new JsonResponse(result.Item1);
                     jsonResponse.Data = (result.Item2 != null) ? result.Item2.ToJson() : null;
 
-                    if ((result.Item1.Code == (int)ResponseCodes.Ok) && (_sessionLogRecord != null))
+                    if ((result.Item1.Code == (int)ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
 						_sessionLogRecord.sessionLog.vciId = result.Item2.SerialNumber;
                     
                     await CallJavaScriptEvent("conn_device_init", jsonResponse);
@@ -312,7 +314,7 @@ namespace JalvoRix.JSCOM
                         Response retrieveLogFilesResponse = new Response() { ErrorMessage = "No Data or Not Supported" };
                         var result = await RetrieveVciLogFilesAsync();
 
-                        if ((result.Item2 != null) && (result.Item1 == (int)ResponseCodes.Ok))
+                        if ((result.Item2 != null) && (result.Item1 == (int)ResponseCodes.SUCCESS))
                         {
                             var fileBytes = _dataMngr.GetBinaryFileInfoString(result.Item2.filedata);
 
@@ -333,7 +335,7 @@ namespace JalvoRix.JSCOM
                         Response saveLogFilesResponse = new Response() { ErrorMessage = "No Data or Not Supported" };
                         var result = await RetrieveVciLogFilesAsync();
 
-                        if ((result.Item2 != null) && (result.Item1 == (int)ResponseCodes.Ok))
+                        if ((result.Item2 != null) && (result.Item1 == (int)ResponseCodes.SUCCESS))
                         {
                             _dataMngr.WriteBinaryFileInfoToUserLocalDataDirectory(result.Item2.filedata, result.Item2.filename);
 
@@ -358,7 +360,7 @@ namespace JalvoRix.JSCOM
 						if (EnhancedVehicleConnection != null)
 						{
 							var clearLogFileStatus = await EnhancedVehicleConnection.ClearVciLogFilesAsync();
-							clearLogFilesResponse.Result = (clearLogFileStatus.Code == (int)ResponseCodes.Ok) ? true : false;
+							clearLogFilesResponse.Result = (clearLogFileStatus.Code == (int)ResponseCodes.SUCCESS) ? true : false;
 							clearLogFilesResponse.ErrorMessage = clearLogFileStatus.Message;
 						}
 						await CallJavaScriptEvent("conn_clear_vci_log_files", clearLogFilesResponse);
@@ -419,7 +421,7 @@ namespace JalvoRix.JSCOM
                         var response = new JsonResponse(result.Item1);
                         response.Data = (result.Item2 != null) ? result.Item2.ToJson() : null;
 
-                        if ((result.Item1.Code == (int)ResponseCodes.Ok) && (_sessionLogRecord != null))
+                        if ((result.Item1.Code == (int)ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
                         {
                             VehicleInfo.VIN = eventObj.Data;
 							_sessionLogRecord.sessionLog.vin = eventObj.Data;
@@ -491,7 +493,7 @@ namespace JalvoRix.JSCOM
                         var response = new JsonResponse(result.Item1);
                         response.Data = (result.Item2 != null) ? result.Item2.ToJson() : null;
 
-                        if ((result.Item1.Code == (int)ResponseCodes.Ok) && (_sessionLogRecord != null))
+                        if ((result.Item1.Code == (int)ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
                         {
                             VehicleInfo.VIN = result.Item2?.vin;
 							_sessionLogRecord.sessionLog.vin = result.Item2?.vin;
@@ -670,7 +672,7 @@ namespace JalvoRix.JSCOM
 					});
 
 					_jsonCurrentScanData = null;
-					if ((scanResults.Item1.Code  == (int)ResponseCodes.Ok)  && storeDemoScan)
+					if ((scanResults.Item1.Code  == (int)ResponseCodes.SUCCESS)  && storeDemoScan)
                     {
                         _jsonCurrentScanData = new JsonTroubleCodeScanRecord(scanResults.Item2, _sessionLogRecord?.sessionLog.vin);
                         _jsonCurrentScanData.scanType = scanOptions.isVehicleWideScan ? "Vehicle Wide" : VehicleInterface.ConnectedSystem;
@@ -715,7 +717,7 @@ namespace JalvoRix.JSCOM
 						resultResponse = scanOption
 					});
 
-					if ((result.Code == (int)ResponseCodes.Ok) && storeDemoScan)
+					if ((result.Code == (int)ResponseCodes.SUCCESS) && storeDemoScan)
 					{
                         scanOption = scanOption.Equals("all") ? "Vehicle Wide" : VehicleInterface.ConnectedSystem;
                         _jsonCurrentScanData = new JsonClearCodesScanRecord(scanOption, _sessionLogRecord?.sessionLog.vin);
@@ -862,7 +864,7 @@ namespace JalvoRix.JSCOM
 							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.StopAllActuationsAsync().ConfigureAwait(false);
 
-						if (connectResult.Code == (int)ResponseCodes.Ok)
+						if (connectResult.Code == (int)ResponseCodes.SUCCESS)
 							connectResult = await VehicleInterface.StopAllSensorsAsync();
 
 						await CallJavaScriptEvent("vcomm_stop_all_actuations_and_sensors", new JsonResponse(connectResult));
@@ -1688,7 +1690,7 @@ namespace JalvoRix.JSCOM
 		{
 			return new List<JsonObdDevice>
 			 {
-				 new JsonObdDevice("demo", "Demo", ObdType.Diagnostic, ConnectionType.DEMO),
+				 new JsonObdDevice("demo", "Demo", ObdType.Obd, ConnectionType.DEMO),
 				 new JsonObdDevice("enhanced_demo", "Enhanced Demo", ObdType.Enhanced, ConnectionType.DEMO)
 			 };
 		}
@@ -1712,7 +1714,7 @@ namespace JalvoRix.JSCOM
         {
             AE_VehicleConnection aeVehicleInterface = null;
 
-            if ((VehicleInterface != null) && (VehicleInterface.DeviceType == DeviceTypeEnum.AE))
+            if ((VehicleInterface != null) && (VehicleInterface.DeviceType == DeviceTypeEnum.Enhanced))
             {
                 aeVehicleInterface = VehicleInterface as AE_VehicleConnection;
             }

@@ -1,7 +1,6 @@
 using System;
 
 using VehicleDiagnostics.BelroVio;
-using VehicleDiagnostics.BoschJ2534Device;
 using VehicleDiagnostics.DemoDevice;
 
 namespace VehicleDiagnostics.Defines

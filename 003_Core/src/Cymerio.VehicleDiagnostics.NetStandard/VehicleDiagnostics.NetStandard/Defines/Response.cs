@@ -146,6 +146,10 @@ namespace VehicleDiagnostics.Defines
         /// CODE: Vehicle Bus Signal Feedback problem
         /// </summary>
         public const int FEEDBACK_ERROR = (OBD_COMMAND_FAILED_BASE + 0x0015); /* Vehicle Bus Signal Feedback problem */
+        /// <summary>
+        /// CODE: Request only partly successful
+        /// </summary>
+        public const int PARTIAL_SUCCESS = (OBD_COMMAND_FAILED_BASE + 0x0016); /* Request only partly successful */
 
 
         static readonly Dictionary<int, string> _resultMessage = new Dictionary<int, string>();
@@ -187,6 +191,7 @@ namespace VehicleDiagnostics.Defines
             _resultMessage.Add(ERR_INIT_FAILED, "Communications could not be established with vehicle");
             _resultMessage.Add(VEHICLE_BUS_ERROR, "Vehicle Bus Error");
             _resultMessage.Add(FEEDBACK_ERROR, "Vehicle Bus Error - Signal Feedback Problem"); /* Vehicle Bus Signal Feedback problem */
+            _resultMessage.Add(PARTIAL_SUCCESS, "Request partially successful");
         }
 
         static public string GetStatusMessage(int code)
@@ -198,6 +203,27 @@ namespace VehicleDiagnostics.Defines
             else
                 return _resultMessage[UNKNOWN_ERROR];
         }
+    }
+
+    public enum ErrorCode
+    {
+        VCI_SUCCESS = ResponseCodes.SUCCESS,
+        VCI_RESPONSE_ERROR = ResponseCodes.ERR_INVALID_RESPONSE, /* reply is not the one awaited: read again */
+        VCI_RESPONSE_NEGATIVE = ResponseCodes.TRANSMIT_ERR_INVALID_DATA_RECEIVED,
+        VCI_RESPONSE_NEGATIVE_SERVICE_NOT_SUPPORTED_IN_ACTIVE_SESSION = ResponseCodes.NEGATIVE_RESP_PENDING, /* negative response code 0x78 */
+        VCI_ERR_ASYNC_CALL_CANCELLED = ResponseCodes.ERR_REQUEST_CANCELLED
+    }
+
+    public enum ResponseStatusCodes
+    {
+        RESULT_SUCCESS = ResponseCodes.SUCCESS,
+        RESULT_CANT_CONNECT = ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE,
+        RESULT_DEVICE_NOT_FOUND = ResponseCodes.ERR_DEVICE_NOT_CONNECTED,
+        RESULT_CONNECTION_FAILED = ResponseCodes.ERR_INIT_FAILED,
+        RESULT_PARTIAL_SUCCESS = ResponseCodes.PARTIAL_SUCCESS,
+        RESULT_PERMISSION_DENIED = ResponseCodes.ERR_DEVICE_NOT_AUTHORIZED,
+        RESULT_UNKNOWN_COMMAND = ResponseCodes.ERR_INVALID_PARAMETERS, /* reply "unknown_command" */
+        RESULT_UNKNOWN_FAILURE = ResponseCodes.UNKNOWN_ERROR
     }
 
     public class ResponseStatus
@@ -215,6 +241,10 @@ namespace VehicleDiagnostics.Defines
         }
 
         public string Message { get; set; }
+
+        public ResponseStatus() : this(ResponseCodes.SUCCESS)
+        {
+        }
 
         public ResponseStatus(int code, string message):this(code)
         {

@@ -43,7 +43,41 @@ namespace VehicleDiagnostics.Diag.Obd2
 
         public ObdCommand() { }
 
-        
+        public enum EObdProccessingSequence : byte
+        {
+            DDC = 0x40, // positive response offset added to the request mode
+            EDC = 0x7F  // negative response
+        }
+    }
+
+    public static class Constants
+    {
+        public const byte Mode01 = 0x01;
+        public const byte Mode03 = 0x03;
+        public const byte Mode04 = 0x04;
+        public const byte Mode06 = 0x06;
+        public const byte Mode07 = 0x07;
+        public const byte Mode09 = 0x09;
+        public const byte PID_Monitor_Status = 0x01;
+        public const byte PID_Monitor_Cycle_Status = 0x41;
+        public const byte PID_VIN = 0x02;
+    }
+
+    public static class OBDCommands
+    {
+        public const byte OBD2_MODE_01 = 0x01;
+        public const byte OBD2_MODE_02 = 0x02;
+        public const byte OBD2_MODE_03 = 0x03;
+        public const byte OBD2_MODE_04 = 0x04;
+        public const byte OBD2_MODE_06 = 0x06;
+        public const byte OBD2_MODE_07 = 0x07;
+        public const byte OBD2_MODE_09 = 0x09;
+        public const byte OBD2_MODE_0A = 0x0A;
+        public const byte OBD2_MODE_41 = 0x41; // mode $01 PID $41: monitor status this drive cycle
+        public const byte OBD2_PID_00 = 0x00;
+        public const byte OBD2_PID_02 = 0x02;
+        public const byte OBD2_PID_4F = 0x4F;
+        public const byte OBD2_PID_50 = 0x50;
     }
 
     /// <summary>

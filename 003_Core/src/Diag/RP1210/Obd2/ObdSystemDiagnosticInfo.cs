@@ -1,4 +1,3 @@
-using VehicleDiagnostics.Diag.Rp1210;
 using System.Collections.Generic;
 
 namespace VehicleDiagnostics.Diag.Obd2

@@ -13,7 +13,7 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
     /// Obd Request base parameter service class
     /// </summary>
     /// <typeparam name="T"></typeparam>
-    public class BaseObdParameterService<T> : BaseObdService<T>
+    public class BaseObdParameterService<T> : BaseObdService<T> where T : class
     {
         /// <summary>
         /// Gets  the OBD PID number for this parameter service

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VehicleDiagnostics.Diag.Comm;
 using JalvoRix.Shared.Util;
 
 namespace VehicleDiagnostics.Diag.Obd2

@@ -130,7 +130,7 @@ namespace VehicleDiagnostics
             }
             else
             {
-                deviceInfo.Item1 = new ResponseStatus(ResponseCodes.PROCESS_NOT_SUPPORTED_BY_VEHICLE) { Message = $"Vin {vin} does not match vechicle vin {_vehicleSettings.vin}" };
+                deviceInfo.Item1 = new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED) { Message = $"Vin {vin} does not match vechicle vin {_vehicleSettings.vin}" };
             }
 
             return deviceInfo;
@@ -171,7 +171,7 @@ namespace VehicleDiagnostics
                     responseStatus = new ResponseStatus(scanResult);
                 }
             }
-            else if (ResponseCodes.PENDING_RESPONSE_TIMEOUT == responseStatus.Code)
+            else if (ResponseCodes.NO_RESP_FROM_VEHICLE == responseStatus.Code)
             {
                 _vehicleSettings.vin = "Not Reported";
                 responseStatus.Code = ResponseCodes.SUCCESS;
@@ -229,7 +229,7 @@ namespace VehicleDiagnostics
 
         public async Task<(ResponseStatus, SystemDiagnosticInfo)> ConnectToVehicleAsync(string system)
         {
-            int returnValue = ResponseCodes.PROCESS_NOT_SUPPORTED_BY_VEHICLE;
+            int returnValue = ResponseCodes.SERVICE_UNSUPPORTED;
 
             if (system != "Generic Powertrain")
             {
@@ -486,7 +486,7 @@ namespace VehicleDiagnostics
             if (((mode != OBDCommands.OBD2_MODE_03) && (mode != OBDCommands.OBD2_MODE_07) && (mode != OBDCommands.OBD2_MODE_0A)) ||
                 ((mode == OBDCommands.OBD2_MODE_0A) && !elmInterface.BusProtocol.IsCAN))
             {
-                returnValue = ResponseCodes.PROCESS_NOT_SUPPORTED_BY_VEHICLE;
+                returnValue = ResponseCodes.SERVICE_UNSUPPORTED;
             }
             else
             {
@@ -556,7 +556,7 @@ namespace VehicleDiagnostics
                         {
                             var freezeFrameSensorService = new ReadCurrentPowertrainDataService(OBDCommands.OBD2_MODE_02, (byte)pid, 0x00, logger);
                             returnValue = await elmInterface.ExecuteVcommServiceAsync<List<JsonSensorUpdate>>(freezeFrameSensorService);
-                            if (ResponseCodes.PENDING_INTERFACE_TIMEOUT == returnValue)
+                            if (ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE == returnValue)
                             {
                                 break;
                             }
@@ -594,7 +594,7 @@ namespace VehicleDiagnostics
                 logger?.Log(string.Format("VehicleConnection. No Freeze Frame DataBytes Stored"), LogType.VCI);
             }
 
-            if (ResponseCodes.PENDING_INTERFACE_TIMEOUT != returnValue)
+            if (ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE != returnValue)
             {
                 returnValue = ResponseCodes.SUCCESS;
             }
@@ -684,7 +684,7 @@ namespace VehicleDiagnostics
             {
                 message = "Emissions related diagnostic information cleared successful";
             }
-            else if (ResponseCodes.INVALID_DATA_RECEIVED_FROM_INTERFACE == scanResult)
+            else if (ResponseCodes.TRANSMIT_ERR_INVALID_DATA_RECEIVED == scanResult)
             {
                 message = clearCodesService.ResultMessage;
             }
@@ -730,7 +730,7 @@ namespace VehicleDiagnostics
                 return await RetrieveEmissionMonitorInformationAsync(OBDCommands.OBD2_MODE_41);
             }
 
-            return await Task.Run(() => { return (new ResponseStatus(ResponseCodes.PROCESS_NOT_SUPPORTED_BY_VEHICLE), 
+            return await Task.Run(() => { return (new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), 
               new JsonEmissionMonitors()); });
         }
 
@@ -791,25 +791,25 @@ namespace VehicleDiagnostics
         public Task<(ResponseStatus, List<JsonNVInformation>)> RetrieveInPerformanceTrackingAsync()
         {
             List<JsonNVInformation> jsonNVInformation = new List<JsonNVInformation>();
-            return Task.FromResult((new ResponseStatus(ResponseCodes.NOT_SUPPORTED), jsonNVInformation));
+            return Task.FromResult((new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), jsonNVInformation));
         }
 
         public Task<(ResponseStatus, JsonModuleInformation)> RetrieveModuleInformationAsync()
         {
             JsonModuleInformation jsonModuleInformation = new JsonModuleInformation();
-            return Task.FromResult((new ResponseStatus(ResponseCodes.NOT_SUPPORTED), jsonModuleInformation));
+            return Task.FromResult((new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), jsonModuleInformation));
         }
 
         public Task<(ResponseStatus, List<JsonNVInformation>)> RetrieveFuelSystemStatusAsync()
         {
             List<JsonNVInformation> jsonNVInformation = new List<JsonNVInformation>();
-            return Task.FromResult((new ResponseStatus(ResponseCodes.NOT_SUPPORTED), jsonNVInformation));
+            return Task.FromResult((new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), jsonNVInformation));
         }
 
         public Task<(ResponseStatus, List<JsonO2TestResults>)> RetrieveO2TestResultsAsync()
         {
             List<JsonO2TestResults> jsonNVInformation = new List<JsonO2TestResults>();
-            return Task.FromResult((new ResponseStatus(ResponseCodes.NOT_SUPPORTED), jsonNVInformation));
+            return Task.FromResult((new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), jsonNVInformation));
         }
 
         public async Task<(ResponseStatus, string)> GetBatteryVoltageAsync()
@@ -840,7 +840,7 @@ namespace VehicleDiagnostics
                     batteryVoltage = batteryVoltageResult.Item2;
                 }
 
-                if (batteryVoltageResult.Item1.Code == ResponseCodes.PENDING_INTERFACE_TIMEOUT)
+                if (batteryVoltageResult.Item1.Code == ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE)
                 {
                     ConnectionLostCallback(this, batteryVoltageResult.Item1);
                 }
@@ -889,7 +889,7 @@ namespace VehicleDiagnostics
 
         public Task<ResponseStatus> ActivateSensorAsync(ushort didNumber)
         {
-            ResponseStatus status = new ResponseStatus(ResponseCodes.PROCESS_NOT_SUPPORTED_BY_VEHICLE);
+            ResponseStatus status = new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED);
 
             ParameterInfo paraminfo = null;
             if (J1979Parameters.ParameterDefinitions.TryGetValue(didNumber, out paraminfo))
@@ -1013,7 +1013,7 @@ namespace VehicleDiagnostics
                         
                         int scanResult = await elmInterface.ExecuteVcommServiceAsync<List<JsonSensorUpdate>>(readSensorService, 1, false);
                             
-                        if (scanResult != ResponseCodes.PENDING_INTERFACE_TIMEOUT)
+                        if (scanResult != ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE)
                         {
                             if (readSensorService.ConvertedResponse.Count == 1)
                             {
@@ -1058,49 +1058,49 @@ namespace VehicleDiagnostics
 
         public async Task<ResponseStatus> ActivateActuationAsync(ushort index, string value)
         {
-            int returnValue = ResponseCodes.NOT_SUPPORTED;
+            int returnValue = ResponseCodes.SERVICE_UNSUPPORTED;
             return await Task.Run(() => { return new ResponseStatus(returnValue); });
         }
 
         public async Task<ResponseStatus> UpdateActuationAsync(ushort index, string value)
         {
-            int returnValue = ResponseCodes.NOT_SUPPORTED;
+            int returnValue = ResponseCodes.SERVICE_UNSUPPORTED;
             return await Task.Run(() => { return new ResponseStatus(returnValue); });
         }
 
         public async Task<ResponseStatus> DeactivateActuationAsync(ushort index)
         {
-            int returnValue = ResponseCodes.NOT_SUPPORTED;
+            int returnValue = ResponseCodes.SERVICE_UNSUPPORTED;
             return await Task.Run(() => { return new ResponseStatus(returnValue); });
         }
 
         public async Task<ResponseStatus> StopAllActuationsAsync()
         {
-            int returnValue = ResponseCodes.NOT_SUPPORTED;
+            int returnValue = ResponseCodes.SERVICE_UNSUPPORTED;
             return await Task.Run(() => { return new ResponseStatus(returnValue); });
         }
 
         public async Task<ResponseStatus> SystemTestUserInputUpdateAsync(SystemTestUserInputCommand systemTestUserInputCommand)
         {
-            int returnValue = ResponseCodes.NOT_SUPPORTED;
+            int returnValue = ResponseCodes.SERVICE_UNSUPPORTED;
             return await Task.Run(() => { return new ResponseStatus(returnValue); });
         }
 
         public async Task<ResponseStatus> SystemTestComboBoxSelectionUpdateAsync(string selectedComboboxIndex)
         {
-            int returnValue = ResponseCodes.NOT_SUPPORTED;
+            int returnValue = ResponseCodes.SERVICE_UNSUPPORTED;
             return await Task.Run(() => { return new ResponseStatus(returnValue); });
         }
 
         public async Task<ResponseStatus> ActivateSystemTestAsync(string indexString)
         {
-            int returnValue = ResponseCodes.NOT_SUPPORTED;
+            int returnValue = ResponseCodes.SERVICE_UNSUPPORTED;
             return await Task.Run(() => { return new ResponseStatus(returnValue); });
         }
 
         public async Task<ResponseStatus> DeactivateSystemTestAsync()
         {
-            int returnValue = ResponseCodes.NOT_SUPPORTED;
+            int returnValue = ResponseCodes.SERVICE_UNSUPPORTED;
             return await Task.Run(() => { return new ResponseStatus(returnValue); });
         }
 
@@ -1116,7 +1116,7 @@ namespace VehicleDiagnostics
         {
             if (responseStatus.Code != ResponseCodes.SUCCESS)
             {
-                if (ResponseCodes.PENDING_INTERFACE_TIMEOUT == responseStatus.Code)
+                if (ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE == responseStatus.Code)
                 {
                     ConnectionLostCallback(this, responseStatus);
                 }
@@ -1144,7 +1144,7 @@ namespace VehicleDiagnostics
 
         protected async Task<int> InitializeVehicleCommunications()
         {
-            int returnValue = ResponseCodes.PENDING_RESPONSE_TIMEOUT;
+            int returnValue = ResponseCodes.NO_RESP_FROM_VEHICLE;
             isEcuCommEstablished = false;
             pauseBatteryVoltageMonitoring = true;
             
@@ -1168,17 +1168,17 @@ namespace VehicleDiagnostics
                         break;
                     }
                     
-                    returnValue = ResponseCodes.PENDING_RESPONSE_TIMEOUT;
+                    returnValue = ResponseCodes.NO_RESP_FROM_VEHICLE;
                 }
                 else
                 {
-                    if (returnValue == ResponseCodes.PENDING_INTERFACE_TIMEOUT)
+                    if (returnValue == ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE)
                     {
                         break;
                     }
-                    else if (returnValue != ResponseCodes.PENDING_INTERFACE_TIMEOUT)
+                    else if (returnValue != ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE)
                     {
-                        returnValue = ResponseCodes.PENDING_RESPONSE_TIMEOUT;
+                        returnValue = ResponseCodes.NO_RESP_FROM_VEHICLE;
                         break;
                     }
                 }
@@ -1239,7 +1239,7 @@ namespace VehicleDiagnostics
             else
             {
                 logger?.Log($"InitializeVehicleCommunications failed. Result {returnValue}", LogType.VCI);
-                returnValue = ResponseCodes.PENDING_RESPONSE_TIMEOUT;
+                returnValue = ResponseCodes.NO_RESP_FROM_VEHICLE;
             }
 
             var status = new ResponseStatus(returnValue);

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using VehicleDiagnostics.Defines;
 using VehicleDiagnostics.Diag.Obd2;
-using VehicleDiagnostics.Diag.Uds;
 using VehicleDiagnostics.Services.DiagServices;
 using VehicleDiagnostics.Services.ELM327Services;
 using JalvoRix.Shared;

@@ -1,6 +1,5 @@
 using JalvoRix.Shared;
 using System.Collections.Generic;
-using VehicleDiagnostics.Diag.Utils;
 using VehicleDiagnostics.Diag.Obd2;
 
 namespace VehicleDiagnostics.Services.DiagServices.Obd
