@@ -134,6 +134,10 @@ namespace Devices
                     {
                         throw new IOException(e.Message);
                     }
+                    catch (OperationCanceledException)
+                    {
+                        throw new TaskCanceledException();
+                    }
                     if (_channel.Reader.TryRead(out var next))
                     {
                         _current = next;

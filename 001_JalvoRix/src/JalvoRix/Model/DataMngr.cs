@@ -13,6 +13,7 @@ using VehicleDiagnostics.Defines;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(JalvoRix.Model.DataMngr))]
 namespace JalvoRix.Model
 {
 	public class DataMngr
@@ -140,7 +141,9 @@ namespace JalvoRix.Model
 
 		public async Task<string> GetAccountInformationJsonAsync()
 		{
-			return await SecureStorage.GetAsync("login_info").ConfigureAwait(false);
+			var result = await SecureStorage.GetAsync("login_info").ConfigureAwait(false);
+			AccountInfo = (result != null) ? JsonConvert.DeserializeObject<JsonAccountInfo>(result) : null;
+			return result;
 		}
 
 		public async Task SetUserProfileJsonAsync(String jsonString)
@@ -682,7 +685,7 @@ namespace JalvoRix.Model
 
         public async Task<string> OpenPdfScanReport(string filename)
         {
-            string str = await fileResource.OpenAsync(filename, "application/pdf");
+            string str = await fileResource.OpenAsync(Path.GetFileName(filename), "application/pdf");
             if (str != null)
             {
                 return str;
@@ -699,7 +702,7 @@ namespace JalvoRix.Model
 
             lock (_dtcScanRecordsLock)
             {
-                numItemsRemoved = _dtcScanRecordList.RemoveAll(x => x.Contains(dtcRecordScanId.ToString()));
+                numItemsRemoved = _dtcScanRecordList.RemoveAll(x => JsonConvert.DeserializeObject<JsonScanRecord>(x).scanId == dtcRecordScanId);
             }
             if (numItemsRemoved > 0)
             {

@@ -10,6 +10,7 @@ using System.Threading;
 using JalvoRix.Shared;
 using JalvoRix.Util;
 using Timer = System.Timers.Timer;
+[assembly: Dependency(typeof(JalvoRix.Model.SecureGatewayManager))]
 namespace JalvoRix.Model
 {
     public class SecureGatewayManager

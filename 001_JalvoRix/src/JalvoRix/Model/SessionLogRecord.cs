@@ -18,7 +18,7 @@ namespace JalvoRix.Model
 
         public SessionLogRecord()
         {
-            sessionLogId = Guid.NewGuid().GetHashCode();
+            sessionLogId = (uint)Guid.NewGuid().GetHashCode();
             sessionLog = new SessionLog();
         }
     }

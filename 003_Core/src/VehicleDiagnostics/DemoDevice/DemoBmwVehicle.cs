@@ -37,28 +37,30 @@ namespace VehicleDiagnostics.DemoDevice
 
 		private static readonly string VehicleSettingsResponseJson = "{\"info\": \"VEHICLE_SETTINGS\",\"ssid\": \"DemoWifi\",\"password\": \"12345\","+
 			"\"devices\": [\"Main\",\"Backup1\",\"Backup2\"],\"current_device\": \"Demo\",\"end_of_month\": true, \"mileage\": 16902}";
+		private static readonly string VehicleSystemListJson = "{\"model_list\":[\"7 Series\"],\"engine_type_used\":\"false\",\"engine_type_title\":\"Engine Type\",\"engine_type_list\":[],\"transmission_used\":\"false\",\"transmission_title\":\"Transmission\",\"transmission_list\":[],\"product_line_used\":\"false\",\"product_line_title\":\"Product Line\",\"product_line_list\":[],\"transfer_case_used\":\"false\",\"transfer_case_title\":\"Transfer Case\",\"transfer_case_list\":[],\"system_list\":{\"engine_group\":[\"Generic Powertrain\",\"Enhanced Powertrain B46\"],\"transmission_group\":[\"Transmission 6HP\",\"Gear Selector Switch\"],\"brakes_group\":[\"ABS / DSC\"],\"safety_group\":[\"Crash Safety Module\"],\"tpms_group\":[],\"other_group\":[\"Active Cruise Control (ACC)\",\"All Around Camera (TRSVC)\",\"Amplifier Hi-Top\",\"Body Domain Controller (BDC)\",\"Camera Based Driver Assist\",\"Central Gateway Module\",\"Controller (ZBE06)\",\"Electromechanical Power Steering\",\"Frontal Light Electronics Left\",\"Frontal Light Electronics Right\",\"Function Center Roof (G11)\",\"Hub H\",\"Instrument Cluster (KOMBI)\",\"Integrated Automatic Heating\",\"Power Control Module\",\"Seat Module Driver (G11)\",\"Seat Module Passenger (G11)\",\"Telematic Communication Box\"]},\"make\":\"BMW\",\"model\":\"7 Series\",\"year\":\"2018\",\"engine\":\"\",\"product_line\":\"\",\"transmission\":\"\",\"transfer_case\":\"\",\"system\":\"Generic Powertrain\",\"vin\":\"WBA7E2C53JG142576\"}";
 
-		private static readonly string EnhancedPowertrainSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"Engine Control Modules 61 sps/dst\",\"sensors\":[]}";
-		private static readonly string ABS_CANSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"BMW VE30 DSC M7131.0.1 CAN\",\"sensors\":[]}";
-		private static readonly string GearSelectorSwitchSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"GEAR_SELECTOR_SWITCH Not Supported\",\"sensors\":[]}";
-		private static readonly string TransmissionSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"BMW 6HP19_175XX Transmission\",\"sensors\":[]}";
-		private static readonly string CrashSafetyModuleSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"CRASH_SAFETY_MODULE Not Supported\",\"sensors\":[]}";
-		private static readonly string ActiveCruiseControlAccSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"ACTIVE_CRUISE_CONTROL Not Supported\",\"sensors\":[]}";
-		private static readonly string AllAroundCameraTrsvcSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"ALL_AROUND_CAMERA_TRSVC Not Supported\",\"sensors\":[]}";
-		private static readonly string AmplifierHiTopSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"AMPLIFIER_HI_TOP Not Supported\",\"sensors\":[]}";
-		private static readonly string CameraBasedDriverAssistSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"CAMERA_BASED_DRIVER_ASSIST Not Supported\",\"sensors\":[]}";
-		private static readonly string CentralGatewayModuleSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"CENTRAL_GATEWAY_MODULE Not Supported\",\"sensors\":[]}";
-		private static readonly string ControllerZbe06System = "{\"command\":\"connect_vehicle\",\"final_msg\":\"CONTROLLER_ZBE06 Not Supported\",\"sensors\":[]}";
-		private static readonly string ElectroMechanicalPowerSteeringSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"ELECTROMECHANICAL_POWER_STEERING Not Supported\",\"sensors\":[]}";
-		private static readonly string FrontalLightElectronicsLeft = "{\"command\":\"connect_vehicle\",\"final_msg\":\"FRONTAL_LIGHT_ELECTRONICS_LEFT Not Supported\",\"sensors\":[]}";
-		private static readonly string FrontalLightElectronicsRight = "{\"command\":\"connect_vehicle\",\"final_msg\":\"FRONTAL_LIGHT_ELECTRONICS_RIGHT Not Supported\",\"sensors\":[]}";
-		private static readonly string FunctionCenterRoofsystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"FUNCTION_CENTER_ROOF_G11 Not Supported\",\"sensors\":[]}";
-		private static readonly string HubHSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"HUB_H Not Supported\",\"sensors\":[]}";
-		private static readonly string IntegratedAutomaticHeatingSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"INTEGRATED_AUTOMATIC_HEATING Not Supported\",\"sensors\":[]}";
-		private static readonly string InstrumentClusterKOMBISystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"INSTRUMENT_CLUSTER_KOMBI Not Supported\",\"sensors\":[]}";
-		private static readonly string PowerControlModuleSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"POWER_CONTROL_MODULE Not Supported\",\"sensors\":[]}";
-		private static readonly string SeatModuleDriverG11System = "{\"command\":\"connect_vehicle\",\"final_msg\":\"SEAT_MODULE_DRIVER_G11 Not Supported\",\"sensors\":[]}";
-		private static readonly string BodyDomainControllerBDCSystem = "{\"command\":\"connect_vehicle\",\"final_msg\":\"BODY_DOMAIN_CONTROLLER_BDC Not Supported\",\"sensors\":[]}";
+		private static readonly string EnhancedPowertrainSystem = "{\"command\":\"connect_vehicle\",\"message\":\"Engine Control Modules 61 sps/dst\",\"sensors\":[]}";
+		private static readonly string ABS_CANSystem = "{\"command\":\"connect_vehicle\",\"message\":\"BMW VE30 DSC M7131.0.1 CAN\",\"sensors\":[]}";
+		private static readonly string GearSelectorSwitchSystem = "{\"command\":\"connect_vehicle\",\"message\":\"GEAR_SELECTOR_SWITCH Not Supported\",\"sensors\":[]}";
+		private static readonly string TransmissionSystem = "{\"command\":\"connect_vehicle\",\"message\":\"BMW 6HP19_175XX Transmission\",\"sensors\":[]}";
+		private static readonly string CrashSafetyModuleSystem = "{\"command\":\"connect_vehicle\",\"message\":\"CRASH_SAFETY_MODULE Not Supported\",\"sensors\":[]}";
+		private static readonly string ActiveCruiseControlAccSystem = "{\"command\":\"connect_vehicle\",\"message\":\"ACTIVE_CRUISE_CONTROL Not Supported\",\"sensors\":[]}";
+		private static readonly string AllAroundCameraTrsvcSystem = "{\"command\":\"connect_vehicle\",\"message\":\"ALL_AROUND_CAMERA_TRSVC Not Supported\",\"sensors\":[]}";
+		private static readonly string AmplifierHiTopSystem = "{\"command\":\"connect_vehicle\",\"message\":\"AMPLIFIER_HI_TOP Not Supported\",\"sensors\":[]}";
+		private static readonly string CameraBasedDriverAssistSystem = "{\"command\":\"connect_vehicle\",\"message\":\"CAMERA_BASED_DRIVER_ASSIST Not Supported\",\"sensors\":[]}";
+		private static readonly string CentralGatewayModuleSystem = "{\"command\":\"connect_vehicle\",\"message\":\"CENTRAL_GATEWAY_MODULE Not Supported\",\"sensors\":[]}";
+		private static readonly string ControllerZbe06System = "{\"command\":\"connect_vehicle\",\"message\":\"CONTROLLER_ZBE06 Not Supported\",\"sensors\":[]}";
+		private static readonly string ElectroMechanicalPowerSteeringSystem = "{\"command\":\"connect_vehicle\",\"message\":\"ELECTROMECHANICAL_POWER_STEERING Not Supported\",\"sensors\":[]}";
+		private static readonly string FrontalLightElectronicsLeft = "{\"command\":\"connect_vehicle\",\"message\":\"FRONTAL_LIGHT_ELECTRONICS_LEFT Not Supported\",\"sensors\":[]}";
+		private static readonly string FrontalLightElectronicsRight = "{\"command\":\"connect_vehicle\",\"message\":\"FRONTAL_LIGHT_ELECTRONICS_RIGHT Not Supported\",\"sensors\":[]}";
+		private static readonly string FunctionCenterRoofsystem = "{\"command\":\"connect_vehicle\",\"message\":\"FUNCTION_CENTER_ROOF_G11 Not Supported\",\"sensors\":[]}";
+		private static readonly string HubHSystem = "{\"command\":\"connect_vehicle\",\"message\":\"HUB_H Not Supported\",\"sensors\":[]}";
+		private static readonly string IntegratedAutomaticHeatingSystem = "{\"command\":\"connect_vehicle\",\"message\":\"INTEGRATED_AUTOMATIC_HEATING Not Supported\",\"sensors\":[]}";
+		private static readonly string InstrumentClusterKOMBISystem = "{\"command\":\"connect_vehicle\",\"message\":\"INSTRUMENT_CLUSTER_KOMBI Not Supported\",\"sensors\":[]}";
+		private static readonly string PowerControlModuleSystem = "{\"command\":\"connect_vehicle\",\"message\":\"POWER_CONTROL_MODULE Not Supported\",\"sensors\":[]}";
+		private static readonly string SeatModuleDriverG11System = "{\"command\":\"connect_vehicle\",\"message\":\"SEAT_MODULE_DRIVER_G11 Not Supported\",\"sensors\":[]}";
+		private static readonly string SeatModulePassengerG11System = "{\"command\":\"connect_vehicle\",\"message\":\"SEAT_MODULE_PASSENGER_G11 Not Supported\",\"sensors\":[]}";
+		private static readonly string BodyDomainControllerBDCSystem = "{\"command\":\"connect_vehicle\",\"message\":\"BODY_DOMAIN_CONTROLLER_BDC Not Supported\",\"sensors\":[]}";
 
 		private static readonly string AllSystemsDTCList = "{\"command\": \"read_dtcs\",\"final_msg\": \"\",\"result\": \"true\",\"dtcs\": "
 			 +"[{ \"description\": \"\",\"status\":\"\",\"standard\": true, \"system\":\"Vehicle\"}, "
@@ -85,7 +87,7 @@ namespace VehicleDiagnostics.DemoDevice
 			"[{ \"description\": \"\",\"status\":\"\",\"standard\": true, \"system\":\"Active Cruise Control\"}, "+
 			"{ \"description\": \"Instrument Cluster - Application SW\",\"status\":\"\",\"standard\": true, \"system\":\"Active Cruise Control\"}]}";
 
-		private static readonly string OnBoardTestInfo = "{\"command\":\"read_onboard_test_information\",\"final_msg\":\"\",\"result\":\"true\",\"monitor\":[]}";
+		private static readonly string OnBoardTestInfo = "{\"command\":\"read_onboard_test_information\",\"final_msg\":\"\",\"result\":\"true\",\"im_monitors\":[],\"monitor_results\":[]}";
 
 		public DemoBmwVehicle() : base("BMW")
         {
@@ -93,6 +95,7 @@ namespace VehicleDiagnostics.DemoDevice
 			VehicleWideDtcsJson = AllSystemsDTCList;
 			VehicleSettingsJson = VehicleSettingsResponseJson;
 			SetVehicleSettings(VehicleSettingsResponseJson);
+			SetVehicleSettings(VehicleSystemListJson);
 		}
 
 		public override ConnectVehicleResponse SetSystemDiagInfo(string system) 
@@ -178,7 +181,7 @@ namespace VehicleDiagnostics.DemoDevice
 					jsonFile = SeatModuleDriverG11System;
 					break;
 				case SEAT_MODULE_PASSENGER_G11:
-					jsonFile = SeatModuleDriverG11System;
+					jsonFile = SeatModulePassengerG11System;
 					break;
 				case BODY_DOMAIN_CONTROLLER_BDC:
 					jsonFile = BodyDomainControllerBDCSystem;

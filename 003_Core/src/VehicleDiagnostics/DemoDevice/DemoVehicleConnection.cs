@@ -52,6 +52,7 @@ namespace VehicleDiagnostics.DemoDevice
 				logger.Log("Creating demo connection", LogType.Info);
 
 			this.isEnhanced = obdDevice.ObdType == ObdType.Enhanced;
+			this.OnReceivedAnswer += answer => this.demoVehicleData?.ReceivedAnswer(answer);
 		}
 
 		public Task<(ResponseStatus status, JsonDeviceInitInfo initInfo)> InitDiagnosticInterfaceAsync()
@@ -145,7 +146,7 @@ namespace VehicleDiagnostics.DemoDevice
 					this.demoVehicleData = new DemoVehicleData(make);
 					if (!make.ToLower().Equals("generic obd-ii"))
 					{
-						OnDisplayMessageBox?.Invoke(new MessageResponse { message_type = "display_message_box", title = "Connect to System", message = $"Note: The selected make {make} only contains Generic OBD-II demo data. Select Chevy, Ford, Toyota or BMW make to demo enhanced features" });
+						DisplayMessageBox(new MessageResponse { message_type = "display_message_box", title = "Connect to System", message = $"Note: The selected make {make} only contains Generic OBD-II demo data. Select Chevy, Ford, Toyota or BMW make to demo enhanced features" });
 					}
 				}
 			}
@@ -153,6 +154,12 @@ namespace VehicleDiagnostics.DemoDevice
 			{
 				this.demoVehicleData = new DemoVehicleData(make);
 			}
+			this.demoVehicleData.OnActivateSystemTestResp += ActivateSystemTestResp;
+			this.demoVehicleData.OnUpdateSystemTest += UpdateSystemTest;
+			this.demoVehicleData.OnUpdateSystemTestComboBox += UpdateSystemTestComboBox;
+			this.demoVehicleData.OnSetupSystemTestGraphing += SetupSystemTestGraphing;
+			this.demoVehicleData.OnUpdatePowerBalanceTest += UpdatePowerBalanceTest;
+			this.demoVehicleData.OnDisplayMessageBox += DisplayMessageBox;
 			return VehicleSettings();
 		}
 
@@ -244,7 +251,7 @@ namespace VehicleDiagnostics.DemoDevice
 			{
 				connectedDiagnosticInfo.SetResult((status: new ResponseStatus(264), systemInfo: null));
 
-				OnDisplayMessageBox?.Invoke(new MessageResponse { message_type = "display_message_box", title = "Connect to System", message = "No demo data for this vehicle." });
+				DisplayMessageBox(new MessageResponse { message_type = "display_message_box", title = "Connect to System", message = "No demo data for this vehicle." });
 			}
 			else
 			{
@@ -391,7 +398,7 @@ namespace VehicleDiagnostics.DemoDevice
 			}
 			if (index == 5)
 			{
-				OnDisplayMessageBox?.Invoke(new MessageResponse { message_type = "display_message_box", title = "Success", message = "The vehicle has successfully accepted the request." });
+				DisplayMessageBox(new MessageResponse { message_type = "display_message_box", title = "Success", message = "The vehicle has successfully accepted the request." });
 			}
 			return result;
 		}

@@ -33,10 +33,14 @@ namespace VehicleDiagnostics.DemoDevice
 
 		protected ConnectVehicleResponse _connectVehicleResponse;
 		protected string _systemTestName;
+		private DemoVehicleConnection.ReceivedAnswerFromUI _questionAnswered;
 
 		public event AE_Client.ActivateSystemTestResponse OnActivateSystemTestResp;
 		public event AE_Client.SystemTestDisplayUpdate OnUpdateSystemTest;
 		public event AE_Client.SystemTestComboBoxUpdate OnUpdateSystemTestComboBox;
+		public event AE_Client.SystemTestGraphingSetup OnSetupSystemTestGraphing;
+		public event AE_Client.SystemTestDisplayUpdate OnUpdatePowerBalanceTest;
+		public event AE_Client.MessageUpdate OnDisplayMessageBox;
 
 		public string SystemName { get; protected set; }
 		public string LiveDataFrameInfoFileName { get; protected set; }
@@ -262,6 +266,30 @@ namespace VehicleDiagnostics.DemoDevice
 		protected void ActivateSystemTestDisplayComboboxWrapper(SystemTestComboBox systemTestCombobox)
 		{
 			OnUpdateSystemTestComboBox?.Invoke(systemTestCombobox);
+		}
+
+		protected void SetupSystemTestGraphingWrapper(string setupSystemTestGraphing)
+		{
+			OnSetupSystemTestGraphing?.Invoke(setupSystemTestGraphing);
+		}
+
+		protected void UpdatePowerBalanceTestWrapper(ResponseUpdateSystemTestDisplay updateSystemTestResp)
+		{
+			OnUpdatePowerBalanceTest?.Invoke(updateSystemTestResp);
+		}
+
+		// Asks the user; the answer the page sends back is handed to questionAnswered
+		protected void DisplayQuestionBoxWrapper(MessageResponse question, DemoVehicleConnection.ReceivedAnswerFromUI questionAnswered)
+		{
+			_questionAnswered = questionAnswered;
+			OnDisplayMessageBox?.Invoke(question);
+		}
+
+		public void ReceivedAnswer(string answer)
+		{
+			var questionAnswered = _questionAnswered;
+			_questionAnswered = null;
+			questionAnswered?.Invoke(answer);
 		}
 	}
 }

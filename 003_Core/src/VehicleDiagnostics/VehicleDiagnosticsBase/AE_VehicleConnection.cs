@@ -1016,7 +1016,7 @@ namespace VehicleDiagnostics
                 responseStatus.Code = (int)ResponseStatusCodes.RESULT_PARTIAL_SUCCESS;
             }
             CheckReturnValueForError(title, responseStatus);
-            return new ResponseStatus(responseCode);
+            return responseStatus;
         }
 
         #endregion ClearTroubleCodesAsync

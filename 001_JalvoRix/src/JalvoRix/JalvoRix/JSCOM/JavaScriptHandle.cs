@@ -1023,7 +1023,7 @@ namespace JalvoRix.JSCOM
                     break;
                 case "mod_add_live_data_recording_mark":
                     var markLiveDataRecordingResponse = _liveDataManager?.AddMarkToActiveLiveDataRecording();
-                    await CallJavaScriptEvent("mod_save_live_data_recording", markLiveDataRecordingResponse);
+                    await CallJavaScriptEvent("mod_add_live_data_recording_mark", markLiveDataRecordingResponse);
                     break;
                 case "mod_retrieve_live_data_recording_info":
                     var getLiveDataRecordingInfoListResponse = _liveDataManager?.LiveDataRecordingInfoList;
@@ -1057,7 +1057,7 @@ namespace JalvoRix.JSCOM
                     break;
                 case "mod_skip_to_next_live_data_recording_mark":
                     _liveDataManager?.SkipToNextLiveDataRecordingMark();
-                    await CallJavaScriptEvent("mod_save_live_data_recording", new JsonResponse(0));
+                    await CallJavaScriptEvent("mod_skip_to_next_live_data_recording_mark", new JsonResponse(0));
                     break;
                 case "mod_set_live_data_recording_playback_direction":
                     _liveDataManager?.SetLiveDataRecordingPlaybackDirection(eventObj.Data);
@@ -1243,7 +1243,7 @@ namespace JalvoRix.JSCOM
 					}
                 case "mod_get_num_stored_dtc_records":
 					int storedRecords = _dataMngr.GetNumberOfStoredDtcRecords();
-					await CallJavaScriptEvent("mod_get_num_stored_dtc_records", new JsonResponse(storedRecords)).ConfigureAwait(false);
+					await CallJavaScriptEvent("mod_get_num_stored_dtc_records", new JsonResponse(storedRecords.ToString())).ConfigureAwait(false);
 					break;
 
                 case "mod_post_stored_dtc_records":

@@ -84,7 +84,7 @@ namespace JalvoRix.Model
                     string[] eventDate = eventDateTime[0].Split('-');
                     if (eventDate.Length == 3)
                     {
-                      scanReportEventTime = eventDate[1] + "/" + eventDate[0] + "/" + eventDate[2] + " " + eventDateTime[1];
+                      scanReportEventTime = eventDate[2] + "/" + eventDate[1] + "/" + eventDate[0] + " " + eventDateTime[1];
                     }
                 }
             }

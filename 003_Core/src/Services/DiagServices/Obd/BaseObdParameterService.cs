@@ -163,7 +163,7 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
                         string dataString = vcommResponse.Response.Substring(this._startDataIndex * 2, 4);
 
                         update.text = J2012Conversions.ParseDtcNumber(dataString);
-                        update.number = double.Parse(dataString);
+                        update.number = int.Parse(dataString, NumberStyles.HexNumber);
 
                         jsonSensorUpdates.Add(update);
                         break;

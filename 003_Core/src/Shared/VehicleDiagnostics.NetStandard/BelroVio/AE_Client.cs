@@ -138,6 +138,9 @@ namespace VehicleDiagnostics.BelroVio
                 //Dispatch pause sensors response
                 OnPauseSensorsResp?.Invoke(this, new EventArgs());
 
+                //Add response to buffer to respond to "WaitForResponse" function
+                _messageBuffer?.Add(response);
+
             }
             else if (callbackType == "activate_system_test")
             {
@@ -236,14 +239,14 @@ namespace VehicleDiagnostics.BelroVio
                 if (Logger != null)
                     Logger.Log("obdII notify update: " + response, LogType.VCI);
 
-                OnEnhancedSystemNotifyUpdate?.Invoke(this, obdIIProgressResp);
+                OnObdIINotifyUpdate?.Invoke(this, obdIIProgressResp);
             }
             else if (callbackType == "enhanced_system_notify_update")
             {
                 NotifyUpdate enhancedSysResp
                     = JsonConvert.DeserializeObject<NotifyUpdate>(response);
 
-                OnObdIINotifyUpdate?.Invoke(this, enhancedSysResp);
+                OnEnhancedSystemNotifyUpdate?.Invoke(this, enhancedSysResp);
             }
             else if (callbackType == "freezeframe_notify_update")
             {

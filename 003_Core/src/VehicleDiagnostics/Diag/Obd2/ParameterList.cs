@@ -15,7 +15,7 @@ namespace VehicleDiagnostics.Diag.Obd2
             ParameterDefinitions.Add(0x40, new ParameterInfo(0x40, "Coniguration PID $40", 4));
             ParameterDefinitions.Add(0x60, new ParameterInfo(0x60, "Coniguration PID $60", 4));
             ParameterDefinitions.Add(0x80, new ParameterInfo(0x80, "Coniguration PID $80", 4));
-            ParameterDefinitions.Add(0xA0, new ParameterInfo(0xC0, "Coniguration PID $C0", 4));
+            ParameterDefinitions.Add(0xA0, new ParameterInfo(0xA0, "Coniguration PID $A0", 4));
             ParameterDefinitions.Add(0xE0, new ParameterInfo(0xE0, "Coniguration PID $E0", 4));
             ParameterDefinitions.Add(0x01, new ParameterInfo(0x01, "DTC MIL Status", 4, string.Empty, string.Empty, true, false, ParameterType.Numeric, "Generic Powertrain"));
             ParameterDefinitions.Add(0x02, new ParameterInfo(0x02, "DTC Number", 2, string.Empty, string.Empty, true, false, ParameterType.Numeric, "Generic Powertrain"));

@@ -223,8 +223,7 @@ namespace VehicleDiagnostics
 
         public void InterruptCurrentProcess()
         {
-            var interrupCurrentProcess = new InterrupCurrentProcess();
-            elmInterface.TransmitMessage(interrupCurrentProcess.Command, true);
+            //nothing to send: the ELM327 has no interrupt command, the running request ends on its own
         }
 
         public async Task<(ResponseStatus, SystemDiagnosticInfo)> ConnectToVehicleAsync(string system)
@@ -445,7 +444,7 @@ namespace VehicleDiagnostics
                     }
                     else
                     {
-                        string status = (OBDCommands.OBD2_MODE_07 == mode) ? "Pending" : "Permenant";
+                        string status = (OBDCommands.OBD2_MODE_07 == mode) ? "Pending" : "Permanent";
                         AppendStatus(troubleCodes, emissionsResult.Item2, status);
                     }
                 }
@@ -531,7 +530,7 @@ namespace VehicleDiagnostics
             int returnValue = -1;
             var freezeFrameDtc = await GetFreezeFrameDtcAsync(0);
 
-            if (freezeFrameDtc.Item1 != ResponseCodes.SUCCESS)
+            if ((freezeFrameDtc.Item1 != ResponseCodes.SUCCESS) && (freezeFrameDtc.Item1 != ResponseCodes.NO_RESP_FROM_VEHICLE))
             {
                 return freezeFrameDtc.Item1;
             }

@@ -1,5 +1,4 @@
 using JalvoRix.JSCOM;
-using JalvoRix.JSCOM.Resources;
 using JalvoRix.Shared;
 using System;
 using System.Collections.Concurrent;
@@ -8,18 +7,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using VehicleDiagnostics;
 using VehicleDiagnostics.BelroVio;
-using VehicleDiagnostics.BelroVio.AE_Client.Converters;
-using VehicleDiagnostics.BelroVio.AE_Client.VCI;
 using Xamarin.Forms;
 using System.Resources;
-using JalvoRix.JSCOM.Watchpoint;
-using VehicleDiagnostics.BelroVio.AE_Client;
 using System.Timers;
 using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
 using System.IO;
-using JalvoRix.Common;
 
+[assembly: Dependency(typeof(JalvoRix.Model.LiveData.LiveDataManager))]
 namespace JalvoRix.Model.LiveData
 {
     public class LiveDataManager
@@ -50,7 +45,7 @@ namespace JalvoRix.Model.LiveData
                                 if(item.UtcStartTime == null)
                                 {
                                     item.UtcStartTime = item.StartTime;
-                                    item.StartTime = item.UtcDateTime.ToLocalTime().ToString("yyyy/MM/dd HH:mm:ss");
+                                    item.StartTime = item.UtcDateTime.ToLocalTime().ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 foreach(var sensor in item.SensorDefinitions)
                                 {
@@ -95,7 +90,7 @@ namespace JalvoRix.Model.LiveData
         LiveDataPlayback _activeLiveDataPlayback;
         double _minFrameTimeDeltaMs = 200;
         DateTime _lastFrameRecordingTime;
-        List<ushort> activeParamList;
+        List<ushort> activeParamList = new List<ushort>();
         public int NumActiveParameters { get => activeParameterDict.Count; }
         public bool IsRecording { get => (_liveDataRecording != null) && _liveDataRecording.IsRecordingActive; }
         public int NumRecordedFrames { get => (_liveDataRecording == null) ? 0 : _liveDataRecording.NumRecordedFrames; }

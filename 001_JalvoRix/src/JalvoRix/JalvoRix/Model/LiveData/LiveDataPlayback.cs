@@ -293,7 +293,7 @@ namespace JalvoRix.Model.LiveData
 
         public void SetPlaybackDirection(string direction)
         {
-            _playbackDirection = (direction == "forward") ? LiveDataRecordingPlaybackDirection.Forward : LiveDataRecordingPlaybackDirection.Backward;
+            _playbackDirection = (direction == "forward") ? LiveDataRecordingPlaybackDirection.Forward : LiveDataRecordingPlaybackDirection.Reverse;
             _playbackRateMultplier = 1.0; // when changing directions, set to the playback rate to normal
         }
         
@@ -357,6 +357,7 @@ namespace JalvoRix.Model.LiveData
                     {
                         OnLiveDataPlaybackFinishedEvent?.Invoke(this, null);
                         PlaybackStatus = LiveDataRecordingPlaybackStatus.Stopped;
+                        StopPlaybackFrameUpdateTimer();
                     }
                 }
             }
@@ -419,6 +420,7 @@ namespace JalvoRix.Model.LiveData
                     // this is the last frame in the list so tell the user the playback is finished
                     OnLiveDataPlaybackFinishedEvent?.Invoke(this, e);
                     PlaybackStatus = LiveDataRecordingPlaybackStatus.Stopped;
+                    StopPlaybackFrameUpdateTimer();
                 }
             }
 

@@ -112,7 +112,8 @@ namespace VehicleDiagnostics.DemoDevice
                     ResponseActivateSystemTest respActivateSystemTest = new ResponseActivateSystemTest
                     {
                         command = "activate_system_test",
-                        final_msg = ""
+                        final_msg = "",
+                        result = "true"
                     };
 
                     ActivateSystemTestRespWrapper(respActivateSystemTest);
@@ -164,15 +165,18 @@ namespace VehicleDiagnostics.DemoDevice
 
         public override int SystemTestComboBoxSelectionUpdate(string input)
         {
-            Task.Delay(5000);
-
-            ResponseActivateSystemTest respActivateSystemTest = new ResponseActivateSystemTest
+            Task.Run(async () =>
             {
-                command = "activate_system_test",
-                final_msg = "Test Failed: The vehicle denied security access. Try repeating the operation."
-            };
+                await Task.Delay(5000);
 
-            this.ActivateSystemTestRespWrapper(respActivateSystemTest);
+                ResponseActivateSystemTest respActivateSystemTest = new ResponseActivateSystemTest
+                {
+                    command = "activate_system_test",
+                    final_msg = "Test Failed: The vehicle denied security access. Try repeating the operation."
+                };
+
+                this.ActivateSystemTestRespWrapper(respActivateSystemTest);
+            });
 
             return 0;
         }
@@ -209,18 +213,63 @@ namespace VehicleDiagnostics.DemoDevice
 
         private void startPowerBalanceTest()
         {
-            return;
+            _powerBalanceTestDone = false;
+            _powerBalanceTestCancelled = false;
+
+            DisplayQuestionBoxWrapper(new MessageResponse
+            {
+                message_type = "display_question_box",
+                title = "Power Balance",
+                message = "The power balance of all 6 cylinders will be shown. Is the engine running at operating temperature?"
+            }, receivedPowerBalanceCylinderAnswer);
         }
 
-        private void receivedPowerBalanceCylinderAnswer(string answer)
+        private async void receivedPowerBalanceCylinderAnswer(string answer)
         {
-            Task.Delay(500);
-            this.ExecutePowerBalanceSystemTest();
+            await Task.Delay(500);
+            await this.ExecutePowerBalanceSystemTest();
         }
 
         private async Task ExecutePowerBalanceSystemTest()
         {
-            
+            List<string> systemTestResponseMessageList = new List<string>();
+            ResponseUpdateSystemTestDisplay updateSystemTestResp = new ResponseUpdateSystemTestDisplay { command = "update_system_test_display", index = "-2", message = "" };
+            getPowerbalanceRespString(systemTestResponseMessageList, updateSystemTestResp);
+
+            SetupSystemTestGraphingWrapper(JsonConvert.SerializeObject(new ResponseSystemTestGraphingSetup
+            {
+                command = "setup_system_test_graphing",
+                xaxis_label = "Time",
+                yaxis_label = "RPM Deviation",
+                datapoint_labels = new List<string>() { "Cylinder 1", "Cylinder 2", "Cylinder 3", "Cylinder 4", "Cylinder 5", "Cylinder 6" }
+            }));
+
+            while (!_powerBalanceTestDone && !_powerBalanceTestCancelled)
+            {
+                for (int cylinder = 0; cylinder < 6; cylinder++)
+                {
+                    updateSystemTestResp = new ResponseUpdateSystemTestDisplay
+                    {
+                        command = "update_system_test_display",
+                        index = cylinder.ToString(),
+                        message = (rand.Next(-15, 16) - ((cylinder == 3) ? 40 : 0)).ToString()
+                    };
+                    getPowerbalanceRespString(systemTestResponseMessageList, updateSystemTestResp);
+                }
+
+                UpdatePowerBalanceTestWrapper(updateSystemTestResp);
+                await Task.Delay(100);
+            }
+
+            if (_powerBalanceTestDone)
+            {
+                ActivateSystemTestRespWrapper(new ResponseActivateSystemTest
+                {
+                    command = "activate_system_test",
+                    final_msg = "Power Balance test completed.",
+                    result = "true"
+                });
+            }
         }
 
         private string getPowerbalanceRespString(List<string> _systemTestResponseMessageList, ResponseUpdateSystemTestDisplay updateSystemTestResp)

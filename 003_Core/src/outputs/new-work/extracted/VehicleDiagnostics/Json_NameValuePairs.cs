@@ -74,7 +74,6 @@ namespace VehicleDiagnostics
         public List<string> values { get; set; }
     }
 
-    [JsonObject]
     public class JsonO2TestResults : List<JsonNVInformation>
     {
         public JsonO2TestResults() { }

@@ -60,9 +60,9 @@ namespace  VehicleDiagnostics.Diag.Obd2
 			PidInfo.Add(4,new List<ushort>(){4});
 			PidInfo.Add(5,new List<ushort>(){5});
 			PidInfo.Add(6,new List<ushort>(){6,262});
-			PidInfo.Add(7,new List<ushort>(){0,263});
+			PidInfo.Add(7,new List<ushort>(){7,263});
 			PidInfo.Add(8,new List<ushort>(){8,264});
-			PidInfo.Add(9,new List<ushort>(){265});
+			PidInfo.Add(9,new List<ushort>(){9,265});
 			PidInfo.Add(10,new List<ushort>(){10});
 			PidInfo.Add(11,new List<ushort>(){11});
 			PidInfo.Add(12,new List<ushort>(){12});
@@ -140,8 +140,8 @@ namespace  VehicleDiagnostics.Diag.Obd2
 			PidInfo.Add(97,new List<ushort>(){97});
 			PidInfo.Add(98,new List<ushort>(){98});
 			PidInfo.Add(99,new List<ushort>(){99});
-			PidInfo.Add(100,new List<ushort>(){100,356,612,364,464});
-			PidInfo.Add(101,new List<ushort>(){101,357,613,365,465});
+			PidInfo.Add(100,new List<ushort>(){100,356,612,868,1124});
+			PidInfo.Add(101,new List<ushort>(){101,357,613,869,1125});
 			PidInfo.Add(125,new List<ushort>(){125});
 			PidInfo.Add(126,new List<ushort>(){126});
 			PidInfo.Add(132,new List<ushort>(){132});
