@@ -2,7 +2,9 @@
 // the AE services. It reads one UTF-8 JSON command per "\r\n"-terminated line, answers each awaited command with one
 // line carrying "command" and "result", and sends progress, sensor, actuation, system test and message box lines of
 // its own while it works on the simulated vehicle (BelroVioVehicle.cs). It keeps its own log of the session. It is the
-// licence judge of the device authorisation and refuses every auth and deauth.
+// licence judge of the device authorisation and refuses every auth and deauth. Connecting to a system behind a
+// secure gateway, it asks the app (iss_* lines) for its AutoAuth account, login and the gateway's unlock, and goes
+// on only when the answers are right.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -42,6 +44,7 @@ namespace Devices
         private readonly Dictionary<int, DateTime?> _actuations = new Dictionary<int, DateTime?>();
         private CancellationTokenSource _process;
         private RunningTest _test;
+        private Channel<JObject> _issAnswers;
 
         public BelroVioVci(string name, string address) : base(name, address, "\r\n")
         {
@@ -75,6 +78,7 @@ namespace Devices
                 _sensorsPaused = false;
                 _process = null;
                 _test = null;
+                _issAnswers = Channel.CreateUnbounded<JObject>();
                 var token = _session.Token;
                 Task.Run(() => Pump(token));
             }
@@ -257,6 +261,10 @@ namespace Devices
                     if (command == null || !command.StartsWith("iss_", StringComparison.Ordinal))
                     {
                         Post("unknown_command", new { result = "false", message = "Unrecognized Command" });
+                    }
+                    else
+                    {
+                        _issAnswers.Writer.TryWrite(request);
                     }
                     break;
             }
@@ -523,6 +531,8 @@ namespace Devices
                     }
                 }
             }
+            string locked = done && system.SecureGateway && Answers(system) ? await UnlockGatewayAsync(system, token) : null;
+            done = done && !token.IsCancellationRequested;
             lock (this)
             {
                 EndProcess(token);
@@ -531,6 +541,10 @@ namespace Devices
                 if (!done)
                 {
                     Post("connect_to_vehicle", new { result = "false", message = "Connection interrupted by the user" });
+                }
+                else if (locked != null)
+                {
+                    Post("connect_to_vehicle", new { result = "false", message = locked });
                 }
                 else if (!Answers(system))
                 {
@@ -570,6 +584,66 @@ namespace Devices
                 ["supported_requesting_history_codes"] = Flag(system.HistoryCodes),
                 ["supported_requesting_nrscc"] = "false"
             };
+        }
+
+        /// <summary>Sends an ISS line to the app and waits for the app's answer to it (null: the process ended).</summary>
+        private async Task<JObject> AskAsync(string command, object fields, CancellationToken token)
+        {
+            lock (this)
+            {
+                while (_issAnswers.Reader.TryRead(out _))
+                {
+                }
+                Post(command, fields ?? new { });
+            }
+            try
+            {
+                JObject answer;
+                do
+                {
+                    answer = await _issAnswers.Reader.ReadAsync(token);
+                }
+                while ((string)answer["command"] != command);
+                return answer;
+            }
+            catch (OperationCanceledException)
+            {
+                return null;
+            }
+        }
+
+        private static bool Accepted(JObject answer) => (string)answer?["result"] == "true";
+
+        /// <summary>Unlocks the secure gateway in front of a system with the app's AutoAuth account: null, or why it stays locked.</summary>
+        private async Task<string> UnlockGatewayAsync(BelroVioSystem system, CancellationToken token)
+        {
+            if (!Accepted(await AskAsync("iss_user_info_present", null, token)))
+            {
+                return "Secure gateway: no AutoAuth account is set";
+            }
+            if (!Accepted(await AskAsync("iss_are_we_logged_in", null, token)) && !Accepted(await AskAsync("iss_login", null, token)))
+            {
+                return "Secure gateway: AutoAuth login failed";
+            }
+            string oemID = _chosen[BelroVioDatabase.Make];
+            string ecuSN = system.Module.Identification[0].Split(':')[1];
+            var init = await AskAsync("iss_authenticate_init", new
+            {
+                data = JsonConvert.SerializeObject(new { oemID, ecuSN, policyType = "unlock", vin = BelroVioVehicle.Vin, toolSerial = _serial })
+            }, token);
+            if (!Accepted(init))
+            {
+                return "Secure gateway: the unlock could not be initiated";
+            }
+            var session = JObject.Parse((string)init["data"]);
+            string ecuChallenge = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+            var request = await AskAsync("iss_authenticate_request", new
+            {
+                data = JsonConvert.SerializeObject(new { oemID, ecuChallenge, sessionID = (string)session["sessionID"], toolSerial = _serial })
+            }, token);
+            string expected = Convert.ToHexString(HMACSHA256.HashData(Convert.FromHexString((string)session["oemBuffer"]), Convert.FromHexString(ecuChallenge)));
+            string response = Accepted(request) ? (string)JObject.Parse((string)request["data"])["sgwChallengeResponse"] : null;
+            return string.Equals(response, expected, StringComparison.OrdinalIgnoreCase) ? null : "Secure gateway: the module refused the unlock";
         }
 
         /// <summary>Leaves the connected system: its sensors, actuations and system test stop.</summary>

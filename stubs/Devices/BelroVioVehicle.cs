@@ -1,7 +1,7 @@
 // Stand-in for the vehicle behind the BelroVio VCI (see BelroVioVci.cs) and for the VCI's vehicle database:
 // one 2013 Ford F-150 with its control modules (engine, transmission, ABS, airbag), their trouble codes, freeze
 // frames, emission monitors, live values, actuators and system tests, and the make/product line/model/engine/
-// transmission/transfer case table whose lists each choice narrows.
+// transmission/transfer case table whose lists each choice narrows. The airbag module sits behind a secure gateway.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -116,6 +116,8 @@ namespace Devices
         public bool HistoryCodes;
         public string Protocol;
         public int MaxActiveSensors = 8;
+        /// <summary>The VCI reaches the module only after unlocking the secure gateway through the app (ISS).</summary>
+        public bool SecureGateway;
         public List<BelroVioSensor> Sensors = new List<BelroVioSensor>();
         public List<BelroVioActuation> Actuations = new List<BelroVioActuation>();
         public List<BelroVioSystemTest> Tests = new List<BelroVioSystemTest>();
@@ -374,7 +376,7 @@ namespace Devices
                 Question = "Is the brake pedal firm?"
             });
 
-            var airbag = new BelroVioSystem { Name = "Airbag", Module = Rcm, Protocol = "CAN 11bit 500K" };
+            var airbag = new BelroVioSystem { Name = "Airbag", Module = Rcm, Protocol = "CAN 11bit 500K", SecureGateway = true };
             airbag.Sensors.AddRange(new[]
             {
                 State("Driver Seat Belt Buckle", "Restraints", new[] { "Unbuckled", "Buckled" }, () => 1),

@@ -12,7 +12,7 @@ using Application = Android.App.Application;
 namespace JalvoRix.Droid
 {
 
-    [Activity(ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustResize, Exported = true, HardwareAccelerated = true, Theme = "@style/Theme.Main")]
+    [Activity(MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustResize, Exported = true, HardwareAccelerated = true, Theme = "@style/Theme.Main")]
     public class MainActivity : Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
 

@@ -1,7 +1,8 @@
 // Stands in for Xamarin.Essentials' Connectivity, read from this machine's network interfaces
 // (System.Net.NetworkInformation): Internet when an interface other than loopback is up with a gateway,
 // Local when one is up without, None otherwise. ConnectivityChanged is raised when the machine's network
-// changes the access or the profiles.
+// changes the access or the profiles. Seam: Connectivity.Override, set by the host (None as airplane mode does;
+// null follows the machine again), raises ConnectivityChanged too.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,11 +44,26 @@ namespace Xamarin.Essentials
         private static EventHandler<ConnectivityChangedEventArgs> connectivityChanged;
         private static NetworkAccess lastAccess;
         private static List<ConnectionProfile> lastProfiles;
+        private static NetworkAccess? overrideAccess;
+
+        public static NetworkAccess? Override
+        {
+            get { return overrideAccess; }
+            set
+            {
+                overrideAccess = value;
+                OnNetworkChanged(null, EventArgs.Empty);
+            }
+        }
 
         public static NetworkAccess NetworkAccess
         {
             get
             {
+                if (overrideAccess != null)
+                {
+                    return overrideAccess.Value;
+                }
                 List<NetworkInterface> up = UpInterfaces();
                 if (up.Any(i => i.GetIPProperties().GatewayAddresses.Count > 0))
                 {
@@ -59,7 +75,7 @@ namespace Xamarin.Essentials
 
         public static IEnumerable<ConnectionProfile> ConnectionProfiles
         {
-            get { return UpInterfaces().Select(i => ProfileOf(i.NetworkInterfaceType)).Distinct().ToList(); }
+            get { return overrideAccess == NetworkAccess.None ? new List<ConnectionProfile>() : UpInterfaces().Select(i => ProfileOf(i.NetworkInterfaceType)).Distinct().ToList(); }
         }
 
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged
@@ -99,7 +115,7 @@ namespace Xamarin.Essentials
             List<ConnectionProfile> profiles = ConnectionProfiles.ToList();
             lock (sync)
             {
-                if (access == lastAccess && profiles.SequenceEqual(lastProfiles))
+                if (connectivityChanged == null || (access == lastAccess && profiles.SequenceEqual(lastProfiles)))
                 {
                     return;
                 }

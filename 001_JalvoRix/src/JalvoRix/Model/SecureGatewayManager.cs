@@ -15,7 +15,8 @@ namespace JalvoRix.Model
 {
     public class SecureGatewayManager
     {
-        const string Url = "https://api.autoauth.com";
+        public const string URL_KEY = "autoauth_url";
+        static string Url => Preferences.Get(URL_KEY, "https://api.autoauth.com");
         JsonLoginResponse _jsonLoginResponse;
         private Timer refreshTokenTimerEvent;
         private DataMngr _dataMngr;

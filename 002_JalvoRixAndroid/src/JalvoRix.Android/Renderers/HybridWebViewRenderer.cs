@@ -1,5 +1,4 @@
 using System;
-using Android.Annotation;
 using Android.Content;
 using Android.Graphics;
 using Android.Net;
@@ -7,17 +6,15 @@ using Android.OS;
 using Android.Util;
 using Android.Views;
 using Android.Webkit;
-using Java.Net;
 using JalvoRix.Droid.Renderers;
 using JalvoRix.JSCOM;
 using JalvoRix.Model;
 using JalvoRix.Model.LiveData;
-using JalvoRix.PCL.Helpers;
-using JalvoRix.PCL.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using JalvoRix.Views.WebView;
 
+[assembly: ExportRenderer(typeof(HybridWebView), typeof(HybridWebViewRenderer))]
 
 namespace JalvoRix.Droid.Renderers
 {

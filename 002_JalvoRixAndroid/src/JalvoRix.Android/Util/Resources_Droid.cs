@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
-using Android.Provider;
 using AndroidX.Core.Content;
 using AndroidX.Core.App;
 using Java.IO;
@@ -16,6 +15,7 @@ using Android.Runtime;
 using Android.Util;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(Resources_Droid))]
 namespace JalvoRix.Droid.Util
 {
     public class Resources_Droid: IResources

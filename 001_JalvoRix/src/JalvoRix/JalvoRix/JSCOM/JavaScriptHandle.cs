@@ -216,6 +216,7 @@ namespace JalvoRix.JSCOM
                         VehicleInterface.OnSystemTestGraphingSetup += VehicleConnection_OnUpdateSetupSystemTestGraphingReceived;
                         VehicleInterface.OnConnectionLost += VehicleConnection_OnConnectionLost;
                         VehicleInterface.OnInterruptCurrentProcessResponse += VehicleConnection_OnInterruptCurrentProcess;
+                        VehicleInterface.OnDisableActuationReceived += VehicleConnection_OnDisableActuationReceived;
                         VehicleInterface.DeviceDescription = deviceDescription;
 
                         if (_liveDataManager != null)

@@ -17,5 +17,12 @@ namespace JalvoRix.Views.WebView
             WebView = new HybridWebView { Uri = openUrl.Url };
             Content = WebView;
         }
+
+        // The user leaves the page with the back button.
+        protected override bool OnBackButtonPressed()
+        {
+            OnLeavingWebViewEvent?.Invoke(this, EventArgs.Empty);
+            return OnLeavingWebViewEvent != null;
+        }
     }
 }
