@@ -164,7 +164,7 @@ namespace JalvoRix.Model
 		public async Task <string> GetUserProfileJsonAsync()
 		{
 			var result = await SecureStorage.GetAsync("user_profile").ConfigureAwait(false);
-			UserProfile = JsonConvert.DeserializeObject<JsonUserProfile>(result);
+			UserProfile = (result != null) ? JsonConvert.DeserializeObject<JsonUserProfile>(result) : null;
 			return result;
 		}
 
@@ -611,7 +611,7 @@ namespace JalvoRix.Model
             var sb = new StringBuilder();
             foreach (byte data in fileInfo)
             {
-                sb.Append(data);
+                sb.Append((char)data);
             }
             return sb.ToString();
         }
