@@ -1,5 +1,6 @@
 // Stands in for the Android system and the user around the app, and does their part only: it pairs the device
-// stand-ins with the phone's Bluetooth, launches the head's launcher activity, takes page calls (the EventObject JSON
+// stand-ins with the phone's Bluetooth, starts the server stand-ins (AutoAuth with one account, the cloud) and points
+// the app's settings at them, launches the head's launcher activity, takes page calls (the EventObject JSON
 // the page gives to NativeInterface.notifyCS) and host commands, and reports what the app hands to its page and to
 // the system, one line each:
 //   js <script>               a script the app evaluates in its page (notifyJS(...))
@@ -23,6 +24,9 @@ using Android.Webkit;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using Devices;
+using JalvoRix.Model;
+using JalvoRix.Util.CloudStorage;
+using Servers;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
 
@@ -34,6 +38,8 @@ namespace AndroidHost
         public const string Elm327Address = "00:1D:A5:68:98:8B";
         public const string VciName = "BelroVio VCI";
         public const string VciAddress = "00:04:3E:5A:21:7C";
+        public const string AutoAuthUsername = "technician@shop.example";
+        public const string AutoAuthPassword = "gateway-2024";
 
         private const string HeadAssembly = "JalvoRix.Android";
 
@@ -41,6 +47,8 @@ namespace AndroidHost
         {
             Elm327 = new Elm327Adapter(Elm327Name, Elm327Address);
             Vci = new BelroVioVci(VciName, VciAddress);
+            AutoAuth = new AutoAuthServer(AutoAuthUsername, AutoAuthPassword);
+            Cloud = new CloudServer();
         }
 
         // A line for the page's side (see the list above).
@@ -53,12 +61,18 @@ namespace AndroidHost
 
         public BelroVioVci Vci { get; }
 
+        public AutoAuthServer AutoAuth { get; }
+
+        public CloudServer Cloud { get; }
+
         public Activity Activity { get; private set; }
 
         public void Start()
         {
             BluetoothAdapter.DefaultAdapter.Pair(Elm327);
             BluetoothAdapter.DefaultAdapter.Pair(Vci);
+            AutoAuth.Start();
+            Cloud.Start();
 
             FormsAppCompatActivity.PageShown += page => Print("page " + page.GetType().FullName + (string.IsNullOrEmpty(page.Title) ? string.Empty : " " + page.Title));
             WebView.UrlLoaded += (webView, url) => Print("url " + url);
@@ -71,6 +85,10 @@ namespace AndroidHost
             var instrumentation = new Instrumentation();
             Activity = instrumentation.NewActivity(launcher);
             instrumentation.CallActivityOnCreate(Activity, null);
+
+            // Once the app runs: before, Preferences would be kept in the host's folder rather than the app's.
+            Preferences.Set(SecureGatewayManager.URL_KEY, AutoAuth.Url);
+            Preferences.Set(CloudStorage.URL_KEY, Cloud.Url);
         }
 
         // Takes one line: a host command, or a page call made by the page shown last. The task completes when the app

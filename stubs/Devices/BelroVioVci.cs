@@ -27,7 +27,7 @@ namespace Devices
         private const string InterfaceType = "Auto Detect";
         private const string InitializationType = "OBD-II Compliant";
 
-        private readonly BelroVioVehicle _vehicle = new BelroVioVehicle();
+        private BelroVioVehicle _vehicle = new BelroVioVehicle();
         private readonly StringBuilder _log = new StringBuilder();
         private readonly string _serial;
         private readonly string _key;
@@ -61,6 +61,15 @@ namespace Devices
         {
             get => _vehicle.EngineRunning;
             set => _vehicle.EngineRunning = value;
+        }
+
+        /// <summary>The VCI is plugged into another vehicle of the same kind, with its codes and monitors as new.</summary>
+        public void PlugIntoAnotherVehicle()
+        {
+            lock (this)
+            {
+                _vehicle = new BelroVioVehicle();
+            }
         }
 
         protected override void OnOpen()
