@@ -89,6 +89,8 @@ namespace AndroidHost
             // Once the app runs: before, Preferences would be kept in the host's folder rather than the app's.
             Preferences.Set(SecureGatewayManager.URL_KEY, AutoAuth.Url);
             Preferences.Set(CloudStorage.URL_KEY, Cloud.Url);
+            // As on Android, the app's documents folder (SpecialFolder.MyDocuments) is its own files folder.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", FileSystem.AppDataDirectory);
         }
 
         // Takes one line: a host command, or a page call made by the page shown last. The task completes when the app
