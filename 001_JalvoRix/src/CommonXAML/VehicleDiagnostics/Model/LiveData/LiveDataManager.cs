@@ -163,6 +163,7 @@ namespace JalvoRix.Model.LiveData
 
             StopParameterUpdateTimer();
             activeParameterDict?.Clear();
+            updatedParametersDict.Clear();
         }
 
         public JsonResponse StartLiveDataRecording(string vehicleDescription)
@@ -181,7 +182,7 @@ namespace JalvoRix.Model.LiveData
 
                 foreach (var parameter in activeParameterDict)
                 {
-                    var sensor = VehicleInfo.SystemInformation.sensors.First(x => x.paramId == parameter.Key);
+                    var sensor = JsonConvert.DeserializeObject<JsonSensorDefinition>(JsonConvert.SerializeObject(VehicleInfo.SystemInformation.sensors.First(x => x.paramId == parameter.Key)));    // the recording keeps its own copy
 
                     var sensorPosition = activeParamList.FindIndex(x => x == parameter.Key);
                     sensor.sensorSortPosition = sensorPosition;

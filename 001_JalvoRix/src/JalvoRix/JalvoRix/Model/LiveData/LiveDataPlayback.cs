@@ -380,7 +380,7 @@ namespace JalvoRix.Model.LiveData
         {
             if (onPostPlaybackFrameTimer == null)
             {
-                onPostPlaybackFrameTimer = new Timer(interval);
+                onPostPlaybackFrameTimer = new Timer(interval > 0 ? interval : 1);    // a first frame recorded at 0 ms
                 onPostPlaybackFrameTimer.Elapsed += OnPostNextFrameTimerHandler;
                 onPostPlaybackFrameTimer.AutoReset = false;
                 onPostPlaybackFrameTimer.Enabled = true;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using JalvoRix.Shared;
 using JalvoRix.JSCOM;
 using VehicleDiagnostics;
@@ -69,6 +70,7 @@ namespace JalvoRix.Model.LiveData
             return response;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]    // frames come from two timers while the page stops the recording
         public JsonResponse StopRecording()
         {
             JsonResponse response = new JsonResponse((int)RESPONSE.INTERNALERROR);
@@ -111,6 +113,7 @@ namespace JalvoRix.Model.LiveData
             return response;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddLiveDataFrame(List<JsonSensorUpdate> parameterList, bool isMarkFrame = false)
         {
             JsonLiveDataFrame liveDataFrame = new JsonLiveDataFrame((IsRecordingActive ? liveDataStopWatch.ElapsedMilliseconds : 0))
