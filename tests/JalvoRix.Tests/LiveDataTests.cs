@@ -98,6 +98,7 @@ namespace JalvoRix.Tests
         {
             await StreamSensors();
             await Call("mod_trigger_live_data_recording", "2018 Generic Vehicle");
+            await app.WaitFor("vcomm_sensor_update_event");
             await Task.Delay(400);
             await Call("mod_stop_live_data_recording");
 
@@ -270,6 +271,7 @@ namespace JalvoRix.Tests
             string uuid = await Playable();
             int line = app.Lines.Count;
             await Play(uuid);
+            await app.WaitFor(FrameEvent);
             await Call("mod_pause_live_data_recording_playback");
             await Task.Delay(500);
             double last = FrameTimes(line).Last();
@@ -364,12 +366,14 @@ namespace JalvoRix.Tests
             }
             await Call("vcomm_stop_all_sensors", "", "vcomm");
             Assert.True((bool)(await Call(activate, sensors, "vcomm"))["Result"]);
+            await app.WaitFor("vcomm_sensor_update_event");
         }
 
         // Records for about that long and saves; the recording's id.
         private async Task<string> Record(int milliseconds, int marks = 0)
         {
             await Call("mod_trigger_live_data_recording", "2018 Generic Vehicle");
+            await app.WaitFor("vcomm_sensor_update_event");
             for (int i = 0; i <= marks; i++)
             {
                 await Task.Delay(milliseconds / (marks + 1));
