@@ -5,7 +5,6 @@ namespace VehicleDiagnostics.DemoDevice
 	public class DemoChevyVehicle : DemoVehicleData
 	{
 		public const string ELECTRONIC_BRAKE_CONTROL_MODULE = "Electronic Brake Control Module";
-		public const string TRANSMISSION_CONTROL_MODULE = "Transmission Control Module";
 
 		private const string VehicleSettingsResponseJson = "{\"model_list\":[\"Camaro\",\"Colorado\",\"Cruze\",\"Equinox\",\"Impala\",\"Malibu\",\"Silverado 1500\",\"Suburban\",\"Tahoe\",\"Traverse\"],\"engine_type_used\":\"true\",\"engine_type_title\":\"Engine Type:\",\"engine_type_list\":[\"1.5L L4\",\"2.0L L4 Turbo\"],\"transmission_used\":\"false\",\"transmission_title\":\"\",\"transmission_list\":[\"All\"],\"product_line_used\":\"false\",\"product_line_title\":\"\",\"product_line_list\":[\"All\"],\"transfer_case_used\":\"false\",\"transfer_case_title\":\"\",\"transfer_case_list\":[\"All\"],\"system_list\":{\"engine_group\":[\"Generic Powertrain\",\"Enhanced Powertrain CAN\"],\"transmission_group\":[\"Transmission Control Module\"],\"brakes_group\":[\"Electronic Brake Control Module\"],\"safety_group\":[],\"tpms_group\":[],\"other_group\":[]},\"make\":\"Chevrolet\",\"model\":\"Malibu\",\"year\":\"2018\",\"engine\":\"1.5L L4\",\"product_line\":\"All\",\"transmission\":\"All\",\"transfer_case\":\"All\",\"system\":\"Enhanced Powertrain CAN\",\"vin\":\"1G1ZD5ST1JF164803\"}";
 

@@ -4,8 +4,6 @@ namespace VehicleDiagnostics.DemoDevice
 {
 	public class DemoToyotaVehicle : DemoVehicleData
 	{
-		public const string TRANSMISSION_CONTROL_MODULE = "Transmission Control Module";
-
 		private const string VehicleSettingsResponseJson = "{\"model_list\":[\"4Runner\",\"Avalon\",\"Camry\",\"Corolla\",\"Highlander\",\"Prius\",\"RAV4\",\"Sienna\",\"Tacoma\",\"Tundra\"],\"engine_type_used\":\"true\",\"engine_type_title\":\"Engine Type:\",\"engine_type_list\":[\"2.5L L4\",\"3.5L V6\"],\"transmission_used\":\"false\",\"transmission_title\":\"\",\"transmission_list\":[\"All\"],\"product_line_used\":\"false\",\"product_line_title\":\"\",\"product_line_list\":[\"All\"],\"transfer_case_used\":\"false\",\"transfer_case_title\":\"\",\"transfer_case_list\":[\"All\"],\"system_list\":{\"engine_group\":[\"Generic Powertrain\",\"Enhanced Powertrain CAN\"],\"transmission_group\":[\"Transmission Control Module\"],\"brakes_group\":[],\"safety_group\":[],\"tpms_group\":[],\"other_group\":[]},\"make\":\"Toyota\",\"model\":\"Camry\",\"year\":\"2018\",\"engine\":\"2.5L L4\",\"product_line\":\"All\",\"transmission\":\"All\",\"transfer_case\":\"All\",\"system\":\"Enhanced Powertrain CAN\",\"vin\":\"4T1B11HK9JU581294\"}";
 
 		private const string GenericPowertrainDtcs = "{\"system_name\":\"Generic Powertrain\",\"system_status\":\"\",\"dtc_list\":[{\"title\":\"P0420     Catalyst System Efficiency Below Threshold (Bank 1)\",\"information_list\":[\"Status: Stored\"],\"freeze_frame_list\":[]},{\"title\":\"P0441     Evaporative Emission Control System Incorrect Purge Flow\",\"information_list\":[\"Status: Pending\"],\"freeze_frame_list\":[]}]}";

@@ -18,6 +18,7 @@ namespace VehicleDiagnostics.DemoDevice
 		public const string GENERIC_POWERTRAIN = "Generic Powertrain";
 		public const string ENHANCED_POWERTRAIN_CAN = "Enhanced Powertrain CAN";
 		public const string FOUR_BY_FOUR_CONTROL_SYSTEM = "4x4 Control CAN";
+		public const string TRANSMISSION_CONTROL_MODULE = "Transmission Control Module";
 
 		protected const string GenericConnectVehicleResponseJson = "{\"command\":\"connect_vehicle\",\"result\":\"true\",\"message\":\"\",\"max_active_sensor_limit\":\"-1\",\"supported_enhanced_freezeframes\":\"false\",\"supported_requesting_cleared_codes\":\"false\",\"supported_requesting_history_codes\":\"false\",\"sensors\":[],\"actuations\":[],\"system_tests\":[]}";
 		protected const string EmptyDTCList = "{\"systems\":[{\"system_name\":\"***SystemName***\",\"system_status\":\"No diagnostic codes retrieved\",\"dtc_list\":[]}]}";
