@@ -69,6 +69,9 @@ namespace AndroidHost
 
         public void Start()
         {
+            // The app's services and demo devices wait on thread-pool threads (Task.Delay(...).Wait()); with few cores
+            // the pool would add threads slowly and page calls would queue behind them.
+            ThreadPool.SetMinThreads(64, 64);
             BluetoothAdapter.DefaultAdapter.Pair(Elm327);
             BluetoothAdapter.DefaultAdapter.Pair(Vci);
             AutoAuth.Start();
