@@ -846,14 +846,14 @@ namespace VehicleDiagnostics
                 else
                 {
                     OnBatteryVoltageUpdate?.Invoke(batteryVoltage);
-                    readBatteryVoltageTimer.Stop();
-                    readBatteryVoltageTimer.Start();
+                    readBatteryVoltageTimer?.Stop();
+                    readBatteryVoltageTimer?.Start();
                 }
             }
             else
             {
-                readBatteryVoltageTimer.Stop();
-                readBatteryVoltageTimer.Start();
+                readBatteryVoltageTimer?.Stop();
+                readBatteryVoltageTimer?.Start();
             }
         }
 
