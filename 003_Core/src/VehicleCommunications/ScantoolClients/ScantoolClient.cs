@@ -92,7 +92,7 @@ namespace VehicleDiagnostics
                 if (_readTask == null || _readTask.IsCompleted)
                 {
                     _readCancelToken = new CancellationTokenSource();
-                    _readTask = Task.Factory.StartNew(ReceiveDataTask, _readCancelToken.Token, _readCancelToken.Token);
+                    _readTask = Task.Factory.StartNew(ReceiveDataTask, _readCancelToken.Token);
                     Logger?.Log("Reading task started.", LogType.VCI);
                     return ResponseCodes.SUCCESS;
                 }
