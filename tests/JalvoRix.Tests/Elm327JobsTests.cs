@@ -149,7 +149,7 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public async Task GetVin_ReadsTheVehiclesVin()
+        public async Task GetVin_ReadsTheVehiclesVin_WhichTheScanRecordCarries()
         {
             await Connect();
             await Call("device_and_connection", "conn_device_init");
@@ -157,6 +157,10 @@ namespace JalvoRix.Tests
             JObject answer = await Call("vehicle_identification", "vcomm_get_vin");
 
             Assert.Equal(app.Host.Elm327.Vin, (string)answer["Data"]);
+            await Call("vcomm", "vcomm_connect_vehicle", "Generic Powertrain");
+            await ReadCodes();
+            JObject record = JObject.Parse(await app.Call("vcomm", "vcomm_read_mil_information", string.Empty, "vcomm_post_dtc_scan_record_event"));
+            Assert.Equal(app.Host.Elm327.Vin, (string)record["Data"]["vin"]);
         }
 
         [Fact]
@@ -280,6 +284,7 @@ namespace JalvoRix.Tests
             JObject answer = await Call("vcomm", "vcomm_retrieve_emission_monitors_cycle");
 
             Assert.True((bool)answer["Result"]);
+            Assert.True((bool)(await Call("vcomm", "vcomm_emission_monitors_cycle_support"))["Data"]);
             Assert.Equal("Not Completed", Monitor(answer["Data"]["NonContinuous"], "EGR System Monitoring"));
             Assert.Equal("Not Supported", Monitor(answer["Data"]["NonContinuous"], "Heated Catalyst Monitoring"));
         }
@@ -413,13 +418,18 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public async Task AdapterGoesAway_PushesConnectionLost()
+        public async Task AdapterGoesAway_PushesConnectionLostOnce_AlsoAfterAReconnect()
         {
+            await Connect();
+            await Call("device_and_connection", "conn_disconnect_device");
+            await Connect();
             await ConnectVehicle();
+            int before = app.Lines.Count;
 
             await app.Host.Dispatch("#unplug " + Host.Elm327Address);
 
             Assert.Contains("Lost the Bluetooth link", (string)JObject.Parse(await app.WaitFor("conn_lost_event"))["Data"]);
+            Assert.Single(app.Lines.Skip(before), line => line.StartsWith("js notifyJS(\"conn_lost_event\"", StringComparison.Ordinal));
         }
 
         // The rules of the adapter's answers.

@@ -181,12 +181,17 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public async Task GetPdfScanReport_AnswersItsNameAndBytes()
+        public async Task GetPdfScanReport_AnswersItsNameAndBytes_WithoutDataShowsTheErrorOnly()
         {
             JToken pdf = (await Call("settings", "mod_get_pdf_scan_report", Report("Got", 1)))["Data"];
 
             Assert.Equal("2023 Test Vehicle Got 2023-12-25 14_30_00.pdf", (string)pdf["fileName"]);
             Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(Convert.FromBase64String((string)pdf["fileData"])));
+
+            int errors = app.Errors.Count;
+            await app.Send("settings", "mod_get_pdf_scan_report", string.Empty);
+            Assert.Equal("Error Creating Scan Report", (string)JObject.Parse(await app.WaitFor("vcomm_message_box_event"))["Data"]["title"]);
+            Assert.Equal(errors, app.Errors.Count);
         }
 
         [Fact]

@@ -187,6 +187,7 @@ namespace JalvoRix.JSCOM
                     var device = JsonConvert.DeserializeObject<JsonObdDevice>(eventObj.Data);
 					var deviceDescription = $"{device.ObdType} {device.ConnectMethod}";
 					int connectResult = await DeviceConnectionManager.CreateConnection(device).ConfigureAwait(false);
+					DeviceConnectionManager.DisconnectedBlePeripheralEvent -= DeviceConnectionManager_DisconnectedPeripheralEvent;
                     _sessionLogRecord = _dataMngr.InitializeSessionLogRecord();
 
                     _sessionLogRecord.sessionLog.scanDate = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
@@ -251,6 +252,7 @@ namespace JalvoRix.JSCOM
 						VehicleInterface = null;
 					}
 
+					DeviceConnectionManager.DisconnectedBlePeripheralEvent -= DeviceConnectionManager_DisconnectedPeripheralEvent;
 					await DeviceConnectionManager.EndConnection().ConfigureAwait(false);
 					await CallJavaScriptEvent("conn_disconnect_device", new JsonResponse((int)0));
 					_sessionLogRecord?.Actions?.Add(new ActionDisconnectFromDevice() { result = "true", resultResponse = "Success" });
@@ -475,6 +477,8 @@ namespace JalvoRix.JSCOM
                         VehicleInfo.VIN = (result.Item2 != null) ? result.Item2 : string.Empty;
                         var response = new JsonResponse(result.Item1);
                         response.Data = VehicleInfo.VIN;
+                        if ((result.Item1.Code == (int)ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
+                            _sessionLogRecord.sessionLog.vin = VehicleInfo.VIN;
 
                         _sessionLogRecord.Actions.Add(new ActionReadingVin()
                         {
@@ -815,7 +819,7 @@ namespace JalvoRix.JSCOM
 					}
 				case "vcomm_emission_monitors_cycle_support":
 					{
-						bool cycleSupported = (VehicleInterface == null) ? false : false;
+						bool cycleSupported = (VehicleInterface == null) ? false : VehicleInterface.IsEmissionMonitorInformationThisCycleSupported();
 						await CallJavaScriptEvent("vcomm_emission_monitors_cycle_support", 
                             new JsonResponse(cycleSupported) { Data = cycleSupported ? "true" : "false" });
 						break;
@@ -1323,6 +1327,7 @@ namespace JalvoRix.JSCOM
 							message = ex.Message
 						};
 						VehicleConnection_OnMessageEventReceived(mbmsgresp);
+						break;
 					}
 
 					{
