@@ -1,7 +1,8 @@
 // Stands in for Android.Webkit's WebView with its settings, client, cookie manager and JavaScript bridge. There is no
 // browser engine: the page is played by the host. Seams for the host:
 //  - WebView.UrlLoaded: every URL a web view loads (LoadUrl, GoBack);
-//  - WebView.ScriptEvaluated: every script the app evaluates in a page (EvaluateJavascript), when JavaScript is on;
+//  - WebView.ScriptEvaluated: every script the app evaluates in a page (EvaluateJavascript), when JavaScript is on
+//    and the web view is not disposed (a destroyed Android WebView evaluates nothing);
 //  - WebView.Alive: the web views made and not disposed yet, oldest first;
 //  - WebView.CallFromPage: the page calls window.<interface>.<method>(args) on an object the app gave to
 //    AddJavascriptInterface; only its methods marked [JavascriptInterface] and exported under that name ([Export])
@@ -82,6 +83,7 @@ namespace Android.Webkit
 
         private readonly Dictionary<string, Java.Lang.Object> javascriptInterfaces = new Dictionary<string, Java.Lang.Object>();
         private readonly List<string> history = new List<string>();
+        private bool disposed;
 
         public static event Action<WebView, string> UrlLoaded;
         public static event Action<WebView, string> ScriptEvaluated;
@@ -156,7 +158,7 @@ namespace Android.Webkit
         // The script runs in the page, which is the host's: no result comes back to the callback.
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
-            if (Settings.JavaScriptEnabled)
+            if (Settings.JavaScriptEnabled && !disposed)
             {
                 ScriptEvaluated?.Invoke(this, script);
             }
@@ -194,6 +196,7 @@ namespace Android.Webkit
 
         protected override void Dispose(bool disposing)
         {
+            disposed = true;
             lock (alive)
             {
                 alive.Remove(this);

@@ -56,6 +56,7 @@ namespace JalvoRix.Tests
             await OpenProduct("reports/b.html");
             Assert.Equal("url file:///android_asset/reports/b.html", app.Lines.Last());
             await app.Send("app_navigation", "navigation_close_product", "Reports");
+            await app.Call("settings", "mod_get_app_version", string.Empty, timeout: TimeSpan.FromSeconds(5));
         }
 
         [Fact]
@@ -65,6 +66,7 @@ namespace JalvoRix.Tests
             Assert.Equal("url https://example.com/help", app.Lines.Last());
             Assert.IsType<WebViewPage>(Navigation.ModalStack.Single());
             await app.Host.Dispatch("#back");
+            await app.Call("settings", "mod_get_app_version", string.Empty, timeout: TimeSpan.FromSeconds(5));
 
             await app.Send("app_navigation", "navigation_open_url", "{\"Title\":\"Help\",\"Url\":\"https://example.com/help\",\"IsModal\":false}");
             Assert.Empty(Navigation.ModalStack);

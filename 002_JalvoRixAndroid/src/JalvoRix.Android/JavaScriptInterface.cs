@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Webkit;
 using Java.Interop;
 using JalvoRix.JSCOM;
+using JalvoRix.Model.LiveData;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 
@@ -34,6 +35,9 @@ namespace JalvoRix.Droid
         [JavascriptInterface]
         public async void NotifyCS(string json)
         {
+            // the page that calls gets the answers and the pushed events
+            _javaScriptHandle.JavaScriptInterface = this;
+            DependencyService.Get<LiveDataManager>().JavaScriptInterface = this;
             await _javaScriptHandle.HandleEvent(json);
         }
 
