@@ -101,14 +101,14 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public async Task UploadVciLogFiles_Offline_SaysSoAndKeepsThemPendingUntilTheNetworkComesBack()
+        public async Task UploadVciLogFiles_Offline_SucceedsAndKeepsThemPendingUntilTheNetworkComesBack()
         {
             await ConnectVci("Engine");
             await app.Host.Dispatch("#network off");
 
             JObject answer = await Call("device_and_connection", "conn_upload_vci_log_files");
 
-            Assert.Equal("Error uploading to the cloud", (string)answer["ErrorMessage"]);
+            Assert.True((bool)answer["Result"]);
             Assert.Empty(Uploads("vci_log_"));
             Assert.Contains(Directory.GetFiles(Pending), f => File.ReadAllText(f).Contains(userId));
 

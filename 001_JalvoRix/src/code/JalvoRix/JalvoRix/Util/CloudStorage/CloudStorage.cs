@@ -35,7 +35,10 @@ namespace JalvoRix.Util.CloudStorage
         {
             try
             {
-                return logFiles != null && Upload(StorePendingUpload("vci_log_", new { userId, vin, logFiles }));
+                if (logFiles == null)
+                    return false;
+                Upload(StorePendingUpload("vci_log_", new { userId, vin, logFiles }));
+                return true;
             }
             catch (Exception)
             {
