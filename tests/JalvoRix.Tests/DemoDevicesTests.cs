@@ -189,7 +189,8 @@ namespace JalvoRix.Tests
             Assert.Equal("yes_no_question_box", (string)question["command"]);
             Assert.Equal("Power Balance", (string)question["title"]);
 
-            Assert.True((bool)(await Call("device_and_connection", "conn_send_question_response", "yes"))["Result"]);
+            // the page call is done at once: the test goes on on its own until the user's Done
+            await app.Send("device_and_connection", "conn_send_question_response", "yes").WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Equal(6, JObject.Parse(await app.WaitFor("vcomm_system_test_system_graphing_setup"))["Data"]["datapoint_labels"].Count());
             string cylinders = DisplayMessage(await app.WaitFor(Display, update => DisplayMessage(update).Contains("<br>")));
             Assert.Equal(6, cylinders.Split("<br>").Length);

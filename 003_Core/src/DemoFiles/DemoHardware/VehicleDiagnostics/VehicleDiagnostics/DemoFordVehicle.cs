@@ -224,10 +224,13 @@ namespace VehicleDiagnostics.DemoDevice
             }, receivedPowerBalanceCylinderAnswer);
         }
 
-        private async void receivedPowerBalanceCylinderAnswer(string answer)
+        private void receivedPowerBalanceCylinderAnswer(string answer)
         {
-            await Task.Delay(500);
-            await this.ExecutePowerBalanceSystemTest();
+            Task.Run(async () =>
+            {
+                await Task.Delay(500);
+                await this.ExecutePowerBalanceSystemTest();
+            });
         }
 
         private async Task ExecutePowerBalanceSystemTest()
