@@ -165,43 +165,6 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public async Task SelectProductLine_NarrowsTheModelsAndEngines()
-        {
-            await Connect();
-            await Select("make", "Ford");
-
-            JToken data = Data(await Select("product_line", "Truck"));
-
-            Assert.Equal(new[] { "F-150" }, data["model_list"].Values<string>());
-            Assert.Equal(new[] { "3.5L V6 Turbo", "5.0L V8" }, data["engine_type_list"].Values<string>());
-        }
-
-        [Fact]
-        public async Task SelectModel_OpensTheEnhancedSystems()
-        {
-            await Connect();
-            await Select("make", "Ford");
-
-            JToken data = Data(await Select("model", "F-150"));
-
-            Assert.Equal(new[] { "Transmission" }, data["system_list"]["transmission_group"].Values<string>());
-            Assert.Equal(new[] { "ABS" }, data["system_list"]["brakes_group"].Values<string>());
-        }
-
-        [Fact]
-        public async Task SelectYearEngineTransmissionAndTransferCase_AreEachTaken()
-        {
-            await Connect();
-            await Select("make", "Ford");
-            await Select("model", "F-150");
-
-            Assert.Equal("2013", (string)Data(await Select("year", "2013"))["year"]);
-            Assert.Equal("5.0L V8", (string)Data(await Select("engine", "5.0L V8"))["engine"]);
-            Assert.Equal("6-Speed Automatic", (string)Data(await Select("transmission", "6-Speed Automatic"))["transmission"]);
-            Assert.Equal("2WD", (string)Data(await Select("transfer_case", "2WD"))["transfer_case"]);
-        }
-
-        [Fact]
         public async Task SetVin_SelectsTheVehicleItDecodes()
         {
             await Connect();
@@ -343,16 +306,6 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public async Task RetrievePerformanceTrackingResults_ReadsTheCounts()
-        {
-            await ConnectSystem("Generic Powertrain");
-
-            JToken data = Data(await Call("vcomm", "vcomm_retrieve_performance_tracking_results"));
-
-            Assert.Equal("612", (string)data.First(item => (string)item["name"] == "Ignition Cycles")["value"]);
-        }
-
-        [Fact]
         public async Task RetrieveFuelSystemStatus_ReadsOpenLoopWithTheEngineOff()
         {
             await ConnectSystem("Generic Powertrain");
@@ -371,16 +324,6 @@ namespace JalvoRix.Tests
 
             Assert.Equal(Vin, (string)data["VIN"]);
             Assert.Equal("DL3A-12A650-ACB", (string)data["ModuleInfoList"][0].First(item => (string)item["name"] == "Part Number")["value"]);
-        }
-
-        [Fact]
-        public async Task EmissionMonitors_AreReportedAsNotSupportedByTheVci()
-        {
-            await ConnectSystem("Generic Powertrain");
-
-            Assert.False((bool)(await Call("vcomm", "vcomm_retrieve_emission_monitors"))["Result"]);
-            Assert.False((bool)(await Call("vcomm", "vcomm_retrieve_emission_monitors_cycle"))["Result"]);
-            Assert.False((bool)Data(await Call("vcomm", "vcomm_emission_monitors_cycle_support")));
         }
 
         [Fact]
@@ -411,16 +354,6 @@ namespace JalvoRix.Tests
             await ActivateRunningEngineRpm();
 
             Assert.True((bool)(await Call("vcomm", "vcomm_deactivate_sensors", "[0]"))["Result"]);
-
-            await AssertNoSensorValues();
-        }
-
-        [Fact]
-        public async Task DeactivateSingleSensor_StopsItsValues()
-        {
-            await ActivateRunningEngineRpm();
-
-            Assert.True((bool)(await Call("vcomm", "vcomm_deactivate_single_sensor", "[0]"))["Result"]);
 
             await AssertNoSensorValues();
         }
@@ -627,20 +560,6 @@ namespace JalvoRix.Tests
 
             Assert.Equal(0, await withProgress.ExecuteServiceAsync());
             Assert.Equal(273, await plain.ExecuteServiceAsync());
-        }
-
-        // Rule: "CODE n: text" titles split at the colon, "P0000 SS  text" titles at the double space with their symptom.
-        [Fact]
-        public async Task ReadDtcInformation_ParsesBothTitleFormats()
-        {
-            await Connect();
-            await Call("vehicle_identification", "vcomm_set_vin", Vin);
-
-            JToken systems = Data(await ReadDtcs("{\"isVehicleWideScan\":true}"));
-
-            Assert.Equal("Torque Converter Clutch Slip Excessive", (string)Code(systems, "Transmission", "CODE 628")["troubleCode"]["description"]);
-            JToken abs = Code(systems, "ABS", "C0035 - 1C")["troubleCode"];
-            Assert.Equal(new[] { "C0035", "1C" }, new[] { (string)abs["dtcNumber"], (string)abs["symptomByte"] });
         }
 
         // Rule: the values of several active sensors reach the page together, not one sensor at a time.

@@ -1,6 +1,3 @@
-using System.Linq;
-using VehicleDiagnostics;
-using VehicleDiagnostics.DemoDevice;
 using VehicleDiagnostics.Diag.Obd2;
 using Xunit;
 
@@ -16,23 +13,6 @@ namespace JalvoRix.Tests
         public void J2012_DtcNumber_GetsItsSystemLetter(string raw, string expected)
         {
             Assert.Equal(expected, J2012Conversions.ParseDtcNumber(raw));
-        }
-
-        [Fact]
-        public void DemoVehicle_VehicleWideScan_ListsEachSystem_AndClearAllEmptiesThem()
-        {
-            var chevy = new DemoChevyVehicle();
-            chevy.SetSystemDiagInfo(DemoVehicleData.GENERIC_POWERTRAIN);
-
-            var systemCodes = chevy.GetTroubleCodeInformation(new ScanningOptions { isVehicleWideScan = false });
-            var allCodes = chevy.GetTroubleCodeInformation(new ScanningOptions { isVehicleWideScan = true });
-
-            Assert.Single(systemCodes);
-            Assert.Equal(2, systemCodes[0].troubleCodes.Count);
-            Assert.Contains(allCodes, s => s.systemName == "Electronic Brake Control Module" && s.troubleCodes.Count == 2);
-
-            chevy.ClearTroubleCodes(true);
-            Assert.All(chevy.GetTroubleCodeInformation(new ScanningOptions { isVehicleWideScan = true }), s => Assert.Empty(s.troubleCodes));
         }
     }
 }

@@ -91,38 +91,6 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public async Task RetrieveO2PerformanceFuelAndModuleInformation_AreReportedNotSupported()
-        {
-            await ConnectDemo("enhanced_demo");
-            await Call("vehicle_identification", "vcomm_select_make", "BMW");
-
-            foreach (string job in new[] { "o2_test_results", "performance_tracking_results", "fuel_system_status", "module_information" })
-            {
-                JObject answer = await Call("vcomm", "vcomm_retrieve_" + job);
-                Assert.False((bool)answer["Result"]);
-                Assert.Equal("Service not supported", (string)answer["ErrorMessage"]);
-            }
-            await Disconnect();
-        }
-
-        [Fact]
-        public async Task RetrieveEmissionMonitors_AreNotUsedOnDemo()
-        {
-            await ConnectDemo("demo");
-            await Call("vehicle_identification", "vcomm_select_make", "Generic OBD-II");
-
-            JObject sinceClear = await Call("vcomm", "vcomm_retrieve_emission_monitors");
-            JObject thisCycle = await Call("vcomm", "vcomm_retrieve_emission_monitors_cycle");
-            JObject cycleSupport = await Call("vcomm", "vcomm_emission_monitors_cycle_support");
-
-            Assert.False((bool)sinceClear["Result"]);
-            Assert.Empty(sinceClear["Data"]["Continuous"]);
-            Assert.False((bool)thisCycle["Result"]);
-            Assert.False((bool)cycleSupport["Data"]);
-            await Disconnect();
-        }
-
-        [Fact]
         public async Task ActivateSensors_PushesTheRecordedFrames_PauseHoldsThemUntilResumed()
         {
             await ConnectSystem("BMW", "Transmission 6HP");

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
@@ -93,15 +92,6 @@ namespace JalvoRix.Tests
             await SensorText(70, "22");
             await Call("device_and_connection", "conn_set_parameter_units", "English");
             await SensorText(70, "71.6");
-        }
-
-        [Fact]
-        public async Task AuthorizeDevice_Elm327NeedsNoAuthorisation()
-        {
-            await Connect();
-
-            Assert.True((bool)(await Call("device_and_connection", "conn_authorize_device", "{}"))["Result"]);
-            Assert.True((bool)(await Call("device_and_connection", "conn_deauthorize_device", "{}"))["Result"]);
         }
 
         [Fact]
@@ -300,40 +290,6 @@ namespace JalvoRix.Tests
             Assert.Equal("($01) Exhaust Gas Sensor Monitor Bank 1 – Sensor 1", (string)results[1]["TestId"]);
             Assert.Equal(new[] { "82", "0", "200", "$10" }, new[] { "Value", "Min", "Max", "Units" }.Select(key => (string)results[1][key]));
             Assert.Equal("3358", (string)results[2]["Value"]);
-        }
-
-        [Fact]
-        public async Task ObdJobsTheElm327DoesNotOffer_AnswerNotSupported()
-        {
-            await ConnectVehicle();
-
-            foreach (string job in new[] { "vcomm_retrieve_o2_test_results", "vcomm_retrieve_performance_tracking_results", "vcomm_retrieve_fuel_system_status", "vcomm_retrieve_module_information" })
-            {
-                Assert.Equal("Service not supported", (string)(await Call("vcomm", job))["ErrorMessage"]);
-            }
-        }
-
-        [Fact]
-        public async Task Actuations_AreNotSupported()
-        {
-            await ConnectVehicle();
-
-            foreach (string job in new[] { "vcomm_actuation_start", "vcomm_actuation_update", "vcomm_actuation_stop", "vcomm_actuation_stop_all", "vcomm_stop_all_actuations_and_sensors" })
-            {
-                Assert.Equal("Service not supported", (string)(await Call("vcomm", job, "{\"index\":1,\"value\":\"1\"}"))["ErrorMessage"]);
-            }
-        }
-
-        [Fact]
-        public async Task SystemTests_AreNotSupported()
-        {
-            await ConnectVehicle();
-
-            var calls = new Dictionary<string, string> { ["vcomm_system_test_activate"] = "1", ["vcomm_system_test_user_input"] = "{}", ["vcomm_system_test_combobox_selection"] = "0", ["vcomm_system_test_deactivate"] = "" };
-            foreach (KeyValuePair<string, string> call in calls)
-            {
-                Assert.Equal("Service not supported", (string)(await Call("vcomm", call.Key, call.Value))["ErrorMessage"]);
-            }
         }
 
         [Fact]

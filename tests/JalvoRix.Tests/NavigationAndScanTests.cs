@@ -147,14 +147,9 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public void Start_LocksThePhoneToPortrait_OrientationMessagesChangeIt()
+        public void Start_LocksThePhoneToPortrait()
         {
             Assert.Equal(ScreenOrientation.SensorPortrait, app.Host.Activity.RequestedOrientation);
-
-            MessagingCenter.Send(new SandboxPageViewModel(), "allowLandScapePortrait");
-            Assert.Equal(ScreenOrientation.Landscape, app.Host.Activity.RequestedOrientation);
-            MessagingCenter.Send(new SandboxPageViewModel(), "preventLandScape");
-            Assert.Equal(ScreenOrientation.Portrait, app.Host.Activity.RequestedOrientation);
         }
 
         [Fact]

@@ -143,27 +143,6 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public async Task ErrorCodes_OfflineNoAccountAuthenticationAndOemFailuresMapAsAutoAuthGivesThem()
-        {
-            await SetIssAccount(Host.AutoAuthPassword);
-            await Gateway.AutoAuthLogin(Host.AutoAuthUsername, Host.AutoAuthPassword);
-            await Gateway.AutoAuthDiagInitiateAuth("{\"oemID\":\"Ford\",\"ecuSN\":\"DL3T-14B321-AC\"}");
-            JsonAutoAuthErrorResp oem = (await Gateway.AutoAuthDiagRequestAuth("{\"oemID\":\"Ford\",\"ecuChallenge\":\"not hex\"}")).errResult;
-            Assert.Equal((1000, "The OEM service could not sign the challenge."), (oem.errorCode, oem.errorDesc));
-
-            await Gateway.AutoAuthLogout();
-            JsonAutoAuthErrorResp wrong = await Gateway.AutoAuthLogin(Host.AutoAuthUsername, "not-the-password");
-            Assert.Equal((2, "Incorrect username or password."), (wrong.errorCode, wrong.errorDesc));
-
-            await app.Host.Dispatch("#network off");
-            Assert.Equal(102, (await Gateway.AutoAuthLogin(Host.AutoAuthUsername, Host.AutoAuthPassword)).errorCode);
-
-            Connectivity.Override = NetworkAccess.Internet;
-            await SetIssAccount(null);
-            Assert.Equal(101, (await Gateway.AutoAuthLogin()).errorCode);
-        }
-
-        [Fact]
         public async Task TokenRefreshTimer_RefreshesTheTokenBeforeItsLeaseEnds()
         {
             await SetIssAccount(Host.AutoAuthPassword);

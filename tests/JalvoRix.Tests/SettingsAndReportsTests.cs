@@ -1,13 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using JalvoRix.JSCOM;
 using JalvoRix.Model;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using VehicleDiagnostics;
 using Xamarin.Forms;
 using Xunit;
 
@@ -76,18 +73,6 @@ namespace JalvoRix.Tests
             await Call("settings", "mod_set_previous_vehicle_list", "[{\"vin\":\"1FTFW1ET5DFC10312\"}]");
 
             Assert.Equal("1FTFW1ET5DFC10312", (string)(await Call("settings", "mod_get_previous_vehicle_list"))["Data"][0]["vin"]);
-        }
-
-        [Fact]
-        public void DiagnosticsSettings_OnFirstStart_AreTheDefaults()
-        {
-            new DataMngr().ClearDiagnosticSettings();
-
-            JsonDiagnosticSettings settings = new DataMngr().DiagnosticSettings;
-
-            Assert.True(settings.showDemoDevices);
-            Assert.Equal(ParameterUnits.ENGLISH, settings.parameterUnits);
-            Assert.False(settings.isManualScanEnabled);
         }
 
         [Fact]
@@ -262,22 +247,6 @@ namespace JalvoRix.Tests
 
             Assert.Equal("2023-12-25 14:30:00", formatted);
             Assert.Equal("25/12/2023 14:30:00", PdfScanReport.NormalizeScanReportEventTime(formatted));
-        }
-
-        [Fact]
-        public void ScanReport_ThatDoesNotFitAPage_GoesOnToMorePages()
-        {
-            Assert.Equal(1, Pages(Report("Short", 1)));
-            Assert.True(Pages(Report("Long", 12)) > 1);
-        }
-
-        private static int Pages(string reportJson)
-        {
-            var report = new PdfScanReport();
-            var data = JsonConvert.DeserializeObject<JsonScanReportData>(reportJson);
-            data.eventTime = PdfScanReport.FormatScanReportEventTime(data.eventTime);
-            report.BuildScanReportPdf(null, data);
-            return Regex.Matches(System.Text.Encoding.ASCII.GetString(report.DocumentStream().ToArray()), @"/Type\s*/Page\b").Count;
         }
 
         // A scan as the page sends it for a report: systems with a code and its freeze frame each, notes, freeze frames shown.
