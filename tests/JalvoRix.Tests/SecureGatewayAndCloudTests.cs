@@ -97,7 +97,7 @@ namespace JalvoRix.Tests
             Assert.Equal(Vin, (string)upload["vin"]);
             Assert.Contains("set_vin", Encoding.UTF8.GetString(upload["logFiles"]["filedata"].Select(b => (byte)b).ToArray()));
             string log = (string)(await Call("device_and_connection", "conn_retrieve_vci_log_files"))["Data"]["filedata"];
-            Assert.DoesNotContain(string.Concat("set_vin".Select(c => (int)c)), log);
+            Assert.DoesNotContain("set_vin", log);
         }
 
         [Fact]
