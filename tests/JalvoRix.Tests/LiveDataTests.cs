@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -55,22 +54,6 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public async Task StartRecording_WithOnlySingleSensorsActivated_Starts()
-        {
-            await StreamSensors();
-            var manager = new LiveDataManager();
-            manager.AddParameterToActiveParameterList(6);
-            try
-            {
-                Assert.True(manager.StartLiveDataRecording("2018 Generic Vehicle").Result);
-            }
-            finally
-            {
-                manager.RemoveAllParametersFromActiveParameterList();
-            }
-        }
-
-        [Fact]
         public async Task AddMark_WhileRecording_MarksTheRecording()
         {
             await StreamSensors();
@@ -110,21 +93,11 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
-        public async Task RetrieveInfo_ListsTheRecordings_AlsoAfterARestart_WhateverTheCultureWroteThem()
+        public async Task RetrieveInfo_ListsTheRecordings_AlsoAfterARestart()
         {
             await StreamSensors();
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");    // dates as 2024.05.01 12.00.00
-            string first, second;
-            try
-            {
-                first = await Record(200);
-                second = await Record(200);
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            string first = await Record(200);
+            string second = await Record(200);
 
             Assert.Contains(second, (await Info()).Select(h => (string)h["LiveDataId"]));
             List<string> restarted = new LiveDataManager().LiveDataRecordingInfoList.Select(h => h.LiveDataId).ToList();

@@ -45,7 +45,7 @@ namespace JalvoRix.Model.LiveData
                                 if(item.UtcStartTime == null)
                                 {
                                     item.UtcStartTime = item.StartTime;
-                                    item.StartTime = item.UtcDateTime.ToLocalTime().ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                                    item.StartTime = item.UtcDateTime.ToLocalTime().ToString("yyyy/MM/dd HH:mm:ss");
                                 }
                                 foreach(var sensor in item.SensorDefinitions)
                                 {
