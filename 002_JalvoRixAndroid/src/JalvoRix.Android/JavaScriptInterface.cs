@@ -19,6 +19,7 @@ namespace JalvoRix.Droid
 
         private readonly WebView _webView;
         private readonly JavaScriptHandle _javaScriptHandle;
+        private readonly LiveDataManager _liveDataManager;
 
         #endregion Private Variables
 
@@ -26,6 +27,7 @@ namespace JalvoRix.Droid
         {
             _webView = webView;
             _javaScriptHandle = DependencyService.Get<JavaScriptHandle>();
+            _liveDataManager = DependencyService.Get<LiveDataManager>();
         }
 
         /// <summary>
@@ -37,7 +39,7 @@ namespace JalvoRix.Droid
         {
             // the page that calls gets the answers and the pushed events
             _javaScriptHandle.JavaScriptInterface = this;
-            DependencyService.Get<LiveDataManager>().JavaScriptInterface = this;
+            _liveDataManager.JavaScriptInterface = this;
             await _javaScriptHandle.HandleEvent(json);
         }
 
