@@ -14,5 +14,15 @@ namespace JalvoRix.Tests
         {
             Assert.Equal(expected, J2012Conversions.ParseDtcNumber(raw));
         }
+
+        [Fact]
+        public void J1979_TwoAndFourByteValues_AreReadHighByteFirst()
+        {
+            var data = new byte[] { 0x01, 0x00, 0x00, 0x50, 0x00, 0x00, 0x00, 0x00 };
+
+            Assert.Equal(new[] { "256", "80" }, J1979Conversions.ParseNOxSensor(0x03, data));
+            Assert.Equal(new[] { "3.2", "1" }, J1979Conversions.ParseParticularMatter(0x03, data));
+            Assert.Equal(new[] { "16777296", "0" }, J1979Conversions.ParseTimeSet(0x03, data, 2));
+        }
     }
 }

@@ -732,7 +732,7 @@ namespace VehicleDiagnostics.Diag.Obd2
             {
                 if (((supportByte & (1 << i)) != 0) && data.Length > ((i * 4) + 3))
                 {
-                    returnData[i] = BitConverter.ToUInt32(data, i * 4).ToString(CultureInfo.InvariantCulture);
+                    returnData[i] = (((uint)data[i * 4] << 24) | ((uint)data[(i * 4) + 1] << 16) | ((uint)data[(i * 4) + 2] << 8) | data[(i * 4) + 3]).ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -754,7 +754,7 @@ namespace VehicleDiagnostics.Diag.Obd2
 
             if ((supportByte & 0x01) == 0x01 && data.Length > 1)
             {
-                returnValue[0] = BitConverter.ToUInt16(data, 0).ToString(CultureInfo.InvariantCulture);
+                returnValue[0] = Conversion.ConvertBytesToUnsignedShort(data[0], data[1]).ToString(CultureInfo.InvariantCulture);
             }
             else
             {
@@ -763,7 +763,7 @@ namespace VehicleDiagnostics.Diag.Obd2
 
             if ((supportByte & 0x02) == 0x02 && data.Length > 3)
             {
-                returnValue[1] = BitConverter.ToUInt16(data, 2).ToString(CultureInfo.InvariantCulture);
+                returnValue[1] = Conversion.ConvertBytesToUnsignedShort(data[2], data[3]).ToString(CultureInfo.InvariantCulture);
             }
             else
             {
@@ -785,7 +785,7 @@ namespace VehicleDiagnostics.Diag.Obd2
 
             if ((supportByte & 0x01) == 0x01 && data.Length > 1)
             {
-                returnValue[0] = (BitConverter.ToUInt16(data, 0) * 0.0125f).ToString(
+                returnValue[0] = (Conversion.ConvertBytesToUnsignedShort(data[0], data[1]) * 0.0125f).ToString(
                     CultureInfo.InvariantCulture.NumberFormat);
             }
             else
@@ -795,7 +795,7 @@ namespace VehicleDiagnostics.Diag.Obd2
 
             if ((supportByte & 0x02) == 0x02 && data.Length > 3)
             {
-                returnValue[1] = (BitConverter.ToUInt16(data, 2)*0.0125f).ToString(
+                returnValue[1] = (Conversion.ConvertBytesToUnsignedShort(data[2], data[3])*0.0125f).ToString(
                     CultureInfo.InvariantCulture.NumberFormat);
             }
             else
