@@ -1,3 +1,4 @@
+using VehicleDiagnostics.Diag;
 using VehicleDiagnostics.Diag.Obd2;
 using Xunit;
 
@@ -23,6 +24,13 @@ namespace JalvoRix.Tests
             Assert.Equal(new[] { "256", "80" }, J1979Conversions.ParseNOxSensor(0x03, data));
             Assert.Equal(new[] { "3.2", "1" }, J1979Conversions.ParseParticularMatter(0x03, data));
             Assert.Equal(new[] { "16777296", "0" }, J1979Conversions.ParseTimeSet(0x03, data, 2));
+        }
+
+        [Fact]
+        public void J1850_PwmRuns41600BaudOnPins2And10_VpwRuns10400OnPin2()
+        {
+            Assert.Equal((BusProtocol.BaudRate.BR_41600, BusProtocol.BusPin.J1962_PINS_2_10), (BusProtocol.J1850_PWM.Baud, BusProtocol.J1850_PWM.Pins));
+            Assert.Equal((BusProtocol.BaudRate.BR_10400, BusProtocol.BusPin.J1962_PIN_2), (BusProtocol.J1850_VPW.Baud, BusProtocol.J1850_VPW.Pins));
         }
     }
 }

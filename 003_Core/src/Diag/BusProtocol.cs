@@ -53,10 +53,10 @@ namespace VehicleDiagnostics.Diag
             switch (protocolNumber)
             {
                 case 1:
-                    return new BusProtocol() { Name = ProtocolNames.J1850PWM, Pins = BusPin.J1962_PIN_2, Baud = BaudRate.BR_10400 };
+                    return new BusProtocol() { Name = ProtocolNames.J1850PWM, Pins = BusPin.J1962_PINS_2_10, Baud = BaudRate.BR_41600 };
 
                 case 2:
-                    return new BusProtocol() { Name = ProtocolNames.J1850VPW, Pins = BusPin.J1962_PINS_2_10, Baud = BaudRate.BR_41600 };
+                    return new BusProtocol() { Name = ProtocolNames.J1850VPW, Pins = BusPin.J1962_PIN_2, Baud = BaudRate.BR_10400 };
 
                 case 3:
                     return new BusProtocol() { Name = ProtocolNames.ISO9141, Pins = BusPin.J1962_PINS_7_15, Baud = BaudRate.BR_10400, InitType = FIVE_BAUD_INIT };
