@@ -32,5 +32,13 @@ namespace JalvoRix.Tests
             Assert.Equal((BusProtocol.BaudRate.BR_41600, BusProtocol.BusPin.J1962_PINS_2_10), (BusProtocol.J1850_PWM.Baud, BusProtocol.J1850_PWM.Pins));
             Assert.Equal((BusProtocol.BaudRate.BR_10400, BusProtocol.BusPin.J1962_PIN_2), (BusProtocol.J1850_VPW.Baud, BusProtocol.J1850_VPW.Pins));
         }
+
+        [Fact]
+        public void PermanentCodesRequest_IsMode0A()
+        {
+            var request = new PermanentCodesCommand();
+
+            Assert.Equal(("0a", "4a"), (request.CommandJson, request.Command));
+        }
     }
 }

@@ -112,7 +112,7 @@ namespace VehicleDiagnostics.Diag.Obd2
     /// </summary>
     public class PermanentCodesCommand : ObdCommand
     {
-        public PermanentCodesCommand() : base(0x10)
+        public PermanentCodesCommand() : base(OBDCommands.OBD2_MODE_0A)
         { }
     }
 
