@@ -40,5 +40,13 @@ namespace JalvoRix.Tests
 
             Assert.Equal(("0a", "4a"), (request.CommandJson, request.Command));
         }
+
+        [Fact]
+        public void GetParamInfo_KeepsTheParametersNameRangeAndGraphScaling()
+        {
+            ParameterInfo rpm = J1979Parameters.GetParamInfo(0x0C);
+
+            Assert.Equal(("Engine RPM", 0.0, 8500.0, 1000.0), (rpm.FullName, rpm.MinValue, rpm.MaxValue, rpm.GraphScaling));
+        }
     }
 }

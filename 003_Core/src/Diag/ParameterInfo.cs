@@ -64,11 +64,15 @@ namespace VehicleDiagnostics.Diag
         public ParameterInfo(ParameterInfo vehParameter)
         {
             this.DisplayText = vehParameter.DisplayText;
+            this.FullName = vehParameter.FullName;
             this.DataLength = vehParameter.DataLength;
             this.imperialUnits = vehParameter.imperialUnits;
             this.siUnits = vehParameter.siUnits;
             this.IsDisplayable = vehParameter.IsDisplayable;
             this.Type = vehParameter.Type;
+            this.MinValue = vehParameter.MinValue;
+            this.MaxValue = vehParameter.MaxValue;
+            this.GraphScaling = vehParameter.GraphScaling;
             this.DidNumber = vehParameter.DidNumber;
             this.PidNumber = vehParameter.PidNumber;
             this.ParameterData = vehParameter.ParameterData;
