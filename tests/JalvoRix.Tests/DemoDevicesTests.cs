@@ -104,7 +104,7 @@ namespace JalvoRix.Tests
             await app.Send("device_and_connection", "conn_is_connected", string.Empty);
             await Assert.ThrowsAsync<TimeoutException>(() => app.WaitFor(Sensor, timeout: TimeSpan.FromMilliseconds(600)));
             Assert.True((bool)(await Call("vcomm", "vcomm_unpause_sensors"))["Result"]);
-            await app.WaitFor(Sensor, timeout: TimeSpan.FromSeconds(2));
+            Assert.Contains(SensorText(await app.WaitFor(Sensor, timeout: TimeSpan.FromSeconds(2)), 14), new[] { "775", "809", "851" });
 
             Assert.True((bool)(await Call("vcomm", "vcomm_deactivate_single_sensor", "[103]"))["Result"]);
             Assert.True((bool)(await Call("vcomm", "vcomm_stop_all_sensors"))["Result"]);

@@ -149,6 +149,7 @@ namespace VehicleDiagnostics.DemoDevice.LiveData
             if (PlaybackActive == true)
             {
                     StopLiveDataRecordingUpdateTimer();
+                    _playbackElapsedTimeStopWatch.Stop();
             }
         }
 
@@ -160,6 +161,7 @@ namespace VehicleDiagnostics.DemoDevice.LiveData
         {
             if (PlaybackActive == true)
             {
+                    _playbackElapsedTimeStopWatch.Start();
                     StartLiveDataStatusUpdateTimer();
             }
         }
