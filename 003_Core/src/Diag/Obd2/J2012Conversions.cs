@@ -104,7 +104,7 @@ namespace VehicleDiagnostics.Diag.Obd2
             J2012DtcDescriptions.Add("P0035", "Turbocharger/Supercharger Bypass Valve Control Circuit High");
             J2012DtcDescriptions.Add("P0036", "HO2S Heater Control Circuit Bank 1 Sensor 2");
             J2012DtcDescriptions.Add("P0037", "HO2S Heater Control Circuit Low Bank 1 Sensor 2");
-            J2012DtcDescriptions.Add("P0038", "HO2S Heater Control Circuit High Bank 1 Sensor 1");
+            J2012DtcDescriptions.Add("P0038", "HO2S Heater Control Circuit High Bank 1 Sensor 2");
             J2012DtcDescriptions.Add("P0039", "Turbocharger/Supercharger Bypass Valve Control Circuit Range/Performance");
             J2012DtcDescriptions.Add("P003A", "Turbocharger/Supercharger Boost Control \"A\" Position Exceeded Learning Limit");
             J2012DtcDescriptions.Add("P003B", "Turbocharger/Supercharger Boost Control \"B\" Position Exceeded Learning Limit");
