@@ -399,7 +399,7 @@ namespace VehicleDiagnostics.Diag.Obd2
 				// mass air flow configuration
 				else if (convertedResponse.DataBytes[1] == 0x50)
 				{
-					MassAirflowSensorMaxValue = (float)(convertedResponse.DataBytes[2]);
+					MassAirflowSensorMaxValue = (float)(convertedResponse.DataBytes[2] * 10);
 					MassAirflowSensorScaling = Conversion.ParseOneByteScaledLinear(convertedResponse.DataBytes[2], 10, (2 << 15) - 1, 0);
 				}
 			}
