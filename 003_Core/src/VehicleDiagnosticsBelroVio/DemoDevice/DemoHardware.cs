@@ -35,7 +35,7 @@ namespace VehicleDiagnostics.DemoDevice
                 {
                     new ResponseSensor(){index = "2049", name = "ADVT1", unit_english = "V", unit_metric = "V", min = "0", max = "25.5", group = "Electronic Power Steering"},
                     new ResponseSensor(){index = "2050", name = "ADVT2", unit_english = "V", unit_metric = "V", min = "0", max = "25.5", group = "Electronic Power Steering"},
-                    new ResponseSensor(){index = "2051", name = "Battery Voltage", unit_english = "V", unit_metric = "V", min = "0", max = "25.5", group = "Auto Light System"}
+                    new ResponseSensor(){index = "2051", name = "Battery Voltage", unit_english = "V", unit_metric = "V", min = "0", max = "25.5", group = "Electronic Power Steering"}
                 };
                 return sensorList;
             }
@@ -136,7 +136,7 @@ namespace VehicleDiagnostics.DemoDevice
                     new JsonSensorUpdate(){paramId = 509, text = "12655629", number = 12655629, timestamp = 32},
                     new JsonSensorUpdate(){paramId = 510, text = "Unlocked", number = 0, timestamp = 32},
                     new JsonSensorUpdate(){paramId = 511, text = "12673018", number = 12673018, timestamp = 32},
-                    new JsonSensorUpdate(){paramId = 512, text = "4294967295", number = 4294967296, timestamp = 32},
+                    new JsonSensorUpdate(){paramId = 512, text = "4294967295", number = 4294967295, timestamp = 32},
                     new JsonSensorUpdate(){paramId = 521, text = "000019CD", number = 6605, timestamp = 32},
                     new JsonSensorUpdate(){paramId = 522, text = "0000FFFF", number = 65535, timestamp = 32},
                     new JsonSensorUpdate(){paramId = 531, text = "12667189", number = 12667189, timestamp = 32},
@@ -203,7 +203,7 @@ namespace VehicleDiagnostics.DemoDevice
                     new JsonSensorUpdate(){paramId = 49, text = "28", number = 40, timestamp = 27},
                     new JsonSensorUpdate(){paramId = 50, text = "23231818", number = 23231818, timestamp = 27},
                     new JsonSensorUpdate(){paramId = 51, text = "AA", number = 0x4141, timestamp = 27},
-                    new JsonSensorUpdate(){paramId = 52, text = "23347217", number = 23231817, timestamp = 27},
+                    new JsonSensorUpdate(){paramId = 52, text = "23347217", number = 23347217, timestamp = 27},
                     new JsonSensorUpdate(){paramId = 53, text = "AA", number = 0x4141, timestamp = 27},
                     new JsonSensorUpdate(){paramId = 54, text = "AA", number = 0x4141, timestamp = 27},
                     new JsonSensorUpdate(){paramId = 55, text = "36", number = 54, timestamp = 27}
