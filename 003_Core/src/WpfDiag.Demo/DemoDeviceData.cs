@@ -13,7 +13,7 @@ namespace VehicleDiagnostics.DemoDevice
         {
             get
             {
-                batteryVoltage += (rand.Next(20) - 10) / 100.0;
+                batteryVoltage = Math.Clamp(batteryVoltage + (rand.Next(21) - 10) / 100.0, 12.0, 14.4);
                 return String.Format("{0,2:N2}", batteryVoltage);
             }
         }
