@@ -225,14 +225,14 @@ namespace VehicleDiagnostics.DemoDevice
 				return new ResponseStatus(ResponseCodes.ERR_INVALID_PARAMETERS, "Invalid system test selected");
 			}
 
-			_systemTestName = _connectVehicleResponse.system_tests[index].name;
+			string systemTestName = _systemTestName = _connectVehicleResponse.system_tests[index].name;
 			Task.Run(async () =>
 			{
 				await Task.Delay(3000);
 				ActivateSystemTestRespWrapper(new ResponseActivateSystemTest
 				{
 					command = "activate_system_test",
-					final_msg = "System Test " + _systemTestName + " Execution not supported in Demo Mode",
+					final_msg = "System Test " + systemTestName + " Execution not supported in Demo Mode",
 					result = "true"
 				});
 			});
