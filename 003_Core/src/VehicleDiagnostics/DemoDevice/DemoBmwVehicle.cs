@@ -213,14 +213,14 @@ namespace VehicleDiagnostics.DemoDevice
 
 		public override ResponseStatus ActivateSystemTest(string indexString)
 		{
-			_systemTestName = _connectVehicleResponse.system_tests[Convert.ToInt32(indexString)].name;
+			string systemTestName = _systemTestName = _connectVehicleResponse.system_tests[Convert.ToInt32(indexString)].name;
 			Task.Run(async () =>
 			{
 				await Task.Delay(3000);
 				ResponseActivateSystemTest activateSystemTestResp = new ResponseActivateSystemTest
 				{
 					command = "activate_system_test",
-					final_msg = "System Test " + _systemTestName + " Execution not supported in Demo Mode",
+					final_msg = "System Test " + systemTestName + " Execution not supported in Demo Mode",
 					result = "true"
 			};
 				ActivateSystemTestRespWrapper(activateSystemTestResp);
