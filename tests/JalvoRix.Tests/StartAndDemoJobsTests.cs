@@ -189,6 +189,17 @@ namespace JalvoRix.Tests
             Assert.False((bool)(await Call("device_and_connection", "conn_is_connected"))["Result"]);
         }
 
+        [Theory]
+        [InlineData("device_and_connection", "conn_get_settings")]
+        [InlineData("device_and_connection", "conn_get_battery_voltage")]
+        [InlineData("vehicle_identification", "vcomm_set_vin")]
+        public async Task DeviceJobs_WithNoDeviceConnected_AnswerThatTheyFailed(string eventType, string eventName)
+        {
+            await Call("device_and_connection", "conn_disconnect_device");
+
+            Assert.False((bool)(await Call(eventType, eventName, Vin))["Result"]);
+        }
+
         [Fact]
         public async Task GetAppVersion_AnswersTheVersion()
         {

@@ -307,7 +307,8 @@ namespace JalvoRix.JSCOM
                         if (_sessionLogRecord != null)
 							_sessionLogRecord.sessionLog.vciVersion = result.Item2?.ScantoolVersion;
                         var parameterUnits = (_dataMngr.DiagnosticSettings != null) ? _dataMngr.DiagnosticSettings.parameterUnits : "English";
-                        await VehicleInterface.SetParameterUnitsAsync(parameterUnits);
+                        if (VehicleInterface != null)
+                            await VehicleInterface.SetParameterUnitsAsync(parameterUnits);
 
                         await CallJavaScriptEvent("conn_get_settings", deviceSettingsResponse);
 						break;
@@ -379,7 +380,9 @@ namespace JalvoRix.JSCOM
 					break;
 				case "conn_get_battery_voltage":
 					{
-						var result = await VehicleInterface.GetBatteryVoltageAsync().ConfigureAwait(false);
+						var result = (VehicleInterface == null) ?
+							new ValueTuple<ResponseStatus, string>(new ResponseStatus(-1), null) :
+							await VehicleInterface.GetBatteryVoltageAsync().ConfigureAwait(false);
 						var batteryResult = new JsonResponse(result.Item1);
 						batteryResult.Data = result.Item2;
 
@@ -430,18 +433,18 @@ namespace JalvoRix.JSCOM
 							_sessionLogRecord.sessionLog.vin = eventObj.Data;
                         }
 
-                        _sessionLogRecord.Actions.Add(new ActionSettingVin()
+                        _sessionLogRecord?.Actions?.Add(new ActionSettingVin()
                         {
                             result = result.Item1.Code.ToString(),
                             resultResponse = eventObj.Data
                         });
 
-                        var description = result.Item2.year + " ";
-                        description += result.Item2.make + " ";
-                        description += result.Item2.model + " ";
-                        description += result.Item2.engine;
+                        var description = result.Item2?.year + " ";
+                        description += result.Item2?.make + " ";
+                        description += result.Item2?.model + " ";
+                        description += result.Item2?.engine;
 
-                        _sessionLogRecord.Actions.Add(new ActionVehicleDetailsFromVin()
+                        _sessionLogRecord?.Actions?.Add(new ActionVehicleDetailsFromVin()
                         {
 							result = "",
 							resultResponse = description
@@ -459,7 +462,7 @@ namespace JalvoRix.JSCOM
                         var response = new JsonResponse(res.Item1);
                         response.Data = (res.Item2 != null) ? res.Item2.ToJson() : null;
 
-                        _sessionLogRecord.Actions.Add(new ActionUserSetMake()
+                        _sessionLogRecord?.Actions?.Add(new ActionUserSetMake()
                         {
 							result = res.Item1.Code.ToString(),
 							resultResponse = eventObj.Data
@@ -480,7 +483,7 @@ namespace JalvoRix.JSCOM
                         if ((result.Item1.Code == (int)ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
                             _sessionLogRecord.sessionLog.vin = VehicleInfo.VIN;
 
-                        _sessionLogRecord.Actions.Add(new ActionReadingVin()
+                        _sessionLogRecord?.Actions?.Add(new ActionReadingVin()
                         {
 							result = result.Item1.Code.ToString(),
 							resultResponse = result.Item2
@@ -516,7 +519,7 @@ namespace JalvoRix.JSCOM
                         var response = new JsonResponse(res.Item1);
                         response.Data = (res.Item2 != null) ? res.Item2.ToJson() : null;
 
-                        _sessionLogRecord.Actions.Add(new ActionUserSetModel()
+                        _sessionLogRecord?.Actions?.Add(new ActionUserSetModel()
                         {
 							result = res.Item1.Code.ToString(),
 							resultResponse = eventObj.Data
@@ -534,7 +537,7 @@ namespace JalvoRix.JSCOM
                         var response = new JsonResponse(res.Item1);
                         response.Data = (res.Item2 != null) ? res.Item2.ToJson() : null;
 
-                        _sessionLogRecord.Actions.Add(new ActionUserSetYear()
+                        _sessionLogRecord?.Actions?.Add(new ActionUserSetYear()
                         {
 							result = res.Item1.Code.ToString(),
 							resultResponse = eventObj.Data
@@ -551,7 +554,7 @@ namespace JalvoRix.JSCOM
                         var response = new JsonResponse(res.Item1);
                         response.Data = (res.Item2 != null) ? res.Item2.ToJson() : null;
 
-                        _sessionLogRecord.Actions.Add(new ActionUserSetEngine()
+                        _sessionLogRecord?.Actions?.Add(new ActionUserSetEngine()
                         {
 							result = res.Item1.Code.ToString(),
 							resultResponse = eventObj.Data
@@ -569,7 +572,7 @@ namespace JalvoRix.JSCOM
                         var response = new JsonResponse(res.Item1);
                         response.Data = (res.Item2 != null) ? res.Item2.ToJson() : null;
 
-                        _sessionLogRecord.Actions.Add(new ActionUserSetTransmission()
+                        _sessionLogRecord?.Actions?.Add(new ActionUserSetTransmission()
                         {
 							result = res.Item1.Code.ToString(),
 							resultResponse = eventObj.Data
@@ -587,7 +590,7 @@ namespace JalvoRix.JSCOM
                         var response = new JsonResponse(res.Item1);
                         response.Data = (res.Item2 != null) ? res.Item2.ToJson() : null;
 
-                        _sessionLogRecord.Actions.Add(new ActionUserSetTransfercase()
+                        _sessionLogRecord?.Actions?.Add(new ActionUserSetTransfercase()
                         {
 							result = res.Item1.Code.ToString(),
 							resultResponse = eventObj.Data
@@ -605,7 +608,7 @@ namespace JalvoRix.JSCOM
 						var response = new JsonResponse(res.Item1);
 						response.Data = (res.Item2 != null) ? res.Item2.ToJson() : null;
 
-						_sessionLogRecord.Actions.Add(new ActionUserSetProductLine()
+						_sessionLogRecord?.Actions?.Add(new ActionUserSetProductLine()
 						{
 							result = res.Item1.Code.ToString(),
 							resultResponse = eventObj.Data
