@@ -1613,7 +1613,7 @@ namespace JalvoRix.JSCOM
 				serializer.Serialize(writer, data);
 			}
 
-			await JavaScriptInterface?.CallJavaScriptEvent(eventName, sb.ToString());
+			await (JavaScriptInterface?.CallJavaScriptEvent(eventName, sb.ToString()) ?? Task.CompletedTask);
 		}
 
 		public async Task CallJavaScriptCallbackEvent(string eventName, JsonResponse data, LogType logType = LogType.DEBUG)
@@ -1621,13 +1621,13 @@ namespace JalvoRix.JSCOM
             string responseString = GetResponseString(data);
 
 			SharedLog?.Log($"notifyJS {eventName} {responseString}", logType);
-			await JavaScriptInterface?.CallJavaScriptEvent(eventName, responseString);
+			await (JavaScriptInterface?.CallJavaScriptEvent(eventName, responseString) ?? Task.CompletedTask);
 		}
 
         public async Task CallJavaScriptCallbackEvent(string eventName, string responseString, LogType logType = LogType.DEBUG)
         {
             SharedLog?.Log($"notifyJS {eventName} {responseString}", logType);
-            await JavaScriptInterface?.CallJavaScriptEvent(eventName, responseString);
+            await (JavaScriptInterface?.CallJavaScriptEvent(eventName, responseString) ?? Task.CompletedTask);
         }
 
         public static string GetResponseString(JsonResponse data)
