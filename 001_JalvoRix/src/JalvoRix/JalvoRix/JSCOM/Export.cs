@@ -268,7 +268,7 @@ namespace JalvoRix.JSCOM
             .Replace("%ShopAddress2%", "" + "<br \\>")
             .Replace("%ShopCityStateZip%", $"{"Sampletown"} {"Stateland"} {"00000"}")
             .Replace("%ScanType%", WebUtility.HtmlEncode(codesPulledFromAttribute.scanType))
-            .Replace("%ScanDateTime%", WebUtility.HtmlEncode(codesPulledFromAttribute.scanType))
+            .Replace("%ScanDateTime%", WebUtility.HtmlEncode(codesPulledFromAttribute.eventTime))
                 .Replace("%VehicleYMME%", "Vehicle Description")
                 .Replace("%VehicleVin%", WebUtility.HtmlEncode(codesPulledFromAttribute.vin))
                 .Replace("%MILInformation%", milStr)
