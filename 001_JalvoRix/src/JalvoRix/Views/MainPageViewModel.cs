@@ -50,7 +50,7 @@ namespace JalvoRix.Views
                 String vin = "";
                 if (text.Length > 17)
                 {
-                    if (text.Substring(0, 1) == "I")
+                    if (text.Substring(0, 1) == "I" && text.Length == 18)
                     {
                         vin = text.Substring(1);
                     }
