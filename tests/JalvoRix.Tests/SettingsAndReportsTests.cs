@@ -139,6 +139,17 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
+        public async Task PeekNextStoredRecord_WhenNoneIsStored_GivesNone()
+        {
+            while (DataMngr.PeakNextDtcScanRecord() is JsonScanRecord record)
+            {
+                await DataMngr.RemoveDtcScanRecordByScanId(record.scanId);
+            }
+
+            Assert.Null(DataMngr.PeakNextDtcScanRecord());
+        }
+
+        [Fact]
         public async Task SessionLogs_AConnectionStoresOne_RemovingOnePostsTheNext()
         {
             for (int i = 0; i < 2; i++)

@@ -757,7 +757,7 @@ namespace JalvoRix.Model
 
             lock (_dtcScanRecordsLock)
             {
-                if (_dtcScanRecordList?.Count > index)
+                if (index >= 0 && _dtcScanRecordList?.Count > index)
                 {
                     richTextRecord = _dtcScanRecordList[index];
                 }
