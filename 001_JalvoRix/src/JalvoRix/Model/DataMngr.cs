@@ -365,12 +365,11 @@ namespace JalvoRix.Model
         {
             int numItemsRemoved = 0;
 
-            //
-            //  Remove any null items in the list if they exist
-            _sessionLogRecords.RemoveAll(x => x == null);
-
             lock (_sessionLogRecordsLock)
             {
+                //
+                //  Remove any null items in the list if they exist
+                _sessionLogRecords.RemoveAll(x => x == null);
                 numItemsRemoved = _sessionLogRecords.RemoveAll(x => x.sessionLogId == sessionIdRecord);
             }
 
