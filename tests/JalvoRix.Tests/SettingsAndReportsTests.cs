@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -188,6 +189,21 @@ namespace JalvoRix.Tests
             await app.Send("settings", "mod_get_pdf_scan_report", string.Empty);
             Assert.Equal("Error Creating Scan Report", (string)JObject.Parse(await app.WaitFor("vcomm_message_box_event"))["Data"]["title"]);
             Assert.Equal(errors, app.Errors.Count);
+        }
+
+        [Fact]
+        public async Task GetPdfScanReport_OnAPhoneWithAnotherCalendar_ReadsTheEventTimeAsWritten()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
+            try
+            {
+                Assert.Equal("2023 Test Vehicle Hijri 2023-12-25 14_30_00.pdf", (string)(await Call("settings", "mod_get_pdf_scan_report", Report("Hijri", 1)))["Data"]["fileName"]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 using Xamarin.Essentials;
@@ -95,7 +96,7 @@ namespace JalvoRix.Model
         {
            List<VehicleDiagnostics.JsonSystemTroubleCodes> scanSystems = scanReportData.systems;
            float xPosition = 95f;
-            string niceEventTime = DateTime.Parse(scanReportData.eventTime).ToString("yyyy-MM-dd hh:mm:ss tt");
+            string niceEventTime = DateTime.ParseExact(scanReportData.eventTime, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture).ToString("yyyy-MM-dd hh:mm:ss tt");
             PdfLayoutResult layoutResult = ShopInformation(userProfile, scanReportData.title, niceEventTime, xPosition);
             string vehicleString = "Vehicle   ";
             SizeF vehicleStringSizeF = systemFont.MeasureString(vehicleString);
