@@ -351,7 +351,7 @@ namespace JalvoRix.Model
             }
         }
 
-        public async void SaveDtcScanReport(string title)
+        public async Task SaveDtcScanReport(string title)
         {
             MemoryStream stream = DocumentStream();
             string cachePath = FileSystem.CacheDirectory;
