@@ -166,6 +166,23 @@ namespace JalvoRix.Tests
             }
         }
 
+        [Fact]
+        public async Task Refresh_WhenTheServerCannotBeReached_AnswersAnError()
+        {
+            await Gateway.AutoAuthLogout();
+            await Gateway.AutoAuthLogin(Host.AutoAuthUsername, Host.AutoAuthPassword);
+            Preferences.Set(SecureGatewayManager.URL_KEY, "http://127.0.0.1:1");
+            try
+            {
+                Assert.Equal(0, (await Gateway.AutoAuthRefresh()).errorCode);
+            }
+            finally
+            {
+                Preferences.Set(SecureGatewayManager.URL_KEY, app.Host.AutoAuth.Url);
+                await Gateway.AutoAuthLogout();
+            }
+        }
+
         private Task<JObject> Verify(string password)
         {
             return Call("secure_gateway", "secure_gateway_verify_account_info",

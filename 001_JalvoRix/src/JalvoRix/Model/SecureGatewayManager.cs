@@ -183,15 +183,22 @@ namespace JalvoRix.Model
                 retValue = errResult;
                 if (retValue.errorCode == 200)
                 {
-                    var httpResponse = await client.GetAsync($"{Url}/autoauth/logout");
-
-                    var errorCode = JsonAutoAuthErrorResp.GetStatusCodeValueFromEnum(httpResponse.StatusCode);
-                    _logger?.Log($"AutoAuth logout: {httpResponse.StatusCode}", LogType.System);
-                    retValue = new JsonAutoAuthErrorResp(errorCode);
-                    if (errorCode == 503 || errorCode == 450)      // 503 - Service Unavailable, 450 - no user
+                    try
                     {
-                        var responseContent = await httpResponse.Content.ReadAsStringAsync();
-                        retValue = JsonConvert.DeserializeObject<JsonAutoAuthErrorResp>(responseContent);
+                        var httpResponse = await client.GetAsync($"{Url}/autoauth/logout");
+
+                        var errorCode = JsonAutoAuthErrorResp.GetStatusCodeValueFromEnum(httpResponse.StatusCode);
+                        _logger?.Log($"AutoAuth logout: {httpResponse.StatusCode}", LogType.System);
+                        retValue = new JsonAutoAuthErrorResp(errorCode);
+                        if (errorCode == 503 || errorCode == 450)      // 503 - Service Unavailable, 450 - no user
+                        {
+                            var responseContent = await httpResponse.Content.ReadAsStringAsync();
+                            retValue = JsonConvert.DeserializeObject<JsonAutoAuthErrorResp>(responseContent);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        retValue = new JsonAutoAuthErrorResp(0);
                     }
                 }
             }
@@ -250,15 +257,22 @@ namespace JalvoRix.Model
             (retValue, HttpClient client) = await GetClient();
             if (retValue.errorCode == 200)
             {
-                var httpResponse = await client.PostAsync($"{Url}{url}", new StringContent(jsonData));
-                var errorCode = JsonAutoAuthErrorResp.GetStatusCodeValueFromEnum(httpResponse.StatusCode);
-                retValue = new JsonAutoAuthErrorResp(errorCode);
-                responseContent = await httpResponse.Content.ReadAsStringAsync();
-                _logger?.Log($"AutoAuth {actionName}: {httpResponse.StatusCode}", LogType.System);
-
-                if (errorCode == 503 || errorCode == 450)   // 503 - Service Unavailable, 450 - no user
+                try
                 {
-                    retValue = JsonConvert.DeserializeObject<JsonAutoAuthErrorResp>(responseContent);
+                    var httpResponse = await client.PostAsync($"{Url}{url}", new StringContent(jsonData));
+                    var errorCode = JsonAutoAuthErrorResp.GetStatusCodeValueFromEnum(httpResponse.StatusCode);
+                    retValue = new JsonAutoAuthErrorResp(errorCode);
+                    responseContent = await httpResponse.Content.ReadAsStringAsync();
+                    _logger?.Log($"AutoAuth {actionName}: {httpResponse.StatusCode}", LogType.System);
+
+                    if (errorCode == 503 || errorCode == 450)   // 503 - Service Unavailable, 450 - no user
+                    {
+                        retValue = JsonConvert.DeserializeObject<JsonAutoAuthErrorResp>(responseContent);
+                    }
+                }
+                catch (Exception)
+                {
+                    retValue = new JsonAutoAuthErrorResp(0);
                 }
             }
 
