@@ -138,6 +138,7 @@ namespace JalvoRix.Model
         public async Task<JsonAutoAuthErrorResp> AutoAuthLogin(string _username = null, string _password = null)
         {
             (JsonAutoAuthErrorResp errResult, HttpClient clientRes) = await GetClient(_username, _password);
+            clientRes?.Dispose();
 
             var status = errResult.errorCode;
 
@@ -201,6 +202,7 @@ namespace JalvoRix.Model
                         retValue = new JsonAutoAuthErrorResp(0);
                     }
                 }
+                client?.Dispose();
             }
 
             _jsonLoginResponse = null;
@@ -275,6 +277,7 @@ namespace JalvoRix.Model
                     retValue = new JsonAutoAuthErrorResp(0);
                 }
             }
+            client?.Dispose();
 
             return (retValue, responseContent);
         }
