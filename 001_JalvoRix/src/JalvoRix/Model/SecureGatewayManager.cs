@@ -226,6 +226,10 @@ namespace JalvoRix.Model
                     LoginTime = DateTime.Now;
                     LeaseExpiringTime = LoginTime.AddSeconds(_jsonLoginResponse.ExpiresIn);
                 }
+                else
+                {
+                    _jsonLoginResponse = null;
+                }
             }
             else
             {
