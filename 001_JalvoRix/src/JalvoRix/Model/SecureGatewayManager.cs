@@ -19,6 +19,7 @@ namespace JalvoRix.Model
         static string Url => Preferences.Get(URL_KEY, "https://api.autoauth.com");
         JsonLoginResponse _jsonLoginResponse;
         private Timer refreshTokenTimerEvent;
+        private object refreshTokenTimerLock = new object();
         private DataMngr _dataMngr;
         private ILogger _logger;
         private Connection _connection;
@@ -288,19 +289,25 @@ namespace JalvoRix.Model
 
         void StartRefreshTokenTimer(int refreshTimeSeconds)
         {
-            StopRefreshTokenTimer();
-            refreshTokenTimerEvent = new Timer(refreshTimeSeconds * 1000);
-            refreshTokenTimerEvent.Elapsed += OnRefreshTokenTimerEvent;
-            refreshTokenTimerEvent.AutoReset = false;
-            refreshTokenTimerEvent.Enabled = true;
+            lock (refreshTokenTimerLock)
+            {
+                StopRefreshTokenTimer();
+                refreshTokenTimerEvent = new Timer(refreshTimeSeconds * 1000);
+                refreshTokenTimerEvent.Elapsed += OnRefreshTokenTimerEvent;
+                refreshTokenTimerEvent.AutoReset = false;
+                refreshTokenTimerEvent.Enabled = true;
+            }
         }
 
         void StopRefreshTokenTimer()
         {
-            if(refreshTokenTimerEvent != null && refreshTokenTimerEvent.Enabled)
+            lock (refreshTokenTimerLock)
             {
-                refreshTokenTimerEvent.Stop();
-                refreshTokenTimerEvent.Dispose();
+                if(refreshTokenTimerEvent != null && refreshTokenTimerEvent.Enabled)
+                {
+                    refreshTokenTimerEvent.Stop();
+                    refreshTokenTimerEvent.Dispose();
+                }
             }
         }
 
