@@ -1,5 +1,7 @@
+using System.Linq;
 using VehicleDiagnostics.Diag;
 using VehicleDiagnostics.Diag.Obd2;
+using VehicleDiagnostics.Services.DiagServices.Obd;
 using Xunit;
 
 namespace JalvoRix.Tests
@@ -47,6 +49,22 @@ namespace JalvoRix.Tests
             ParameterInfo rpm = J1979Parameters.GetParamInfo(0x0C);
 
             Assert.Equal(("Engine RPM", 0.0, 8500.0, 1000.0), (rpm.FullName, rpm.MinValue, rpm.MaxValue, rpm.GraphScaling));
+        }
+
+        [Theory]
+        [InlineData(0x06)]
+        [InlineData(0x55)]
+        public void FuelTrim_OneDataByteWithPid1DSupported_ReadsItAndAnswersTheOtherBankNotSupported(byte pid)
+        {
+            bool pid1DSupported = J1979Parameters.ObdPid1DSupported;
+            var service = new ReadCurrentPowertrainDataService(0x01, pid) { Response = "41" + pid.ToString("X2") + "A0" };
+            J1979Parameters.ObdPid1DSupported = true;
+
+            service.ProcessResponse();
+
+            J1979Parameters.ObdPid1DSupported = pid1DSupported;
+
+            Assert.Equal(new[] { "25", "Not Supported" }, service.ConvertedResponse.Select(value => value.text));
         }
     }
 }

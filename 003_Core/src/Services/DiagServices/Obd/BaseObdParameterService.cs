@@ -231,7 +231,7 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
 
                         var altShortFuelTrimValue = new JsonSensorUpdate((ushort)(this.PidNumber + 0x100));
 
-                        if (J1979Parameters.ObdPid1DSupported && vcommResponse.DataBytes.Length >= 3)
+                        if (J1979Parameters.ObdPid1DSupported && vcommResponse.DataBytes.Length >= this._startDataIndex + 2)
                         {
                             altShortFuelTrimValue.number = Math.Round((double)J1979Conversions.ParsePercentNegative100To100(vcommResponse.DataBytes[this._startDataIndex + 1]), 2);
                             altShortFuelTrimValue.text = ConvertNumberToString(altShortFuelTrimValue.number);
@@ -565,7 +565,7 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
                         shortTermO2FuelTrimValue.number = Math.Round((double)J1979Conversions.ParsePercentNegative100To100(vcommResponse.DataBytes[this._startDataIndex]), 2);
                         shortTermO2FuelTrimValue.text = ConvertNumberToString(shortTermO2FuelTrimValue.number);
 
-                        if (J1979Parameters.ObdPid1DSupported && vcommResponse.DataBytes.Length >= 3)
+                        if (J1979Parameters.ObdPid1DSupported && vcommResponse.DataBytes.Length >= this._startDataIndex + 2)
                         {
                             shortTermO2FuelTrimValue2.number = Math.Round((double)J1979Conversions.ParsePercentNegative100To100(vcommResponse.DataBytes[this._startDataIndex + 1]), 2);
                             shortTermO2FuelTrimValue2.text = ConvertNumberToString(shortTermO2FuelTrimValue2.number);
