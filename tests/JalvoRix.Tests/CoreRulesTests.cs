@@ -66,5 +66,15 @@ namespace JalvoRix.Tests
 
             Assert.Equal(new[] { "25", "Not Supported" }, service.ConvertedResponse.Select(value => value.text));
         }
+
+        [Fact]
+        public void SupportedIds_AControlUnitAnsweringNegativelyFirst_KeepsTheOthersIds()
+        {
+            var service = new ReadObdSupportedIdsService(0x01, 0x00) { Response = "7F0112:410088000000" };
+
+            service.ProcessResponse();
+
+            Assert.Equal(new ushort[] { 1, 5 }, service.ConvertedResponse.OrderBy(id => id));
+        }
     }
 }

@@ -44,12 +44,12 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
             {
                 if (vresponse.DataBytes == null)
                 {
-                    break;
+                    continue;
                 }
 
                 if (vresponse.DataBytes.Length < 4 + this._startDataIndex)
                 {
-                    break;
+                    continue;
                 }
 
                 Array.Reverse(vresponse.DataBytes, this._startDataIndex, 4);
