@@ -388,6 +388,19 @@ namespace JalvoRix.Tests
             Assert.Single(app.Lines.Skip(before), line => line.StartsWith("js notifyJS(\"conn_lost_event\"", StringComparison.Ordinal));
         }
 
+        [Fact]
+        public async Task GetVehicleInfo_AdapterGoneBeforeTheVehicleIsReached_AnswersTheLostLink()
+        {
+            await Connect();
+            await Call("device_and_connection", "conn_device_init");
+            await app.Host.Dispatch("#unplug " + Host.Elm327Address);
+
+            JObject answer = await Call("vehicle_identification", "vcomm_get_vehicle_info");
+
+            Assert.False((bool)answer["Result"]);
+            Assert.Equal("Lost communications with vehicle interface", (string)answer["ErrorMessage"]);
+        }
+
         // The rules of the adapter's answers.
 
         [Fact]

@@ -1238,7 +1238,7 @@ namespace VehicleDiagnostics
             else
             {
                 logger?.Log($"InitializeVehicleCommunications failed. Result {returnValue}", LogType.VCI);
-                returnValue = ResponseCodes.NO_RESP_FROM_VEHICLE;
+                returnValue = (returnValue == ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE) ? returnValue : ResponseCodes.NO_RESP_FROM_VEHICLE;
             }
 
             var status = new ResponseStatus(returnValue);
