@@ -1022,7 +1022,7 @@ namespace VehicleDiagnostics
                             {
                                 foreach (var jsonSensorInfo in readSensorService.ConvertedResponse)
                                 {
-                                    if (activePIDsDict.ContainsKey(pid) && activePIDsDict[pid].Contains(jsonSensorInfo.paramId))
+                                    if (activePIDsDict.TryGetValue(pid, out List<ushort> didList) && didList.Contains(jsonSensorInfo.paramId))
                                     {
                                         jsonParameterValues.Add(jsonSensorInfo);
                                     }
