@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using VehicleDiagnostics;
 
@@ -22,7 +23,7 @@ namespace JalvoRix.JSCOM
         {
             scanId = (uint)Guid.NewGuid().GetHashCode();
             eventName = string.Empty;
-            eventTime = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
+            eventTime = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             vin = string.Empty;
             scanType = string.Empty;
             milValues = new JsonMilInformation();
