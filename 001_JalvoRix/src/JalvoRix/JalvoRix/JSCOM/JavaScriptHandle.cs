@@ -1297,7 +1297,7 @@ namespace JalvoRix.JSCOM
 
 						pdfScanReport.BuildScanReportPdf(jsonUserProfile, scanRecordResponse);
 						string scanReportFilename = PdfScanReport.FormatScanReportName(scanRecordResponse);
-						pdfScanReport.SaveDtcScanReport(scanReportFilename);
+						await pdfScanReport.SaveDtcScanReport(scanReportFilename);
 					}
 					catch (Exception ex)
 					{
