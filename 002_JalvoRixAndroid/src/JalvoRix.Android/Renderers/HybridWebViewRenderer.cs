@@ -36,10 +36,12 @@ namespace JalvoRix.Droid.Renderers
 
             if (e.NewElement != null)
             {
+#if DEBUG
                 if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
                 {
                     Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
                 }
+#endif
 
                 if (Control == null)
                 {
