@@ -236,6 +236,18 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
+        public async Task AReportSavedUnderANameWithoutItsExtension_OpensByThatName()
+        {
+            IResources resources = DependencyService.Get<IResources>();
+            await resources.SaveAsync("Unnamed report", "application/pdf", new MemoryStream(System.Text.Encoding.ASCII.GetBytes("%PDF-1.4")));
+            int printed = app.Lines.Count;
+
+            await resources.OpenAsync("Unnamed report", "application/pdf");
+
+            Assert.Contains(app.Lines.Skip(printed), line => line.StartsWith(FilePrinted) && line.EndsWith(Path.Combine("DtcScanReports", "Unnamed report.pdf")));
+        }
+
+        [Fact]
         public async Task ReturnPdfScanReport_AnswersItAsBase64()
         {
             string path = await CreateReport("Returned");

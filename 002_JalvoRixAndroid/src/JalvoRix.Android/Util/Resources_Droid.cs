@@ -109,6 +109,8 @@ namespace JalvoRix.Droid.Util
                     SpecialFolder.CommonApplicationData);
             }
 
+            if (contentType == "application/pdf" && !fileName.ToLower().Contains(".pdf"))
+                fileName += ".pdf";
             string assetsPath = fileName.ToLower().Contains(".pdf") ? "/DtcScanReports" : "/LogFiles";
 
             // Ensure params are set for writing
