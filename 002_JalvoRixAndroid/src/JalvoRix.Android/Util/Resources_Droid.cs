@@ -34,18 +34,20 @@ namespace JalvoRix.Droid.Util
         private string _contentType = string.Empty;
         private MemoryStream _stream;
         private string _filePath = string.Empty;
+        private string _openError = string.Empty;
         #endregion Private Variables
 
         /// <summary>
         /// Attempts to open a previously saved file from the device storage.
         /// If everything is successful, it attempts to launch a supporting app installed on the device to
         /// view the file. 
-        /// Returns an empty string.
+        /// Returns an empty string, or why the file could not be opened if permission was granted before it returns.
         /// </summary>
         public async Task<string> OpenAsync(string filename, string contentType)
         {
             _fileName = filename;
             _contentType = contentType;
+            _openError = string.Empty;
 
             // If you don't have READ_EXTERNAL_STORAGE permission you can't open, so request permission
             var readStoragePermission = ContextCompat.CheckSelfPermission(Android.App.Application.Context, Android.Manifest.Permission.ReadExternalStorage);
@@ -62,7 +64,7 @@ namespace JalvoRix.Droid.Util
                 OpenFile();
             }
 
-            return String.Empty;
+            return _openError;
         }
         /// <summary>
         /// Attempts to save a file to persistent storage available to the user on android.
@@ -206,7 +208,14 @@ namespace JalvoRix.Droid.Util
                         if (results.Length > i && results[i] == Permission.Granted)
                         {
                             MainActivity.OnPermissionResult -= HandleReadPermissionResult;
-                            OpenFile();
+                            try
+                            {
+                                OpenFile();
+                            }
+                            catch (Exception e)
+                            {
+                                _openError = e.Message;
+                            }
                             return;
                         }
                     }
