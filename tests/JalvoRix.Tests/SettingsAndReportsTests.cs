@@ -280,6 +280,17 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
+        public async Task OpenPdfScanReport_AReportThatDoesNotExist_ShowsTheError()
+        {
+            // twice: before and after the read permission is granted
+            for (int i = 0; i < 2; i++)
+            {
+                await app.Send("settings", "mod_open_pdf_scan_report", "none.pdf");
+                Assert.Equal("none.pdf: File does not exist", (string)JObject.Parse(await app.WaitFor("vcomm_message_box_event"))["Data"]["message"]);
+            }
+        }
+
+        [Fact]
         public void ScanReportEventTime_FormattedForTheReport_IsNormalizedBackForThePage()
         {
             string formatted = PdfScanReport.FormatScanReportEventTime("25/12/2023 14:30:00");

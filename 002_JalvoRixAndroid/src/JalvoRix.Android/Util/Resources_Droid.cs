@@ -41,7 +41,7 @@ namespace JalvoRix.Droid.Util
         /// Attempts to open a previously saved file from the device storage.
         /// If everything is successful, it attempts to launch a supporting app installed on the device to
         /// view the file. 
-        /// Returns an empty string, or why the file could not be opened if permission was granted before it returns.
+        /// Returns an empty string, or why the file could not be opened if that is known before it returns.
         /// </summary>
         public async Task<string> OpenAsync(string filename, string contentType)
         {
@@ -61,7 +61,14 @@ namespace JalvoRix.Droid.Util
             else
             {
                 //don't ask permission; already have it. Work on the file.
-                OpenFile();
+                try
+                {
+                    OpenFile();
+                }
+                catch (Exception e)
+                {
+                    _openError = e.Message;
+                }
             }
 
             return _openError;
