@@ -53,6 +53,7 @@ namespace JalvoRix.Droid.Util
             var readStoragePermission = ContextCompat.CheckSelfPermission(Android.App.Application.Context, Android.Manifest.Permission.ReadExternalStorage);
             if (readStoragePermission != Permission.Granted)
             {
+                MainActivity.OnPermissionResult -= HandleReadPermissionResult;
                 MainActivity.OnPermissionResult += HandleReadPermissionResult;
                 ActivityCompat.RequestPermissions(MainActivity.Activity,
                     new string[] { Android.Manifest.Permission.ReadExternalStorage },
@@ -86,6 +87,7 @@ namespace JalvoRix.Droid.Util
             var writeStoragePermission = ContextCompat.CheckSelfPermission(Android.App.Application.Context, Android.Manifest.Permission.WriteExternalStorage);
             if (writeStoragePermission != Permission.Granted)
             {
+                MainActivity.OnPermissionWriteStorageResult -= HandlePermissionResult;
                 MainActivity.OnPermissionWriteStorageResult += HandlePermissionResult;
                 ActivityCompat.RequestPermissions(MainActivity.Activity,
                     new string[] { Android.Manifest.Permission.WriteExternalStorage },
