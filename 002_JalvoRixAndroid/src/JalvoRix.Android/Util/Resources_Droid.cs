@@ -140,7 +140,7 @@ namespace JalvoRix.Droid.Util
 
             try
             {
-                var os = new FileOutputStream(file);
+                using var os = new FileOutputStream(file);
                 os.Write(stream.ToArray());
                 os.Flush();
                 os.Close();
@@ -162,6 +162,7 @@ namespace JalvoRix.Droid.Util
             catch (Exception ex)
             {
                 exception = ex.ToString();
+                return string.Empty;
             }
             return _filePath;
         }
