@@ -295,6 +295,16 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
+        public async Task RetrieveOnboardTestInformation_NoSystemConnected_SaysItIsForGenericPowertrain()
+        {
+            await Connect();
+
+            JObject answer = await Call("vcomm", "vcomm_retrieve_onboard_test_information");
+
+            Assert.Equal("Emissions Information only available for Generic Powertrain system", (string)answer["ErrorMessage"]);
+        }
+
+        [Fact]
         public async Task RetrieveO2TestResults_ReadsEachSensorsResults()
         {
             await ConnectSystem("Generic Powertrain");

@@ -1079,7 +1079,7 @@ namespace VehicleDiagnostics
             JsonMonitorSet jsonMonitorSet = null;
             ResponseStatus responseStatus = new ResponseStatus(-1);
             AE_OnboardTestInformationService onboardTestInfoService = new AE_OnboardTestInformationService(aeInterface, null);
-            if (ConnectedSystem.ToLower().Equals("generic powertrain"))
+            if (ConnectedSystem != null && ConnectedSystem.ToLower().Equals("generic powertrain"))
             {
                 int responseCode = await onboardTestInfoService.ExecuteServiceAsync();
                 if ((int)ResponseStatusCodes.RESULT_SUCCESS == responseCode)
