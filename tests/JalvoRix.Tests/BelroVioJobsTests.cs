@@ -572,6 +572,20 @@ namespace JalvoRix.Tests
             Assert.Equal(273, await plain.ExecuteServiceAsync());
         }
 
+        // Rule: a scan's answer converts whole: a system without a status, a freeze-frame value holding a colon.
+        [Fact]
+        public void ReadTroubleCodesService_ConvertsASystemWithoutStatusAndValuesWithColons()
+        {
+            var service = new AE_ReadTroubleCodesService(new ScanningOptions(), OpenVci()) { Response = "{\"command\":\"retrieve_dtcs\",\"result\":\"true\",\"systems\":["
+                + "{\"system_name\":\"ABS\",\"dtc_list\":[]},{\"system_name\":\"Engine\",\"system_status\":\"\",\"dtc_list\":[{\"title\":\"P0301  Cylinder 1 Misfire Detected\","
+                + "\"information_list\":[\"Status:Stored\"],\"freeze_frame_list\":[{\"title\":\"Freeze Frame\",\"sensor_list\":[\"Time Since Engine Start:00:12:30\"]}]}]}]}" };
+
+            service.ProcessResponse();
+
+            Assert.Equal(string.Empty, service.JsonSystemTroubleCodeList[0].status);
+            Assert.Equal("00:12:30", service.JsonSystemTroubleCodeList[1].troubleCodes[0].freezeFrames[0].parameterList[0].value);
+        }
+
         // Rule: the values of several active sensors reach the page together, not one sensor at a time.
         [Fact]
         public async Task SensorUpdates_OfThreeSensors_ArePushedTogether()

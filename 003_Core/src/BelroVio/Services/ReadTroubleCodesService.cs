@@ -38,7 +38,7 @@ namespace VehicleDiagnostics.Services.AE_Services
                 foreach (var resultValue in ConvertedResponse.systems)
                 {
                     JsonSystemTroubleCodes systemFaults = new JsonSystemTroubleCodes() {
-                        result = (resultValue.system_status.Equals(String.Empty) || resultValue.system_status.ToLower().Equals("no diagnostic codes retrieved")) ? true : false, systemName = resultValue.system_name, status = resultValue.system_status ?? string.Empty };
+                        result = (String.IsNullOrEmpty(resultValue.system_status) || resultValue.system_status.ToLower().Equals("no diagnostic codes retrieved")) ? true : false, systemName = resultValue.system_name, status = resultValue.system_status ?? string.Empty };
                     
                     foreach (ResponseDtc faultCodeseValue in resultValue.dtc_list)
                     {
@@ -103,7 +103,7 @@ namespace VehicleDiagnostics.Services.AE_Services
                         {
                             var nodeArr = infoNode.Split(new char[] { ':' }, 2, StringSplitOptions.RemoveEmptyEntries);
 
-                            JsonDtcInfoParam paramInfo = new JsonDtcInfoParam() { name = nodeArr[0], value = nodeArr[1] };
+                            JsonDtcInfoParam paramInfo = new JsonDtcInfoParam() { name = nodeArr[0], value = nodeArr.Length > 1 ? nodeArr[1] : string.Empty };
                             if (paramInfo.name.ToLower().Equals("status"))
                             {
                                 jsonTroubleCodeRecord.troubleCode.status = paramInfo.value;
@@ -111,7 +111,7 @@ namespace VehicleDiagnostics.Services.AE_Services
 
                             else if (paramInfo.name.ToLower().Equals("symptom"))
                             {
-                                jsonTroubleCodeRecord.troubleCode.symptomByte = paramInfo.value.Substring(0, 2);
+                                jsonTroubleCodeRecord.troubleCode.symptomByte = paramInfo.value.Length > 2 ? paramInfo.value.Substring(0, 2) : paramInfo.value;
                                 //hex DTC format, update code
                                 jsonTroubleCodeRecord.troubleCode.code = jsonTroubleCodeRecord.troubleCode.dtcNumber + "-" + jsonTroubleCodeRecord.troubleCode.symptomByte;
                             }
@@ -125,8 +125,8 @@ namespace VehicleDiagnostics.Services.AE_Services
                             JsonFreezeFrameRecord jsonFreezeFrameRecord = new JsonFreezeFrameRecord() { title = freezeFrameResponseValue.title, number = jsonTroubleCodeRecordNumber++ };
                             foreach (var parameterResponseValue in freezeFrameResponseValue.sensor_list)
                             {
-                                var paramArr = parameterResponseValue.Split(new char[] { ':' });
-                                jsonFreezeFrameRecord.parameterList.Add(new JsonFreezeFrameParam() { name = paramArr[0], value = paramArr[1] });
+                                var paramArr = parameterResponseValue.Split(new char[] { ':' }, 2);
+                                jsonFreezeFrameRecord.parameterList.Add(new JsonFreezeFrameParam() { name = paramArr[0], value = paramArr.Length > 1 ? paramArr[1] : string.Empty });
                             }
                             jsonTroubleCodeRecord.freezeFrames.Add(jsonFreezeFrameRecord);
                         }

@@ -502,7 +502,7 @@ namespace VehicleDiagnostics
                 if (newParam.name.Equals("status", StringComparison.InvariantCultureIgnoreCase))
                     status = newParam.value;
                 else if (newParam.name.Equals("symptom", StringComparison.InvariantCultureIgnoreCase))
-                    symptom = newParam.value.Substring(0, 2);
+                    symptom = newParam.value.Length > 2 ? newParam.value.Substring(0, 2) : newParam.value;
                 infoList.Add(newParam);
             }
             troubleCode = new JsonTroubleCode(dtcNumber, description, status, symptom);
