@@ -880,7 +880,7 @@ namespace VehicleDiagnostics
                 _dtcScanningSystems = scanningOptions.isVehicleWideScan ? "all" : "current";
                 AE_ReadTroubleCodesService dtcService = new AE_ReadTroubleCodesService(scanningOptions, aeInterface, logger);
                 responseCode = await dtcService.ExecuteServiceAsync();
-                dtcList = dtcService.JsonSystemTroubleCodeList;
+                dtcList = dtcService.JsonSystemTroubleCodeList ?? dtcList;
 
                 if (dtcList.Count == 0)
                 {
