@@ -586,6 +586,20 @@ namespace JalvoRix.Tests
             Assert.Equal("00:12:30", service.JsonSystemTroubleCodeList[1].troubleCodes[0].freezeFrames[0].parameterList[0].value);
         }
 
+        // Rule: module information the VCI could not give is a failure, not an empty success.
+        [Fact]
+        public void RetrieveModuleInformationService_AFailedAnswer_IsAFailure()
+        {
+            var service = new AE_RetrieveModuleInformationService(new RetrieveModuleInformationCommand(), OpenVci())
+            {
+                Response = "{\"command\":\"retrieve_module_information\",\"result\":\"false\"}"
+            };
+
+            service.ProcessResponse();
+
+            Assert.Equal(-1, service.Result);
+        }
+
         // Rule: the values of several active sensors reach the page together, not one sensor at a time.
         [Fact]
         public async Task SensorUpdates_OfThreeSensors_ArePushedTogether()

@@ -36,7 +36,7 @@ namespace VehicleDiagnostics.Services.AE_Services
                         modInfoResponse.moduleInformation.ModuleName = key;
                         foreach (JToken childToken in value)
                         {
-                            string[] values = childToken.ToString().Split(':');
+                            string[] values = childToken.ToString().Split(new char[] { ':' }, 2);
 
                             if (values.Length > 1)
                             {
@@ -49,6 +49,8 @@ namespace VehicleDiagnostics.Services.AE_Services
             catch(Exception ex) {
                 if(Logger != null)
                     Logger.Log("Error parsing ModuleInfo response " + ex.Message);
+                Result = -1;
+                return;
             }
 
             ConvertedResponse = modInfoResponse;
