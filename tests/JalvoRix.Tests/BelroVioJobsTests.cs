@@ -600,6 +600,14 @@ namespace JalvoRix.Tests
             Assert.Equal(-1, service.Result);
         }
 
+        // Rule: a command's index goes to the VCI under the field the protocol names.
+        [Fact]
+        public void Commands_SendTheirIndexUnderTheProtocolsField()
+        {
+            Assert.Equal(3, (int)JObject.Parse(new DisableActuationCommand(3).CommandJson)["actuation_index"]);
+            Assert.Equal(7, (int)JObject.Parse(new SystemTestComboboxSelection { Index = 7 }.CommandJson)["index"]);
+        }
+
         // Rule: the values of several active sensors reach the page together, not one sensor at a time.
         [Fact]
         public async Task SensorUpdates_OfThreeSensors_ArePushedTogether()

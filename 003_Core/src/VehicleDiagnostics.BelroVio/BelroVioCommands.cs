@@ -144,7 +144,7 @@ namespace VehicleDiagnostics.BelroVio
     [JsonObject]
     public class DisableActuationCommand : AE_Command
     {
-        [JsonProperty("actuation-Index")]
+        [JsonProperty("actuation_index")]
         public ushort actuation_index;
 
         public DisableActuationCommand(ushort _index) : base("disable_actuation", 5000)
@@ -212,6 +212,7 @@ namespace VehicleDiagnostics.BelroVio
                 index = value;
             }
         }
+        [JsonProperty]
         private int index;
         public SystemTestComboboxSelection() : base("system_test_combobox_selection", 5000) { }
     }
