@@ -25,7 +25,7 @@ namespace VehicleDiagnostics.BelroVio
             }
             set
             {
-                command = value;
+                JsonConvert.PopulateObject(value, this);
             }
         }
         [JsonIgnore]
