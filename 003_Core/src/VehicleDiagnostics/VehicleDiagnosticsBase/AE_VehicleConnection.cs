@@ -1257,6 +1257,8 @@ namespace VehicleDiagnostics
             if ((int)ResponseStatusCodes.RESULT_SUCCESS == responseCode)
             {
                 jsonRetrieveLogFilesInfo = new JsonRetrieveLogFilesResponse(retrieveFileService.ConvertedResponse);
+                if (jsonRetrieveLogFilesInfo.filedata.Count != retrieveFileService.ConvertedResponse.filedata.Count)
+                    responseCode = (int)ResponseStatusCodes.RESULT_UNKNOWN_FAILURE;
             }
             return (responseCode, jsonRetrieveLogFilesInfo);
         }

@@ -20,9 +20,9 @@ namespace VehicleDiagnostics
                     filedataByte = byte.Parse(filedataString, System.Globalization.NumberStyles.HexNumber);
                     filedata.Add(filedataByte);
                 }
-                catch (System.Exception e)
+                catch (System.Exception)
                 {
-                    filename = e.Message;
+                    break;
                 }
             }
         }
