@@ -13,10 +13,12 @@ namespace VehicleDiagnostics.Services.AE_Services
         public List<JsonSystemTroubleCodes> JsonSystemTroubleCodeList;
 
         private bool dtcProgressRecved;
+        private AE_Client aeClient;
 
         public AE_ReadTroubleCodesService(ScanningOptions scanningOptions, AE_Client _interface, ILogger logger = null)
             : base(new RetrieveDtcsCommand(scanningOptions), _interface, logger) //send and receive service
         {
+            aeClient = _interface;
             _interface.OnDtcProgressUpdate += new AE_Client.DtcProgressUpdate(DtcProgressUpdate);
             _interface.OnFreezeFrameNotify += new EventHandler<NotifyUpdate>(EnhancedFFProgressUpdate);
         }
@@ -171,6 +173,8 @@ namespace VehicleDiagnostics.Services.AE_Services
                 break;
             }
 
+            aeClient.OnDtcProgressUpdate -= DtcProgressUpdate;
+            aeClient.OnFreezeFrameNotify -= EnhancedFFProgressUpdate;
             return Result;
         }
         protected void DtcProgressUpdate(DtcProgressUpdateResponse dtcProgress)

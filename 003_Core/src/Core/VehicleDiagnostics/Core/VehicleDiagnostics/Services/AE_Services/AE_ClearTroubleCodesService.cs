@@ -9,9 +9,11 @@ namespace VehicleDiagnostics.Services.AE_Services
     {
         private bool clearDtcsProgressRecvd = false;
         public string SystemsScanned;
+        private AE_Client aeClient;
         public AE_ClearTroubleCodesService(string systems, AE_Client _interface, ILogger logger = null) : base(new ClearDtcsCommand(systems), _interface, logger, VehicleDiagnostics.ServiceType.SEND_RECEIVE)
         {
             SystemsScanned = systems;
+            aeClient = _interface;
             _interface.OnDtcProgressUpdate += ClearDtcsProgressUpdate;
             Result = 1805;
             ResultMessage = systems.Equals("current") ? "Diagnostic Trouble Codes could not be cleared successfully" : "Unable to Clear Diagnostic Trouble Codes from all systems";
@@ -52,6 +54,7 @@ namespace VehicleDiagnostics.Services.AE_Services
                 }
                 break;
             }
+            aeClient.OnDtcProgressUpdate -= ClearDtcsProgressUpdate;
             return Result;
         }
     }

@@ -8,8 +8,10 @@ namespace VehicleDiagnostics.Services.AE_Services
     public class AE_ConnectToVehicleService : AE_BaseService<ConnectVehicleResponse>
     {
         private bool progressUpdateReceived = false;
+        private AE_Client aeClient;
         public AE_ConnectToVehicleService(string system, AE_Client _interface, ILogger logger = null) : base(new ConnectVehicleCommand(system), _interface, logger, VehicleDiagnostics.ServiceType.SEND_RECEIVE)
         {
+            aeClient = _interface;
             _interface.OnSystemConnectUpdate += ConnectSystemProgressUpdate;
             _interface.OnObdIINotifyUpdate += ObdIIProgressUpdate;
             _interface.OnEnhancedSystemNotifyUpdate += EnhancedSystemProgressUpdate;
@@ -62,6 +64,9 @@ namespace VehicleDiagnostics.Services.AE_Services
 
                 break;
             }
+            aeClient.OnSystemConnectUpdate -= ConnectSystemProgressUpdate;
+            aeClient.OnObdIINotifyUpdate -= ObdIIProgressUpdate;
+            aeClient.OnEnhancedSystemNotifyUpdate -= EnhancedSystemProgressUpdate;
             return Result;
         }
 
