@@ -198,13 +198,13 @@ namespace VehicleDiagnostics
         {
             paramId = UInt16.Parse(aE_ResponseSensorResult.index);
             text = aE_ResponseSensorResult.text;
-            number = double.Parse(aE_ResponseSensorResult.number);
+            number = double.Parse(aE_ResponseSensorResult.number, System.Globalization.CultureInfo.InvariantCulture);
             timestamp = 0.0;
         }
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(paramId, text, number);
         }
 
         public override bool Equals(object obj)
