@@ -1740,7 +1740,7 @@ namespace JalvoRix.JSCOM
 				// this function is where the log files are retrieved & parsed from the VCI and then the data is uploaded
 				(int result, JsonRetrieveLogFilesResponse parsedVCILogsResponse) = RetrieveVciLogFilesAsync().Result;
 
-                bool uploadStatus = CloudStorage.Instance.StoreVCILogFiles(parsedVCILogsResponse, _dataMngr.AccountInfo.userId, VehicleInfo.VIN);
+                bool uploadStatus = (parsedVCILogsResponse != null) && (result == (int)ResponseCodes.SUCCESS) && CloudStorage.Instance.StoreVCILogFiles(parsedVCILogsResponse, _dataMngr.AccountInfo.userId, VehicleInfo.VIN);
                 if (!uploadStatus)
                 {
                     uploadLogFilesResponse = new Response() { Result = false, ErrorMessage = "Error uploading to the cloud" };
