@@ -256,9 +256,13 @@ namespace JalvoRix.Model.LiveData
                 var liveDataRecordingInfo = _liveDataRecording.GetLiveDataHeader();
                 if( !LiveDataRecordingInfoList.Exists(x => x.LiveDataId == liveDataRecordingInfo.LiveDataId) )
                 {
-                    SaveLiveDataRecordingData(LIVE_DATA_FRAMES_PREFIX, _liveDataRecording?.LiveDataFrames);
+                    var saveFramesResponse = await SaveLiveDataRecordingData(LIVE_DATA_FRAMES_PREFIX, _liveDataRecording?.LiveDataFrames);
                     try
                     {
+                        if (!saveFramesResponse.Result)
+                        {
+                            throw new IOException(saveFramesResponse.ErrorMessage);
+                        }
                         LiveDataRecordingInfoList.Insert(0, liveDataRecordingInfo);
                         await UpdateLiveDataRecordingInfo();
 
