@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using JalvoRix.Model.LiveData;
 using Newtonsoft.Json.Linq;
+using VehicleDiagnostics;
 using Xunit;
 
 namespace JalvoRix.Tests
@@ -51,6 +52,32 @@ namespace JalvoRix.Tests
             string uuid = await Record(300);
 
             Assert.Equal(new[] { 6, 7 }, Header(await Info(), uuid)["SensorDefinitions"].Select(s => (int)s["paramId"]).OrderBy(id => id));
+        }
+
+        [Fact]
+        public async Task SensorUpdate_ArrivingWhileValuesArePosted_IsPostedNext()
+        {
+            await StreamSensors();
+            await Call("vcomm_pause_sensors", "", "vcomm");
+            await Task.Delay(300);
+            LiveDataManager manager = Xamarin.Forms.DependencyService.Get<LiveDataManager>();
+            Action<string> vehicle = line =>    // the vehicle sends the speed while the rpm is posted
+            {
+                if (line.Contains("\"number\":1111.0"))
+                {
+                    manager.VehicleConnection_OnSensorsUpdateReceived(null, new List<JsonSensorUpdate> { new JsonSensorUpdate(7) { number = 77, text = "77" } });
+                }
+            };
+            app.Host.Printed += vehicle;
+            try
+            {
+                manager.VehicleConnection_OnSensorsUpdateReceived(null, new List<JsonSensorUpdate> { new JsonSensorUpdate(6) { number = 1111, text = "1111" } });
+                await app.WaitFor("vcomm_sensor_update_event", json => json.Contains("\"number\":77.0"), TimeSpan.FromSeconds(2));
+            }
+            finally
+            {
+                app.Host.Printed -= vehicle;
+            }
         }
 
         [Fact]

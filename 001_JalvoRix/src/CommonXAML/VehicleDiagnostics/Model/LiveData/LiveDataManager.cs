@@ -516,16 +516,20 @@ namespace JalvoRix.Model.LiveData
         {
             if (updatedParametersDict.Count > 0)
             {
+                var postedParameters = updatedParametersDict.ToArray();
                 var response = new Response()
                 {
                     Result = true,
                     ErrorMessage = "Parameter Update",
-                    Data = updatedParametersDict.Values,
+                    Data = postedParameters.Select(x => x.Value).ToList(),
                 };
 
                 await CallJavaScriptCallbackEvent("vcomm_sensor_update_event", response);
 
-                updatedParametersDict.Clear();
+                foreach (var posted in postedParameters)    // updates that came in meanwhile are posted next time
+                {
+                    updatedParametersDict.TryRemove(posted);
+                }
                 _liveDataRecording?.AddLiveDataFrame(activeParameterDict.Values.ToList(), false);
             }
 
