@@ -189,6 +189,21 @@ namespace JalvoRix.Tests
         }
 
         [Fact]
+        public void RecordingInfo_OfValuesAllBelowZero_HoldsTheirLargestInItsRange()
+        {
+            var recording = new LiveDataRecording();
+            recording.SensorDefinitions.Add(new JsonSensorDefinition { paramId = 70, min = -40, max = 215 });
+            recording.StartRecording();
+            foreach (double celsius in new[] { -12.0, -5.0 })
+            {
+                recording.AddLiveDataFrame(new List<JsonSensorUpdate> { new JsonSensorUpdate(70) { number = celsius, text = celsius.ToString() } });
+            }
+            recording.StopRecording();
+
+            Assert.InRange(-5.0, recording.SensorDefinitions[0].observed_min, recording.SensorDefinitions[0].observed_max);
+        }
+
+        [Fact]
         public async Task RetrieveSamples_AnswersEverySensorsValuesFrameByFrame()
         {
             string uuid = await Playable();

@@ -98,7 +98,7 @@ namespace JalvoRix.Model.LiveData
                             sensorDefinition.observed_min_text = "0";
                         }
 
-                        sensorDefinition.observed_max = System.Math.Round(observedSensorValues.MaxObservedParamValue.number * 1.1, 3);
+                        sensorDefinition.observed_max = System.Math.Round(observedSensorValues.MaxObservedParamValue.number * (observedSensorValues.MaxObservedParamValue.number < 0 ? 0.9 : 1.1), 3);    // room above the largest value
                         sensorDefinition.observed_max_text = observedSensorValues.MaxObservedParamValue.text;
                     }
                 }
