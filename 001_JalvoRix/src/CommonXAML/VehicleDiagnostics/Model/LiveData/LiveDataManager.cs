@@ -158,7 +158,7 @@ namespace JalvoRix.Model.LiveData
         {
             if( IsRecording)
             { 
-                _liveDataRecording?.StopRecording();
+                StopLiveDataRecording();
             }
 
             StopParameterUpdateTimer();
