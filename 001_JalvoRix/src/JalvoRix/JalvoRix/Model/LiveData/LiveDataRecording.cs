@@ -45,6 +45,7 @@ namespace JalvoRix.Model.LiveData
             _observedMinMaxValues = new Dictionary<ushort, LiveDataRecordingMinMaxInfo>();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public JsonResponse StartRecording()
         {
             JsonResponse response = new JsonResponse((int)RESPONSE.INTERNALERROR);
