@@ -270,7 +270,7 @@ namespace JalvoRix.Tests
             string uuid = await Playable();
             await Play(uuid);
             await Call("mod_pause_live_data_recording_playback");
-            await Task.Delay(500);    // the frame the timer waited for still comes
+            await Task.Delay(500);    // the frame the timer waited for is held too
             int line = app.Lines.Count;
 
             await Task.Delay(400);

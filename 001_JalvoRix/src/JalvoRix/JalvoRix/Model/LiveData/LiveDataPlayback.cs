@@ -403,6 +403,11 @@ namespace JalvoRix.Model.LiveData
 
             lock (playbackLock)
             {
+                if (PlaybackStatus != LiveDataRecordingPlaybackStatus.Active)    // a frame timer that was pending when the playback paused or stopped
+                {
+                    return;
+                }
+
                 // Post the frame
                 PostCurrentFrame();
 
