@@ -434,7 +434,7 @@ namespace JalvoRix.Model.LiveData
                 if (onPostPlaybackFrameTimer != null)
                 {
                     onPostPlaybackFrameTimer?.Stop();
-                    onPostPlaybackFrameTimer.Interval = timeDelayForNextFrameToPost;
+                    onPostPlaybackFrameTimer?.Interval = timeDelayForNextFrameToPost;
                     onPostPlaybackFrameTimer?.Start();
                 }
             }
