@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
+using JalvoRix.Model.LiveData;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -380,12 +381,15 @@ namespace JalvoRix.Tests
             await Call("device_and_connection", "conn_disconnect_device");
             await Connect();
             await ConnectVehicle();
+            await Call("vcomm", "vcomm_activate_sensors", "[12]");
+            await Call("live_data", "mod_trigger_live_data_recording", "2018 Generic Vehicle");
             int before = app.Lines.Count;
 
             await app.Host.Dispatch("#unplug " + Host.Elm327Address);
 
             Assert.Contains("Lost the Bluetooth link", (string)JObject.Parse(await app.WaitFor("conn_lost_event"))["Data"]);
             Assert.Single(app.Lines.Skip(before), line => line.StartsWith("js notifyJS(\"conn_lost_event\"", StringComparison.Ordinal));
+            Assert.False(Xamarin.Forms.DependencyService.Get<LiveDataManager>().IsRecording);
         }
 
         [Fact]

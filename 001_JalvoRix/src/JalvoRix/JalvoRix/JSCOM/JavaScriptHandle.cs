@@ -1402,6 +1402,7 @@ namespace JalvoRix.JSCOM
 				if (_liveDataManager != null)
 				{
 					VehicleInterface.OnConnectionLost -= _liveDataManager.VehicleConnection_OnConnectionLost;
+					_liveDataManager.VehicleConnection_OnConnectionLost(errorMessage);    // a lost Bluetooth link comes here alone
 				}
 
 				VehicleInfo.InitVehicleInfo();
