@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
+using Devices;
 using JalvoRix.Model.LiveData;
 using Newtonsoft.Json.Linq;
+using VehicleDiagnostics;
 using Xunit;
 
 namespace JalvoRix.Tests
@@ -16,6 +20,8 @@ namespace JalvoRix.Tests
         private const string Sensor = "vcomm_sensor_update_event";
 
         private readonly AppFixture app;
+        private readonly Elm327Adapter ownAdapter = new Elm327Adapter("OBDII", "00:1D:A5:68:98:8C");
+        private ELM327Client client;
         private string[] storedCodes;
         private string[] pendingCodes;
         private string freezeFrameDtc;
@@ -48,6 +54,8 @@ namespace JalvoRix.Tests
             app.Host.Elm327.FreezeFrameDtc = freezeFrameDtc;
             app.Host.Elm327.BatteryVoltage = batteryVoltage;
             app.Host.Elm327.ClearConditionsCorrect = true;
+            client?.StopReading();
+            ownAdapter.Close();
         }
 
         [Fact]
@@ -447,6 +455,27 @@ namespace JalvoRix.Tests
             Assert.Equal(4, (await ReadCodes())["Data"][0]["troubleCodes"].Count());
         }
 
+        // Rule: a read with one retry reads again once the first read has timed out.
+        [Fact]
+        public void Elm327Client_ReceiveWithOneRetry_ReadsAgainAfterATimeout()
+        {
+            OpenAdapter();
+            Task.Delay(1500).ContinueWith(_ => client.TransmitCommand("ATRV"));
+
+            Assert.Equal(0, client.ReceiveMessage(out string reply, 1000, 1));
+            Assert.EndsWith("12.6V", reply);
+        }
+
+        // The test's own adapter, as VehicleConnection opens one, behind a link that notes what the client sends.
+        private Link OpenAdapter()
+        {
+            var (input, output) = ownAdapter.Open();
+            var link = new Link(input, output);
+            client = new ELM327Client(link);
+            client.StartReading();
+            return link;
+        }
+
         // The page, signed in, lists the devices and connects the ELM327 from the list.
         private async Task<JObject> Connect()
         {
@@ -502,6 +531,28 @@ namespace JalvoRix.Tests
         private static string Monitor(JToken monitors, string title)
         {
             return (string)monitors.Single(monitor => (string)monitor["Title"] == title)["Status"];
+        }
+
+        // The serial link to the adapter: it notes each message sent and hands it on after Delay ms.
+        private class Link : DeviceStream, IDeviceCommunications
+        {
+            public readonly List<string> Sent = new List<string>();
+            public int Delay;
+
+            public Link(Stream input, Stream output) : base(input, output)
+            {
+            }
+
+            public new int TransmitData(string message)
+            {
+                Sent.Add(message);
+                if (Delay == 0)
+                {
+                    return base.TransmitData(message);
+                }
+                Task.Delay(Delay).ContinueWith(_ => base.TransmitData(message));
+                return 0;
+            }
         }
     }
 }

@@ -92,7 +92,7 @@ namespace VehicleDiagnostics
                 if (_readTask == null || _readTask.IsCompleted)
                 {
                     _readCancelToken = new CancellationTokenSource();
-                    _readTask = Task.Factory.StartNew(ReceiveDataTask, _readCancelToken.Token);
+                    _readTask = Task.Factory.StartNew(ReceiveDataTask, _readCancelToken.Token).Unwrap();
                     Logger?.Log("Reading task started.", LogType.VCI);
                     return ResponseCodes.SUCCESS;
                 }
@@ -180,7 +180,7 @@ namespace VehicleDiagnostics
                 }
 
                 numRetries--;
-                if (numRetries <= 0)
+                if (numRetries < 0)
                 {
                     break;
                 }
@@ -221,7 +221,7 @@ namespace VehicleDiagnostics
         /// Reads data from the device. Loops until it is exited by cancellation token.
         /// </summary>
         /// <param name="cancellationToken"></param>
-        protected virtual async void ReceiveDataTask(object cancellationToken)
+        protected virtual async Task ReceiveDataTask(object cancellationToken)
         {
             byte[] buf = new byte[BufferSize];
             StringBuilder message = new StringBuilder();
@@ -266,7 +266,8 @@ namespace VehicleDiagnostics
             {
                 if (!e.Message.Equals ("A task was canceled.")) {
                     Logger?.Log("Exception in ReceiveData: " + e.Message, LogType.Error);
-                    OnCommLostWithDevice?.Invoke(this, "Lost communications with vehicle interface");
+                    // raised off the reading task, so that a handler can stop reading (and wait for this task)
+                    _ = Task.Run(() => OnCommLostWithDevice?.Invoke(this, "Lost communications with vehicle interface"));
                 }
             }
             Logger?.Log("ReceiveData task ending", LogType.VCI);
