@@ -8,6 +8,9 @@ using Devices;
 using JalvoRix.Model.LiveData;
 using Newtonsoft.Json.Linq;
 using VehicleDiagnostics;
+using VehicleDiagnostics.Defines;
+using VehicleDiagnostics.Diag.Obd2;
+using VehicleDiagnostics.Services.DiagServices;
 using Xunit;
 
 namespace JalvoRix.Tests
@@ -453,6 +456,30 @@ namespace JalvoRix.Tests
             Assert.Equal("Conditions Not Correct 0x22", (string)answer["ErrorMessage"]);
             Assert.Equal("Clear Codes", (string)JObject.Parse(await app.WaitFor("vcomm_message_box_event"))["Data"]["title"]);
             Assert.Equal(4, (await ReadCodes())["Data"][0]["troubleCodes"].Count());
+        }
+
+        // Rule: the client sends the adapter the command and the value its caller asks for.
+        [Fact]
+        public async Task Elm327Client_SendsTheCommandAndValueAskedFor()
+        {
+            Link link = OpenAdapter();
+
+            await client.WriteConfigurationParameterAsync(ConfigurationParameters.WARM_RESET);
+            await client.WriteConfigurationParameterAsync(ConfigurationParameters.RECV_ADDRESS, new byte[] { 0xF1 });
+            await client.ExecuteVcommServiceAsync(new DiagService(new ObdCommand(0x01, 0x00)), 3);
+
+            Assert.Equal(new[] { "ATWS\r\r", "ATSRF1\r\r", "01003\r" }, link.Sent);
+            Assert.Equal(ResponseCodes.DEVICE_IN_USE, client.StartReading());
+        }
+
+        // Rule: with auto-detect, setting the protocol waits for an adapter that answers after 3 s.
+        [Fact]
+        public async Task Elm327Client_SetProtocolWithAutoDetect_WaitsForASlowAnswer()
+        {
+            OpenAdapter().Delay = 4500;
+            client.AutoDetectProtocol = true;
+
+            Assert.Equal(0, await client.WriteConfigurationParameterAsync(ConfigurationParameters.SET_PROTOCOL, (byte)6));
         }
 
         // Rule: a read with one retry reads again once the first read has timed out.

@@ -331,7 +331,6 @@ namespace VehicleDiagnostics
                     break;
                 case ConfigurationParameters.RECV_ADDRESS:
                     command = "ATSR";
-                    value = "16";
                     break;
                 case ConfigurationParameters.FLOW_CONTROL_MSG:
                     command = "ATFCSD";
@@ -389,7 +388,7 @@ namespace VehicleDiagnostics
         {
             int errorCode = ERR_NONE;
             string command = string.Empty;
-            ELM327Command ecmd = new ELM327Command() { Command = "OK" };
+            ELM327Command ecmd = new ELM327Command() { Command = "OK", Timeout = 3000 };
             string pvalue = string.Format("{0:X}", value);
             switch (parameter)
             {
@@ -437,7 +436,6 @@ namespace VehicleDiagnostics
             if (errorCode == ERR_NONE)
             {
                 ecmd.CommandJson = command + pvalue + "\r";
-                ecmd.Timeout = 3000;
                 ELM327WriteCongiurationParameterService service = new ELM327WriteCongiurationParameterService(ecmd);
                 errorCode = await ExecuteServiceAsync<string>(service);
 
@@ -509,7 +507,7 @@ namespace VehicleDiagnostics
             if (Logger != null) Logger.Log("Reseting OBD Device.", LogType.VCI);
 
             _firmwareVersion = UNKNOWN_VALUE; //Reset ELM323 device firmware version
-            ELM327ResetService resetService = new ELM327ResetService();
+            ELM327ResetService resetService = new ELM327ResetService(command);
             await ExecuteServiceAsync<string>(resetService);
             if (resetService.Result == ERR_NONE)
             {
@@ -962,7 +960,7 @@ namespace VehicleDiagnostics
             service.Command.Timeout = VCOMM_BLOCK_TIMEOUT_MS;
             if (0 != expectedResponses)
             {
-                service.Command.CommandJson += $"{expectedResponses:1}";
+                service.Command.CommandJson += $"{expectedResponses:X}";
             }
             await ExecuteServiceAsync<T>(service, isLogging);
 

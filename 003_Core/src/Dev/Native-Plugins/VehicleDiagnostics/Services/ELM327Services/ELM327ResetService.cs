@@ -7,7 +7,7 @@ namespace VehicleDiagnostics.Services.ELM327Services
 {
     public class ELM327ResetService : ELM327Service
     {
-        public ELM327ResetService(): base(new ELM327ResetCommand(ScantoolClient.ELM327_RESET_CMD + "\r"))
+        public ELM327ResetService(string command = ScantoolClient.ELM327_RESET_CMD + "\r"): base(new ELM327ResetCommand(command))
         {
 
         }
@@ -21,7 +21,7 @@ namespace VehicleDiagnostics.Services.ELM327Services
             var responses = new List<string>(Response?.Split('\r'));
             foreach (var resp in responses)
             {
-                if (!resp.ToUpperInvariant().Equals(ScantoolClient.ELM327_RESET_CMD) &&
+                if (!resp.ToUpperInvariant().Equals(Command.CommandJson.TrimEnd('\r')) &&
                     !resp.ToUpperInvariant().Equals("OK") &&
                     !resp.Equals(string.Empty))
                 {
