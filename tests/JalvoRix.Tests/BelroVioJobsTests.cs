@@ -7,6 +7,7 @@ using Devices;
 using Newtonsoft.Json.Linq;
 using VehicleDiagnostics;
 using VehicleDiagnostics.BelroVio;
+using VehicleDiagnostics.Defines;
 using VehicleDiagnostics.Services.AE_Services;
 using Xunit;
 
@@ -23,6 +24,7 @@ namespace JalvoRix.Tests
 
         private readonly AppFixture app;
         private readonly BelroVioVci ownVci = new BelroVioVci("BelroVio VCI", "00:04:3E:5A:21:7D");
+        private AE_Client ownClient;
 
         public BelroVioJobsTests(AppFixture app)
         {
@@ -40,6 +42,7 @@ namespace JalvoRix.Tests
             await Call("vcomm", "vcomm_stop_all_sensors");
             await Call("device_and_connection", "conn_disconnect_device");
             app.Host.Vci.PlugIntoAnotherVehicle();
+            ownClient?.StopReading();
             ownVci.Close();
         }
 
@@ -558,6 +561,33 @@ namespace JalvoRix.Tests
             Assert.Equal(0, await new AE_ConfigurationService(new SetUnitsCommand("Metric"), client).ExecuteServiceAsync());
         }
 
+        // Rule: a service of several send-receive cycles runs each of them once, before it returns.
+        [Fact]
+        public async Task AeService_SendReceiveMultiple_RunsItsCyclesBeforeItReturns()
+        {
+            var heartBeat = new AE_Service(new AE_Command("heart_beat", 1000), OpenVci(), null, ServiceType.SEND_RECEIVE_MULTIPLE) { NumServiceCycles = 2, CycleTime = 100 };
+            int replies = 0;
+            heartBeat.ResponseEvent += (sender, reply) => replies++;
+
+            Assert.Equal(0, await heartBeat.ExecuteServiceAsync());
+            Assert.Equal(2, replies);
+        }
+
+        // Rule: a service reads again past one reply that is not its own, not past every one; a receive-only service
+        // without a command reads the same way.
+        [Fact]
+        public async Task AeService_RepliesNotItsOwn_AreReadAgainOnce()
+        {
+            AE_Client client = OpenVci();
+            for (int i = 0; i < 3; i++)
+            {
+                client.TransmitMessage(new AE_Command("heart_beat").CommandJson);
+            }
+
+            Assert.Equal(ResponseCodes.ERR_INVALID_RESPONSE, await new AE_Service(new AE_Command("retrieve_vin", 1000), client, null, ServiceType.RECEIVE_ONLY).ExecuteServiceAsync());
+            Assert.Equal(ResponseCodes.ERR_BUFFER_EMPTY, await new AE_Service(null, client, null, ServiceType.RECEIVE_ONLY).ExecuteServiceAsync());
+        }
+
         // Rule: while the VCI reports progress, connecting to a system waits past the command's timeout.
         [Fact]
         public async Task ConnectToVehicleService_ProgressExtendsTheWaitPastTheTimeout()
@@ -689,9 +719,9 @@ namespace JalvoRix.Tests
         private AE_Client OpenVci()
         {
             var (input, output) = ownVci.Open();
-            var client = new AE_Client(new DeviceStream(input, output));
-            client.StartReading();
-            return client;
+            ownClient = new AE_Client(new DeviceStream(input, output));
+            ownClient.StartReading();
+            return ownClient;
         }
 
         private static JToken Code(JToken systems, string system, string code)

@@ -169,7 +169,7 @@ namespace VehicleDiagnostics.Services
             }
         }
 
-        protected virtual async void ExecuteSendReceiveMultiple()
+        protected virtual async Task ExecuteSendReceiveMultiple()
         {
             Result = -1;
             int cycles = NumServiceCycles;
@@ -197,7 +197,7 @@ namespace VehicleDiagnostics.Services
                     // if num cycles goes to zero break after running for the given number of cycles
                     if (!sendRecvInfinte)
                     {
-                        if (cycles-- < 0) { ServiceStatus = ServiceStatus.SERVICE_FINISHED; break; }
+                        if (--cycles <= 0) { ServiceStatus = ServiceStatus.SERVICE_FINISHED; break; }
                     }
 
 
@@ -238,7 +238,7 @@ namespace VehicleDiagnostics.Services
                 // for the first time we need to transmit the command
                 if (Command != null)
                 {
-                    Result = _vciInterface.TransmitMessage(Command.Command, true);
+                    Result = _vciInterface.TransmitMessage(Command.CommandJson, true);
                     if (Result != 0) { ServiceStatus = ServiceStatus.SERVICE_FINISHED; return ;}
 
                 }
@@ -262,7 +262,7 @@ namespace VehicleDiagnostics.Services
 
                     if (Result == 0)
                     {
-                        if (sendRecvInfinte || (cycles-- >= 0))
+                        if (sendRecvInfinte || (cycles > 0))
                         {
   
                             // delay for the cycle time before the next response-cycle 
@@ -281,7 +281,7 @@ namespace VehicleDiagnostics.Services
         protected virtual int ReceiveServiceResponse()
         {
             string response = string.Empty;
-            int retryCount = NumRxRetries;
+            int retryCount = (NumRxRetries > 0) ? NumRxRetries : 1;
             bool retry = true;
             Result = -1;
             Response = string.Empty;
@@ -289,17 +289,12 @@ namespace VehicleDiagnostics.Services
 
             while (retry && (ServiceStatus == ServiceStatus.SERVICE_RUNNING))
             {
-                Result = _vciInterface.ReceiveMessage(out response, Command.Timeout,0, true);
+                Result = _vciInterface.ReceiveMessage(out response, Command?.Timeout,0, true);
                 if (0 == Result)
                 {
                     Response = response;
                     ProcessResponse();
-                    if ((int)ErrorCode.VCI_RESPONSE_ERROR == Result)
-                    {
-                        retryCount = (NumRxRetries > 0) ? NumRxRetries : 1;
-
-                    }
-                    else
+                    if ((int)ErrorCode.VCI_RESPONSE_ERROR != Result)
                     {
                         retry = false;
                     }
