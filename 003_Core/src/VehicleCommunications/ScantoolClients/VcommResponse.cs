@@ -25,7 +25,7 @@ namespace VehicleDiagnostics
 
         public VcommResponse(string dataString)
         {
-            Response = dataString?.Replace("\r", "");
+            Response = dataString?.Replace("\r", "") ?? string.Empty;
             DataBytes = new byte[Response.Length / 2];
             try
             {
