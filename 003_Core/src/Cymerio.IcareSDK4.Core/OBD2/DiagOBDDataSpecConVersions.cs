@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Globalization;
 using JalvoRix.Shared.Util;
 
@@ -732,7 +733,7 @@ namespace VehicleDiagnostics.Diag.Obd2
             {
                 if (((supportByte & (1 << i)) != 0) && data.Length > ((i * 4) + 3))
                 {
-                    returnData[i] = (((uint)data[i * 4] << 24) | ((uint)data[(i * 4) + 1] << 16) | ((uint)data[(i * 4) + 2] << 8) | data[(i * 4) + 3]).ToString(CultureInfo.InvariantCulture);
+                    returnData[i] = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(i * 4)).ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
