@@ -1,308 +1,409 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using System.IO.Compression;
+using JalvoRix.Shared.Util;
 
 namespace VehicleDiagnostics.Diag.Obd2
 {
-    public static partial class J1979Parameters
-    {
-        public static void LoadMode06TestInfo()
-        {
-            LoadObdMonitorIdNames();
-            LoadMode06TestIdDescriptions();
-        }
+	public static partial class J1979Parameters
+	{
+		#region public static declarations		
+		public static Dictionary<ushort, ParameterInfo> ParameterDefinitions;
+		public static Dictionary<ushort, List<ushort>> PidInfo;
+		public static Dictionary<byte, string> ObdMonitorIdNames;
+		public static Dictionary<byte, string> Mode06TestIdDescriptions;
 
-        public static void LoadMode06TestIdDescriptions()
-        {
-            Mode06TestIdDescriptions = new Dictionary<byte, string>();
+		public static ushort O2SensorLocationPid;
+		public static Dictionary<ushort, ushort> O2SensorParameterNumbersTwoBanks;
+		public static Dictionary<ushort, ushort> O2SensorParameterNumbersFourBanks;
 
-            Mode06TestIdDescriptions.Add(0x00, "ISO/SAE reserved");
-            Mode06TestIdDescriptions.Add(0x01, "Rich to lean Index threshold voltage (constant)");
-            Mode06TestIdDescriptions.Add(0x02, "Lean to rich Index threshold voltage (constant)");
-            Mode06TestIdDescriptions.Add(0x03, "Low Index voltage for switch time calculation (constant)");
-            Mode06TestIdDescriptions.Add(0x04, "High Index voltage for switch time calculation (constant)");
-            Mode06TestIdDescriptions.Add(0x05, "Rich to lean Index switch time (calculated)");
-            Mode06TestIdDescriptions.Add(0x06, "Lean to rich Index switch time (calculated)");
-            Mode06TestIdDescriptions.Add(0x07, "Minimum Index voltage for test cycle (calculated)");
-            Mode06TestIdDescriptions.Add(0x08, "Maximum Index voltage for test cycle (calculated)");
-            Mode06TestIdDescriptions.Add(0x09, "Time between Index transitions (calculated)");
-            Mode06TestIdDescriptions.Add(0x0A, "Sensor period (calculated)");
-            Mode06TestIdDescriptions.Add(0x0B, "Misfire counts (Exponential Weighted Moving Average)");
-            Mode06TestIdDescriptions.Add(0x0C, "Misfire counts for last/current driving cycles (calculated, rounded to an integer value)");
-            Mode06TestIdDescriptions.Add(0xFF, "ISO/SAE reserved");
-        }
+		// supported parameters
+		public static bool ObdPid41Supported = false;
+		public static bool ObdPid21Supported = false;
+		public static bool ObdPid30Supported = false;
+		public static bool ObdPid31Supported = false;
+		public static bool ObdPid4DSupported = false;
+		public static bool ObdPid1FSupported = false;
+		public static bool ObdPid4ESupported = false;
+		public static bool ObdPid13Supported = false;
+		public static bool ObdPid1DSupported = false;
+		public static bool ObdPid4FSupported = false;
+		public static bool ObdPid50Supported = false;
+		public static bool ObdPid1CSupported = false;
+		public static bool ObdPid5FSupported = false;
 
-        public static string GetMode06TestIdDescription(byte testId)
-        {
-            string description = "Manufacturer Defined Test Index";
+		// ranges of OBD values
+		public static float EquivalenceRatioMinValue = 0;
+		public static float EquivalenceRatioMaxValue = (float)1.999;
+		public static float EquivalenceRatioScaling = (float)0.0000305;
+		public static float MaxWideRangeO2SensorVoltage = (float)7.999;
+		public static float MinWideRangeO2SensorVoltage = 0;
+		public static float WideRangeO2SensorVoltageScaling = (float)0.000122;
+		public static float MinWideRangeO2SensorCurrentmA = -128;
+		public static float MaxWideRangeO2SensorCurrentmA = 128;
+		public static float WideRangeO2SensorCurrentScalingmA = (float)(256.0 / 65536.0);
+		public static float IntakeManifoldAbsolutePressueMax = (float)255;
+		public static float IntakeManifoldAbsolutePressueMin = (float)0;
+		public static float IntakeManifoldAbsolutePressueScaling = (float)1;
+		public static float MassAirflowSensorMaxValue = (float)655.35;
+		public static float MassAirflowSensorScaling = (float)0.01;
+		#endregion
 
-            if (Mode06TestIdDescriptions != null)
-            {
-                if (Mode06TestIdDescriptions.ContainsKey(testId))
-                {
-                    description = Mode06TestIdDescriptions[testId];
-                }
-                else if ((testId >= 0x0D) && (testId <= 0x7F))
-                {
-                    description = "Reserved for future standardization";
-                }
-            }
-            description = String.Format("(${0:X2}) {1}", testId, description);
+		#region auto-implemented properties
+		public static O2SensorLayout O2SensorConfig { get; set; }
+		public static EngineType EngineType { get; set; }
+		public static bool CycleMonitorsSupported { get; set; }
+		public static bool IsMetricUnits { get; set; }
+		#endregion
 
-            return description;
-        }
+		#region OBD static constructor
+		static J1979Parameters()
+		{
+			O2SensorLocationPid = 0;
 
-        public static void LoadObdMonitorIdNames()
-        {
-            ObdMonitorIdNames = new Dictionary<byte, string>();
+			LoadParamInfo();
+			LoadPidInfo();
+			LoadMode06TestInfo();
+			O2SensorConfig = O2SensorLayout.Two_Banks;
+			EngineType = EngineType.Unknown;
+			CycleMonitorsSupported = false;
+			IsMetricUnits = false;
+		}
+		#endregion
 
-            ObdMonitorIdNames.Add(0x00, "OBD Monitor IDs supported ($01 - $20)");
+		#region GetParamInfo()
+		public static ParameterInfo GetParamInfo(ushort dataId)
+		{
+			ParameterInfo paramInfo = null;
 
-            ObdMonitorIdNames.Add(0x01, "Exhaust Gas Sensor Monitor Bank 1 – Sensor 1"); //J1979 specification.
-            ObdMonitorIdNames.Add(0x02, "Exhaust Gas Sensor Monitor Bank 1 – Sensor 2");
-            ObdMonitorIdNames.Add(0x03, "Exhaust Gas Sensor Monitor Bank 1 – Sensor 3");
-            ObdMonitorIdNames.Add(0x04, "Exhaust Gas Sensor Monitor Bank 1 – Sensor 4");
-            ObdMonitorIdNames.Add(0x05, "Exhaust Gas Sensor Monitor Bank 2 – Sensor 1");
-            ObdMonitorIdNames.Add(0x06, "Exhaust Gas Sensor Monitor Bank 2 – Sensor 2");
-            ObdMonitorIdNames.Add(0x07, "Exhaust Gas Sensor Monitor Bank 2 – Sensor 3");
-            ObdMonitorIdNames.Add(0x08, "Exhaust Gas Sensor Monitor Bank 2 – Sensor 4");
-            ObdMonitorIdNames.Add(0x09, "Exhaust Gas Sensor Monitor Bank 3 – Sensor 1");
-            ObdMonitorIdNames.Add(0x0A, "Exhaust Gas Sensor Monitor Bank 3 – Sensor 2");
-            ObdMonitorIdNames.Add(0x0B, "Exhaust Gas Sensor Monitor Bank 3 – Sensor 3");
-            ObdMonitorIdNames.Add(0x0C, "Exhaust Gas Sensor Monitor Bank 3 – Sensor 4");
-            ObdMonitorIdNames.Add(0x0D, "Exhaust Gas Sensor Monitor Bank 4 – Sensor 1");
-            ObdMonitorIdNames.Add(0x0E, "Exhaust Gas Sensor Monitor Bank 4 – Sensor 2");
-            ObdMonitorIdNames.Add(0x0F, "Exhaust Gas Sensor Monitor Bank 4 – Sensor 3");
-            ObdMonitorIdNames.Add(0x10, "Exhaust Gas Sensor Monitor Bank 4 – Sensor 4");
+			if (ParameterDefinitions != null)
+			{
+				if (ParameterDefinitions.ContainsKey(dataId))
+				{
+					// return existing info
+					paramInfo = new ParameterInfo(ParameterDefinitions[dataId]);
+				}
+				else
+				{
+					// add default info for new parampids
+					paramInfo = new ParameterInfo(dataId, 0, true, true);
+					ParameterDefinitions.Add(dataId, paramInfo);
+				}
+			}
 
-            ObdMonitorIdNames.Add(0x20, "OBD Monitor IDs supported ($21 – $40)");
+			return paramInfo;
+		}
+		#endregion
 
-            ObdMonitorIdNames.Add(0x21, "Catalyst Monitor Bank 1");
-            ObdMonitorIdNames.Add(0x22, "Catalyst Monitor Bank 2");
-            ObdMonitorIdNames.Add(0x23, "Catalyst Monitor Bank 3");
-            ObdMonitorIdNames.Add(0x24, "Catalyst Monitor Bank 4");
-            ObdMonitorIdNames.Add(0x31, "EGR Monitor Bank 1");
-            ObdMonitorIdNames.Add(0x32, "EGR Monitor Bank 2");
-            ObdMonitorIdNames.Add(0x33, "EGR Monitor Bank 3");
-            ObdMonitorIdNames.Add(0x34, "EGR Monitor Bank 4");
-            ObdMonitorIdNames.Add(0x35, "VVT Monitor Bank 1");
-            ObdMonitorIdNames.Add(0x36, "VVT Monitor Bank 2");
-            ObdMonitorIdNames.Add(0x37, "VVT Monitor Bank 3");
-            ObdMonitorIdNames.Add(0x38, "VVT Monitor Bank 4");
-            ObdMonitorIdNames.Add(0x39, "EVAP Monitor (Cap Off / 0.150”)");
-            ObdMonitorIdNames.Add(0x3A, "EVAP Monitor (0.090”)");
-            ObdMonitorIdNames.Add(0x3B, "EVAP Monitor (0.040”)");
-            ObdMonitorIdNames.Add(0x3C, "EVAP Monitor (0.020”)");
-            ObdMonitorIdNames.Add(0x3D, "Purge Flow Monitor");
+		#region AddSupportedParametersForPid()
+		public static void AddSupportedParametersForPid(
+			ushort pidNum,
+			List<ParameterInfo> paramList)
+		{
+			// create more parameter definitions for new pids
+			if (!ParameterDefinitions.ContainsKey(pidNum))
+			{
+				ParameterDefinitions.Add(
+					pidNum,
+					new ParameterInfo(pidNum, 0, true, true));
+			}
 
-            ObdMonitorIdNames.Add(0x40, "OBD Monitor IDs supported($41 – $60)");
+			// don't add if not displayable
+			if (!ParameterDefinitions[pidNum].IsDisplayable)
+			{
+				return;
+			}
 
-            ObdMonitorIdNames.Add(0x41, "Exhaust Gas Sensor Heater Monitor Bank 1 – Sensor 1");
-            ObdMonitorIdNames.Add(0x42, "Exhaust Gas Sensor Heater Monitor Bank 1 – Sensor 2");
-            ObdMonitorIdNames.Add(0x43, "Exhaust Gas Sensor Heater Monitor Bank 1 – Sensor 3");
-            ObdMonitorIdNames.Add(0x44, "Exhaust Gas Sensor Heater Monitor Bank 1 – Sensor 4");
-            ObdMonitorIdNames.Add(0x45, "Exhaust Gas Sensor Heater Monitor Bank 2 – Sensor 1");
-            ObdMonitorIdNames.Add(0x46, "Exhaust Gas Sensor Heater Monitor Bank 2 – Sensor 2");
-            ObdMonitorIdNames.Add(0x47, "Exhaust Gas Sensor Heater Monitor Bank 2 – Sensor 3");
-            ObdMonitorIdNames.Add(0x48, "Exhaust Gas Sensor Heater Monitor Bank 2 – Sensor 4");
-            ObdMonitorIdNames.Add(0x49, "Exhaust Gas Sensor Heater Monitor Bank 3 – Sensor 1");
-            ObdMonitorIdNames.Add(0x4A, "Exhaust Gas Sensor Heater Monitor Bank 3 – Sensor 2");
-            ObdMonitorIdNames.Add(0x4B, "Exhaust Gas Sensor Heater Monitor Bank 3 – Sensor 3");
-            ObdMonitorIdNames.Add(0x4C, "Exhaust Gas Sensor Heater Monitor Bank 3 – Sensor 4");
-            ObdMonitorIdNames.Add(0x4D, "Exhaust Gas Sensor Heater Monitor Bank 4 – Sensor 1");
-            ObdMonitorIdNames.Add(0x4E, "Exhaust Gas Sensor Heater Monitor Bank 4 – Sensor 2");
-            ObdMonitorIdNames.Add(0x4F, "Exhaust Gas Sensor Heater Monitor Bank 4 – Sensor 3");
-            ObdMonitorIdNames.Add(0x50, "Exhaust Gas Sensor Heater Monitor Bank 4 – Sensor 4");
+			switch (pidNum)
+			{
+			// fuel system status has individual parameters
+			case 3:
+				paramList.Add(GetParamInfo(pidNum));
+				paramList.Add(GetParamInfo(((ushort)(pidNum | 0x0100))));
+				break;
+			// fuel trims
+			case 6:
+			case 7:
+			case 8:
+			case 9:
+				paramList.Add(GetParamInfo(pidNum));
+				if (O2SensorLocationPid == 0x1D)
+				{
+					// a second parameter is added for 4 oxygen sensor banks
+					paramList.Add(GetParamInfo(((ushort)(pidNum | 0x0100))));
+				}
+				break;
+			// O2 PIDs are special with 2 parameters per value
+			case 20:
+			case 21:
+			case 22:
+			case 23:
+			case 24:
+			case 25:
+			case 26:
+			case 27:
+			case 36:
+			case 37:
+			case 38:
+			case 39:
+			case 40:
+			case 41:
+			case 42:
+			case 43:
+			case 52:
+			case 53:
+			case 54:
+			case 55:
+			case 56:
+			case 57:
+			case 58:
+			case 59:
+				// O2 sensor PIDs map to different parameter numbers for two or four banks
+				ParameterInfo paramInfo = null;
+				ushort? actualParamNum = null;
+				if (O2SensorLocationPid == 0x13)
+				{
+					actualParamNum = O2SensorParameterNumbersTwoBanks[pidNum];
+				}
+				else if (O2SensorLocationPid == 0x1D)
+				{
+					actualParamNum = O2SensorParameterNumbersFourBanks[pidNum];
+				}
 
-            ObdMonitorIdNames.Add(0x60, "OBD Monitor IDs supported ($61 – $80)");
+				if (actualParamNum != null)
+				{
+					ParameterDefinitions[actualParamNum.Value].PidNumber = pidNum;
+					paramInfo = GetParamInfo(actualParamNum.Value);
+					paramList.Add(paramInfo);
+				}
+				break;
+			// special status byte for monitors
+			case 1:
+				paramList.Add(GetParamInfo(pidNum));
+				break;
+			// special case for multi-value parameters
+			case 100:
+				paramList.Add(GetParamInfo(pidNum));
+				paramList.Add(GetParamInfo(((ushort)(pidNum | 0x0100))));
+				paramList.Add(GetParamInfo(((ushort)(pidNum | 0x0200))));
+				paramList.Add(GetParamInfo(((ushort)(pidNum | 0x0300))));
+				paramList.Add(GetParamInfo(((ushort)(pidNum | 0x0400))));
+				break;
+			// these each have bank-specific variables
+			case 85:
+			case 86:
+			case 87:
+			case 88:
+				paramList.Add(GetParamInfo(pidNum));
+				if (O2SensorLocationPid == 0x1D)
+				{
+					// a second parameter is added for 4 oxygen sensor banks
+					paramList.Add(GetParamInfo(((ushort)(pidNum | 0x0100))));
+				}
+				break;
+			// everything else is just one parameter
+			default:
+				paramList.Add(GetParamInfo(pidNum));
+				break;
+			}
+		}
+		#endregion
 
-            ObdMonitorIdNames.Add(0x61, "Heated Catalyst Monitor Bank 1");
-            ObdMonitorIdNames.Add(0x62, "Heated Catalyst Monitor Bank 2");
-            ObdMonitorIdNames.Add(0x63, "Heated Catalyst Monitor Bank 3");
-            ObdMonitorIdNames.Add(0x64, "Heated Catalyst Monitor Bank 4");
-            ObdMonitorIdNames.Add(0x71, "Secondary Air Monitor 1");
-            ObdMonitorIdNames.Add(0x72, "Secondary Air Monitor 2");
-            ObdMonitorIdNames.Add(0x73, "Secondary Air Monitor 3");
-            ObdMonitorIdNames.Add(0x74, "Secondary Air Monitor 4");
+		#region SetO2SensorParameterNames()
+		internal static void SetO2SensorParameterNames()
+		{
+			// set descriptions based on the type of vehicle and how many wide or narrow range sensors are available
+			// update the descriptions for the 4 different sections in more detail
+			if (ObdPid13Supported)
+			{
+				// narrow range sensors
+				ParameterDefinitions[(ushort)(20)].DisplayText = "Short Range Oxygen Voltage Bank 1 Sensor 1";
+				ParameterDefinitions[(ushort)(21)].DisplayText = "Short Range Oxygen Voltage Bank 1 Sensor 2";
+				ParameterDefinitions[(ushort)(22)].DisplayText = "Short Range Oxygen Voltage Bank 1 Sensor 3";
+				ParameterDefinitions[(ushort)(23)].DisplayText = "Short Range Oxygen Voltage Bank 1 Sensor 4";
+				ParameterDefinitions[(ushort)(24)].DisplayText = "Short Range Oxygen Voltage Bank 2 Sensor 1";
+				ParameterDefinitions[(ushort)(25)].DisplayText = "Short Range Oxygen Voltage Bank 2 Sensor 2";
+				ParameterDefinitions[(ushort)(26)].DisplayText = "Short Range Oxygen Voltage Bank 2 Sensor 3";
+				ParameterDefinitions[(ushort)(27)].DisplayText = "Short Range Oxygen Voltage Bank 2 Sensor 4";
 
-            ObdMonitorIdNames.Add(0x80, "OBD Monitor IDs supported ($81 – $A0)");
+				// wide range sensors
+				ParameterDefinitions[(ushort)(36)].DisplayText = "Wide Range Oxygen Voltage Bank 1 Sensor 1";
+				ParameterDefinitions[(ushort)(37)].DisplayText = "Wide Range Oxygen Voltage Bank 1 Sensor 2";
+				ParameterDefinitions[(ushort)(38)].DisplayText = "Wide Range Oxygen Voltage Bank 1 Sensor 3";
+				ParameterDefinitions[(ushort)(39)].DisplayText = "Wide Range Oxygen Voltage Bank 1 Sensor 4";
+				ParameterDefinitions[(ushort)(40)].DisplayText = "Wide Range Oxygen Voltage Bank 2 Sensor 1";
+				ParameterDefinitions[(ushort)(41)].DisplayText = "Wide Range Oxygen Voltage Bank 2 Sensor 2";
+				ParameterDefinitions[(ushort)(42)].DisplayText = "Wide Range Oxygen Voltage Bank 2 Sensor 3";
+				ParameterDefinitions[(ushort)(43)].DisplayText = "Wide Range Oxygen Voltage Bank 2 Sensor 4";
 
-            ObdMonitorIdNames.Add(0x81, "Fuel System Monitor Bank 1");
-            ObdMonitorIdNames.Add(0x82, "Fuel System Monitor Bank 2");
-            ObdMonitorIdNames.Add(0x83, "Fuel System Monitor Bank 3");
-            ObdMonitorIdNames.Add(0x84, "Fuel System Monitor Bank 4");
+				ParameterDefinitions[(ushort)(52)].DisplayText = "Wide Range Oxygen Current Bank 1 Sensor 1";
+				ParameterDefinitions[(ushort)(53)].DisplayText = "Wide Range Oxygen Current Bank 1 Sensor 2";
+				ParameterDefinitions[(ushort)(54)].DisplayText = "Wide Range Oxygen Current Bank 1 Sensor 3";
+				ParameterDefinitions[(ushort)(55)].DisplayText = "Wide Range Oxygen Current Bank 1 Sensor 4";
+				ParameterDefinitions[(ushort)(56)].DisplayText = "Wide Range Oxygen Current Bank 2 Sensor 1";
+				ParameterDefinitions[(ushort)(57)].DisplayText = "Wide Range Oxygen Current Bank 2 Sensor 2";
+				ParameterDefinitions[(ushort)(58)].DisplayText = "Wide Range Oxygen Current Bank 2 Sensor 3";
+				ParameterDefinitions[(ushort)(59)].DisplayText = "Wide Range Oxygen Current Bank 2 Sensor 4";
 
-            ObdMonitorIdNames.Add(0x85, "Boost Pressure Control Monitor Bank 1");
-            ObdMonitorIdNames.Add(0x86, "Boost Pressure Control Monitor Bank 2");
+				ParameterDefinitions[(ushort)(292)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 1";
+				ParameterDefinitions[(ushort)(293)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 2";
+				ParameterDefinitions[(ushort)(294)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 3";
+				ParameterDefinitions[(ushort)(295)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 4";
+				ParameterDefinitions[(ushort)(296)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 1";
+				ParameterDefinitions[(ushort)(297)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 2";
+				ParameterDefinitions[(ushort)(298)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 3";
+				ParameterDefinitions[(ushort)(299)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 4";
 
-            ObdMonitorIdNames.Add(0x90, "NOx Adsorber Monitor Bank 1");
-            ObdMonitorIdNames.Add(0x91, "NOx Adsorber Monitor Bank 2");
-            ObdMonitorIdNames.Add(0x98, "NOx Catalyst Monitor Bank 1");
-            ObdMonitorIdNames.Add(0x99, "NOx Catalyst Monitor Bank 2");
+				ParameterDefinitions[(ushort)(308)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 1";
+				ParameterDefinitions[(ushort)(309)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 2";
+				ParameterDefinitions[(ushort)(310)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 3";
+				ParameterDefinitions[(ushort)(311)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 4";
+				ParameterDefinitions[(ushort)(312)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 1";
+				ParameterDefinitions[(ushort)(313)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 2";
+				ParameterDefinitions[(ushort)(314)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 3";
+				ParameterDefinitions[(ushort)(315)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 4";
+			}
+			else if (ObdPid1DSupported)
+			{
+				// narrow range sensors
+				ParameterDefinitions[(ushort)(20)].DisplayText = "Short Range Oxygen Voltage Bank 1 Sensor 1";
+				ParameterDefinitions[(ushort)(21)].DisplayText = "Short Range Oxygen Voltage Bank 1 Sensor 2";
+				ParameterDefinitions[(ushort)(22)].DisplayText = "Short Range Oxygen Voltage Bank 2 Sensor 1";
+				ParameterDefinitions[(ushort)(23)].DisplayText = "Short Range Oxygen Voltage Bank 2 Sensor 2";
+				ParameterDefinitions[(ushort)(24)].DisplayText = "Short Range Oxygen Voltage Bank 3 Sensor 1";
+				ParameterDefinitions[(ushort)(25)].DisplayText = "Short Range Oxygen Voltage Bank 3 Sensor 2";
+				ParameterDefinitions[(ushort)(26)].DisplayText = "Short Range Oxygen Voltage Bank 4 Sensor 1";
+				ParameterDefinitions[(ushort)(27)].DisplayText = "Short Range Oxygen Voltage Bank 4 Sensor 2";
 
-            ObdMonitorIdNames.Add(0xA0, "OBD Monitor IDs supported ($A1 – $C0)");
+				// wide range sensors
+				ParameterDefinitions[(ushort)(36)].DisplayText = "Wide Range Oxygen Voltage Bank 1 Sensor 1";
+				ParameterDefinitions[(ushort)(37)].DisplayText = "Wide Range Oxygen Voltage Bank 1 Sensor 2";
+				ParameterDefinitions[(ushort)(38)].DisplayText = "Wide Range Oxygen Voltage Bank 2 Sensor 1";
+				ParameterDefinitions[(ushort)(39)].DisplayText = "Wide Range Oxygen Voltage Bank 2 Sensor 2";
+				ParameterDefinitions[(ushort)(40)].DisplayText = "Wide Range Oxygen Voltage Bank 3 Sensor 1";
+				ParameterDefinitions[(ushort)(41)].DisplayText = "Wide Range Oxygen Voltage Bank 3 Sensor 2";
+				ParameterDefinitions[(ushort)(42)].DisplayText = "Wide Range Oxygen Voltage Bank 4 Sensor 1";
+				ParameterDefinitions[(ushort)(43)].DisplayText = "Wide Range Oxygen Voltage Bank 4 Sensor 2";
 
-            ObdMonitorIdNames.Add(0xA1, "Misfire Monitor General DataBytes");
-            ObdMonitorIdNames.Add(0xA2, "Misfire Cylinder 1 DataBytes");
-            ObdMonitorIdNames.Add(0xA3, "Misfire Cylinder 2 DataBytes");
-            ObdMonitorIdNames.Add(0xA4, "Misfire Cylinder 3 DataBytes");
-            ObdMonitorIdNames.Add(0xA5, "Misfire Cylinder 4 DataBytes");
-            ObdMonitorIdNames.Add(0xA6, "Misfire Cylinder 5 DataBytes");
-            ObdMonitorIdNames.Add(0xA7, "Misfire Cylinder 6 DataBytes");
-            ObdMonitorIdNames.Add(0xA8, "Misfire Cylinder 7 DataBytes");
-            ObdMonitorIdNames.Add(0xA9, "Misfire Cylinder 8 DataBytes");
-            ObdMonitorIdNames.Add(0xAA, "Misfire Cylinder 9 DataBytes");
-            ObdMonitorIdNames.Add(0xAB, "Misfire Cylinder 10 DataBytes");
-            ObdMonitorIdNames.Add(0xAC, "Misfire Cylinder 11 DataBytes");
-            ObdMonitorIdNames.Add(0xAD, "Misfire Cylinder 12 DataBytes");
-            ObdMonitorIdNames.Add(0xAE, "Misfire Cylinder 13 DataBytes");
-            ObdMonitorIdNames.Add(0xAF, "Misfire Cylinder 14 DataBytes");
-            ObdMonitorIdNames.Add(0xB0, "Misfire Cylinder 15 DataBytes");
-            ObdMonitorIdNames.Add(0xB1, "Misfire Cylinder 16 DataBytes");
+				ParameterDefinitions[(ushort)(52)].DisplayText = "Wide Range Oxygen Current Bank 1 Sensor 1";
+				ParameterDefinitions[(ushort)(53)].DisplayText = "Wide Range Oxygen Current Bank 1 Sensor 2";
+				ParameterDefinitions[(ushort)(54)].DisplayText = "Wide Range Oxygen Current Bank 2 Sensor 1";
+				ParameterDefinitions[(ushort)(55)].DisplayText = "Wide Range Oxygen Current Bank 2 Sensor 2";
+				ParameterDefinitions[(ushort)(56)].DisplayText = "Wide Range Oxygen Current Bank 3 Sensor 1";
+				ParameterDefinitions[(ushort)(57)].DisplayText = "Wide Range Oxygen Current Bank 3 Sensor 2";
+				ParameterDefinitions[(ushort)(58)].DisplayText = "Wide Range Oxygen Current Bank 4 Sensor 1";
+				ParameterDefinitions[(ushort)(59)].DisplayText = "Wide Range Oxygen Current Bank 4 Sensor 2";
 
-            ObdMonitorIdNames.Add(0xB2, "PM Filter Monitor Bank 1");
+				ParameterDefinitions[(ushort)(292)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 1";
+				ParameterDefinitions[(ushort)(293)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 2";
+				ParameterDefinitions[(ushort)(294)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 1";
+				ParameterDefinitions[(ushort)(295)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 2";
+				ParameterDefinitions[(ushort)(296)].DisplayText = "Wide Range Equivalence Ratio Bank 3 Sensor 1";
+				ParameterDefinitions[(ushort)(297)].DisplayText = "Wide Range Equivalence Ratio Bank 3 Sensor 2";
+				ParameterDefinitions[(ushort)(298)].DisplayText = "Wide Range Equivalence Ratio Bank 4 Sensor 1";
+				ParameterDefinitions[(ushort)(299)].DisplayText = "Wide Range Equivalence Ratio Bank 4 Sensor 2";
 
-            ObdMonitorIdNames.Add(0xC0, "OBD Monitor IDs supported ($C1 – $E0)");
+				ParameterDefinitions[(ushort)(308)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 1";
+				ParameterDefinitions[(ushort)(309)].DisplayText = "Wide Range Equivalence Ratio Bank 1 Sensor 2";
+				ParameterDefinitions[(ushort)(310)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 1";
+				ParameterDefinitions[(ushort)(311)].DisplayText = "Wide Range Equivalence Ratio Bank 2 Sensor 2";
+				ParameterDefinitions[(ushort)(312)].DisplayText = "Wide Range Equivalence Ratio Bank 3 Sensor 1";
+				ParameterDefinitions[(ushort)(313)].DisplayText = "Wide Range Equivalence Ratio Bank 3 Sensor 2";
+				ParameterDefinitions[(ushort)(314)].DisplayText = "Wide Range Equivalence Ratio Bank 4 Sensor 1";
+				ParameterDefinitions[(ushort)(315)].DisplayText = "Wide Range Equivalence Ratio Bank 4 Sensor 2";
+			}
+		}
+		#endregion
 
-            ObdMonitorIdNames.Add(0xE0, "OBD Monitor IDs supported ($E1 – $FF)");
-        }
+		#region ParseObdConfigurationParameter()
+		public static void ParseObdConfigurationParameter(VcommResponse convertedResponse)
+		{
+			if (convertedResponse.DataBytes.Length == 6)
+			{
+				// combination configuration
+				if (convertedResponse.DataBytes[1] == 0x4F)
+				{
+					if (convertedResponse.DataBytes[2] != 0)
+					{
+						EquivalenceRatioMaxValue = convertedResponse.DataBytes[2];
+						EquivalenceRatioScaling = Conversion.ParseOneByteScaledLinear(convertedResponse.DataBytes[2], 1, (2 << 15) - 1, 0);
 
-        public static string GetObdMonitorIdName(byte obdMidId)
-        {
-            string monitorIdName = "ISO/SAE reserved";
+						// update equivalence ratio parameters based on configuration data
+						ParameterDefinitions[(ushort)(292)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(293)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(294)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(295)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(296)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(297)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(298)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(299)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(308)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(309)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(310)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(311)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(312)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(313)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(314)].MaxValue = EquivalenceRatioMaxValue;
+						ParameterDefinitions[(ushort)(315)].MaxValue = EquivalenceRatioMaxValue;
+					}
 
-            if ((ObdMonitorIdNames != null) && (ObdMonitorIdNames.ContainsKey(obdMidId)))
-            {
-                monitorIdName = ObdMonitorIdNames[obdMidId];
-            }
-            else if ((obdMidId >= 0xE1) && (obdMidId <= 0xFF))
-            {
-                monitorIdName = "Manufacturer Defined CID";
-            }
-            monitorIdName = String.Format("(${0:X2}) {1}", obdMidId, monitorIdName);
-            return monitorIdName;
-        }
+					if (convertedResponse.DataBytes[3] != 0)
+					{
+						MaxWideRangeO2SensorVoltage = (float)(convertedResponse.DataBytes[3]);
+						WideRangeO2SensorVoltageScaling = Conversion.ParseOneByteScaledLinear(convertedResponse.DataBytes[3], 1, (2 << 15) - 1, 0);
 
-        public static void ParseSupportedPidNumbers(List<UInt16> supportedPidNumbers)
-        {
-            ObdPid13Supported = supportedPidNumbers.Contains(0x13);
-            ObdPid1DSupported = supportedPidNumbers.Contains(0x1D);
+						// update O2 voltage sensor values
+						ParameterDefinitions[(ushort)(36)].MaxValue = MaxWideRangeO2SensorVoltage;
+						ParameterDefinitions[(ushort)(37)].MaxValue = MaxWideRangeO2SensorVoltage;
+						ParameterDefinitions[(ushort)(38)].MaxValue = MaxWideRangeO2SensorVoltage;
+						ParameterDefinitions[(ushort)(39)].MaxValue = MaxWideRangeO2SensorVoltage;
+						ParameterDefinitions[(ushort)(40)].MaxValue = MaxWideRangeO2SensorVoltage;
+						ParameterDefinitions[(ushort)(41)].MaxValue = MaxWideRangeO2SensorVoltage;
+						ParameterDefinitions[(ushort)(42)].MaxValue = MaxWideRangeO2SensorVoltage;
+						ParameterDefinitions[(ushort)(43)].MaxValue = MaxWideRangeO2SensorVoltage;
+					}
 
-            ObdPid21Supported = supportedPidNumbers.Contains(0x21);
-            ObdPid30Supported = supportedPidNumbers.Contains(0x30);
+					if (convertedResponse.DataBytes[4] != 0)
+					{
+						MaxWideRangeO2SensorCurrentmA = (float)(convertedResponse.DataBytes[4]);
+						MinWideRangeO2SensorCurrentmA = MaxWideRangeO2SensorCurrentmA * (-1);
+						WideRangeO2SensorCurrentScalingmA = Conversion.ParseOneByteScaledLinear(convertedResponse.DataBytes[4], 1, (2 << 14), 0);
 
-            ObdPid41Supported = supportedPidNumbers.Contains(0x41);
-            ObdPid4FSupported = supportedPidNumbers.Contains(0x4F);
-            ObdPid50Supported = supportedPidNumbers.Contains(0x50);
+						// update O2 current sensor values
+						ParameterDefinitions[(ushort)(52)].MinValue = MinWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(53)].MinValue = MinWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(54)].MinValue = MinWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(55)].MinValue = MinWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(56)].MinValue = MinWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(57)].MinValue = MinWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(58)].MinValue = MinWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(59)].MinValue = MinWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(52)].MaxValue = MaxWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(53)].MaxValue = MaxWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(54)].MaxValue = MaxWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(55)].MaxValue = MaxWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(56)].MaxValue = MaxWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(57)].MaxValue = MaxWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(58)].MaxValue = MaxWideRangeO2SensorCurrentmA;
+						ParameterDefinitions[(ushort)(59)].MaxValue = MaxWideRangeO2SensorCurrentmA;
+					}
 
-            ObdPid31Supported = supportedPidNumbers.Contains(0x31);
-            ObdPid4DSupported = supportedPidNumbers.Contains(0x4D);
+					if (convertedResponse.DataBytes[5] != 0)
+					{
+						IntakeManifoldAbsolutePressueMax = (float)(convertedResponse.DataBytes[5] * 10);
+						IntakeManifoldAbsolutePressueScaling = Conversion.ParseOneByteScaledLinear(convertedResponse.DataBytes[5], 10, 255, 0);
 
-            ObdPid1FSupported = supportedPidNumbers.Contains(0x1F);
-            ObdPid4ESupported = supportedPidNumbers.Contains(0x4E);
-
-            ObdPid1CSupported = supportedPidNumbers.Contains(0x1C);
-            ObdPid5FSupported = supportedPidNumbers.Contains(0x5F);
-
-            CycleMonitorsSupported = ObdPid41Supported;
-
-            O2SensorConfig = ObdPid1DSupported ? O2SensorLayout.Four_Banks : O2SensorLayout.Two_Banks;
-            SetO2SensorParameterNames();
-        }
-
-        public static void ResetObdParameters()
-        {
-            EquivalenceRatioMinValue = 0.0f;
-            EquivalenceRatioMaxValue = 1.999f;
-            EquivalenceRatioScaling = (float)30.5e-6;
-
-            MaxWideRangeO2SensorVoltage = 7.999f;
-            MinWideRangeO2SensorVoltage = 0.0f;
-            WideRangeO2SensorVoltageScaling = (float)0.000122f;
-
-            MinWideRangeO2SensorCurrentmA = -128.0f;
-            MaxWideRangeO2SensorCurrentmA = 128.0f;
-            WideRangeO2SensorCurrentScalingmA = (float)0.00390625f;
-
-            IntakeManifoldAbsolutePressueMax = 255;
-            IntakeManifoldAbsolutePressueMin = 0;
-            IntakeManifoldAbsolutePressueScaling = 1.0f;
-
-            MassAirflowSensorMaxValue = 655.35f;
-            MassAirflowSensorScaling = 0.01f;
-
-            ObdPid13Supported = false;
-            ObdPid1DSupported = false;
-            ObdPid21Supported = false;
-            ObdPid30Supported = false;
-            ObdPid41Supported = false;
-            ObdPid4FSupported = false;
-            ObdPid50Supported = false;
-
-            ObdPid31Supported = false;
-            ObdPid4DSupported = false;
-
-            ObdPid1FSupported = false;
-            ObdPid4ESupported = false;
-
-            ObdPid1CSupported = false;
-            ObdPid5FSupported = false;
-
-            CycleMonitorsSupported = false;
-
-            O2SensorConfig = O2SensorLayout.Two_Banks;
-        }
-
-        public static List<JsonSensorDefinition> GetObdSensorDefinitionsFromSupportedPidNumbers(List<UInt16> supportedPidNumbers)
-        {
-            List<JsonSensorDefinition> jsonDefinitions = new List<JsonSensorDefinition>();
-            foreach (UInt16 loopPidNumber in supportedPidNumbers)
-            {
-                for(UInt16 sensorOffset = 0x0000; sensorOffset <= 0x0F00; sensorOffset += 0x100)
-                {
-                    UInt16 didNumber = (UInt16)(loopPidNumber + sensorOffset);
-                    if (ParameterDefinitions.ContainsKey(didNumber))
-                    {
-                        ParameterInfo parameterInfo = ParameterDefinitions[didNumber];
-
-                        if (parameterInfo.IsDisplayable)
-                        {
-                            bool isGraphable = parameterInfo.IsGraphable;
-                            string name = parameterInfo.DisplayText;
-                            string unit_english = parameterInfo.ImperialUnits;
-                            string unit_metric = parameterInfo.SIUnits;
-                            float min = (float)parameterInfo.MinValue;
-                            float max = (float)parameterInfo.MaxValue;
-                            string group = parameterInfo.Category;
-
-                            JsonSensorDefinition jsonDefinition = new JsonSensorDefinition()
-                            {
-                                name = name,
-                                unit_english = unit_english,
-                                unit_metric = unit_metric,
-                                min = min,
-                                max = max,
-                                group = group,
-                                paramId = parameterInfo.DidNumber,
-                                isGraphable = isGraphable
-                            };
-                            jsonDefinitions.Add(jsonDefinition);
-                        }
-                    }
-                    else
-                    {
-                        //we've run out of sensors to get. Go to next PID number.
-                        sensorOffset = 0x1000;
-                    }
-                }
-            }
-
-            jsonDefinitions.Sort(delegate (JsonSensorDefinition x, JsonSensorDefinition y)
-            {
-                return x.name.CompareTo(y.name);
-            });
-            return jsonDefinitions;
-        }
-    }
+						// update max pressure in ObdPid0B
+						ParameterDefinitions[(ushort)(11)].MaxValue = IntakeManifoldAbsolutePressueMax;
+					}
+				}
+				// mass air flow configuration
+				else if (convertedResponse.DataBytes[1] == 0x50)
+				{
+					MassAirflowSensorMaxValue = (float)(convertedResponse.DataBytes[2] * 10);
+					MassAirflowSensorScaling = Conversion.ParseOneByteScaledLinear(convertedResponse.DataBytes[2], 10, (2 << 15) - 1, 0);
+				}
+			}
+		}
+		#endregion
+	}
 }
