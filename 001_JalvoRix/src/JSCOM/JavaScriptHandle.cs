@@ -180,7 +180,7 @@ namespace JalvoRix.JSCOM
                 case "conn_rename_device":
                     var renameDevice = JsonConvert.DeserializeObject<JsonObdDevice>(eventObj.Data);
                     Settings.Instance.SetDeviceNickName(renameDevice.Address, renameDevice.Nickname);
-                    await CallJavaScriptEvent("conn_rename_device", new JsonResponse((int)0)).ConfigureAwait(false);
+                    await CallJavaScriptEvent("conn_rename_device", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED)).ConfigureAwait(false);
                     break;
                 case "conn_connect_device":
 				{
@@ -228,7 +228,7 @@ namespace JalvoRix.JSCOM
                     }
                     else
                     {
-                        connectResult = 262;
+                        connectResult = ResponseCodes.ERR_DEVICE_NOT_CONNECTED;
                         await _dataMngr.AddSessionLogRecord(_sessionLogRecord);
                     }
 
@@ -238,7 +238,7 @@ namespace JalvoRix.JSCOM
                 case "conn_set_parameter_units":
                 {
                     var res = (VehicleInterface == null) ? 
-                        new ResponseStatus(-1) { Message = "Vehicle Interface is null"} : 
+                        new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null"} : 
                         await VehicleInterface.SetParameterUnitsAsync(eventObj.Data).ConfigureAwait(false);
                     await CallJavaScriptEvent("conn_set_parameter_units", new JsonResponse(res));
                     break;
@@ -254,7 +254,7 @@ namespace JalvoRix.JSCOM
 
 					DeviceConnectionManager.DisconnectedBlePeripheralEvent -= DeviceConnectionManager_DisconnectedPeripheralEvent;
 					await DeviceConnectionManager.EndConnection().ConfigureAwait(false);
-					await CallJavaScriptEvent("conn_disconnect_device", new JsonResponse((int)0));
+					await CallJavaScriptEvent("conn_disconnect_device", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
 					_sessionLogRecord?.Actions?.Add(new ActionDisconnectFromDevice() { result = "true", resultResponse = "Success" });
 					if (_sessionLogRecord != null)
                         await _dataMngr.AddSessionLogRecord(_sessionLogRecord);
@@ -263,7 +263,7 @@ namespace JalvoRix.JSCOM
 				case "conn_device_init":
 				{
                     var result = (VehicleInterface == null) ? 
-                        new ValueTuple<ResponseStatus, JsonDeviceInitInfo>(new ResponseStatus(-1), null) :
+                        new ValueTuple<ResponseStatus, JsonDeviceInitInfo>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                         await VehicleInterface.InitDiagnosticInterfaceAsync().ConfigureAwait(false);
 
                     var jsonResponse = new JsonResponse(result.Item1);
@@ -299,7 +299,7 @@ namespace JalvoRix.JSCOM
 				case "conn_get_settings":
 					{
                         var result = (VehicleInterface == null) ? 
-                            new ValueTuple<ResponseStatus, JsonDeviceSettingsInfo>(new ResponseStatus(-1), null) : 
+                            new ValueTuple<ResponseStatus, JsonDeviceSettingsInfo>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) : 
                             await VehicleInterface.GetDeviceSettingsAsync().ConfigureAwait(false);
 
                         var deviceSettingsResponse = new JsonResponse(result.Item1);
@@ -372,16 +372,16 @@ namespace JalvoRix.JSCOM
                     break;
 				case "conn_start_battery_voltage_monitoring":
 					VehicleInterface?.StartBatteryVoltageMonitoring();
-					await CallJavaScriptEvent("conn_start_battery_voltage_monitoring", new JsonResponse((int)0)).ConfigureAwait(false);
+					await CallJavaScriptEvent("conn_start_battery_voltage_monitoring", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED)).ConfigureAwait(false);
 					break;
 				case "conn_stop_battery_voltage_monitoring":
 					VehicleInterface?.StopBatteryVoltageMonitoring();
-					await CallJavaScriptEvent("conn_stop_battery_voltage_monitoring", new JsonResponse((int)0)).ConfigureAwait(false);
+					await CallJavaScriptEvent("conn_stop_battery_voltage_monitoring", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED)).ConfigureAwait(false);
 					break;
 				case "conn_get_battery_voltage":
 					{
 						var result = (VehicleInterface == null) ?
-							new ValueTuple<ResponseStatus, string>(new ResponseStatus(-1), null) :
+							new ValueTuple<ResponseStatus, string>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
 							await VehicleInterface.GetBatteryVoltageAsync().ConfigureAwait(false);
 						var batteryResult = new JsonResponse(result.Item1);
 						batteryResult.Data = result.Item2;
@@ -392,11 +392,11 @@ namespace JalvoRix.JSCOM
 				case "conn_send_question_response":
 					{
 						var response = eventObj.Data;
-						var jsonResponse = new JsonResponse(-1);
+						var jsonResponse = new JsonResponse(RETURN_CODE.FAIL);
 						if (VehicleInterface != null)
 						{
 							VehicleInterface.SendQuestionResponse(response);
-							jsonResponse = new JsonResponse((int)0);
+							jsonResponse = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
 						}
 						await CallJavaScriptEvent("conn_send_question_response", jsonResponse).ConfigureAwait(false);
 					}
@@ -422,7 +422,7 @@ namespace JalvoRix.JSCOM
                 case "vcomm_set_vin":
                     {
                         var result = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.SetVinAsync(eventObj.Data).ConfigureAwait(false);
                         var response = new JsonResponse(result.Item1);
                         response.Data = (result.Item2 != null) ? result.Item2.ToJson() : null;
@@ -456,7 +456,7 @@ namespace JalvoRix.JSCOM
                 case "vcomm_select_make":
                     {
                         var res = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.SetMakeAsync(eventObj.Data).ConfigureAwait(false);
 
                         var response = new JsonResponse(res.Item1);
@@ -474,7 +474,7 @@ namespace JalvoRix.JSCOM
                 case "vcomm_get_vin":
                     {
                         var result = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, string>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, string>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.GetVinAsync().ConfigureAwait(false);
 
                         VehicleInfo.VIN = (result.Item2 != null) ? result.Item2 : string.Empty;
@@ -495,7 +495,7 @@ namespace JalvoRix.JSCOM
                 case "vcomm_get_vehicle_info":
                     {
                         var result = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.ReadVehicleInfoAsync().ConfigureAwait(false);
 
                         var response = new JsonResponse(result.Item1);
@@ -513,7 +513,7 @@ namespace JalvoRix.JSCOM
                 case "vcomm_select_model":
                     {
                         var res = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.SetModelAsync(eventObj.Data).ConfigureAwait(false);
 
                         var response = new JsonResponse(res.Item1);
@@ -531,7 +531,7 @@ namespace JalvoRix.JSCOM
                 case "vcomm_select_year":
                     {
                         var res = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.SetModelYearAsync(eventObj.Data).ConfigureAwait(false);
 
                         var response = new JsonResponse(res.Item1);
@@ -548,7 +548,7 @@ namespace JalvoRix.JSCOM
                 case "vcomm_select_engine":
                     {
                         var res = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.SetEngineAsync(eventObj.Data).ConfigureAwait(false);
 
                         var response = new JsonResponse(res.Item1);
@@ -566,7 +566,7 @@ namespace JalvoRix.JSCOM
                 case "vcomm_select_transmission":
                     {
                         var res = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.SetTransmissionAsync(eventObj.Data).ConfigureAwait(false);
 
                         var response = new JsonResponse(res.Item1);
@@ -584,7 +584,7 @@ namespace JalvoRix.JSCOM
                 case "vcomm_select_transfer_case":
                     {
                         var res = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.SetTransferCaseAsync(eventObj.Data).ConfigureAwait(false);
 
                         var response = new JsonResponse(res.Item1);
@@ -602,7 +602,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_select_product_line":
 					{
 						var res = (VehicleInterface == null) ?
-							new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(-1), null) :
+							new ValueTuple<ResponseStatus, JsonVehicleSettings>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
 							await VehicleInterface.SetProductLineAsync(eventObj.Data).ConfigureAwait(false);
 
 						var response = new JsonResponse(res.Item1);
@@ -627,7 +627,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_disconnect_vehicle":
 					{
 						var result = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.DisconnectFromVehicleAsync().ConfigureAwait(false);
 
 						_sessionLogRecord?.Actions?.Add(new ActionDisconnectFromSystem()
@@ -645,7 +645,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_connect_vehicle":
 					{
                         var connectResult = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, SystemDiagnosticInfo>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, SystemDiagnosticInfo>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.ConnectToVehicleAsync(eventObj.Data).ConfigureAwait(false);
                         var result = new JsonResponse(connectResult.Item1);
                         result.Data = (connectResult.Item2 != null) ? connectResult.Item2.ToJson() : null;
@@ -667,7 +667,7 @@ namespace JalvoRix.JSCOM
 				{
 					var scanOptions = JsonConvert.DeserializeObject<ScanningOptions>(eventObj.Data);
                     var scanResults = (VehicleInterface == null) ?
-                        new ValueTuple<ResponseStatus, List<JsonSystemTroubleCodes>>(new ResponseStatus(-1), null) :
+                        new ValueTuple<ResponseStatus, List<JsonSystemTroubleCodes>>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                         await VehicleInterface.ReadTroubleCodeInformationAsync(scanOptions).ConfigureAwait(false);
                     var jsonData = (scanResults.Item2 != null) ? scanResults.Item2.ToJson() : string.Empty;
                     var jsonResponse = new JsonResponse(scanResults.Item1) { Data = jsonData };
@@ -692,7 +692,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_read_mil_information":
 					{
 						var result = (VehicleInterface == null) ?
-							new ValueTuple<ResponseStatus, JsonMilInformation>(new ResponseStatus(-1), null) :
+							new ValueTuple<ResponseStatus, JsonMilInformation>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
 							await VehicleInterface.RetrieveMilInformationAsync().ConfigureAwait(false);
                         var jsonData = (result.Item2 != null) ? result.Item2.ToJson() : null;
                         var jsonResponse = new JsonResponse(result.Item1);
@@ -715,7 +715,7 @@ namespace JalvoRix.JSCOM
 					var scanOption = eventObj.Data.ToLower().Equals("null") ? "all" : eventObj.Data.ToLower();
 
 					var result = (VehicleInterface == null) ?
-						new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+						new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 						await VehicleInterface.ClearTroubleCodesAsync(scanOption).ConfigureAwait(false);
 
 					_sessionLogRecord?.Actions?.Add(new ActionClearTroubleCodes()
@@ -741,7 +741,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_retrieve_onboard_test_information":
 					{
                         var result = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonMonitorSet>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonMonitorSet>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.RetrieveOnboardTestInformationAsync().ConfigureAwait(false);
                         var response = new JsonResponse(result.Item1);
                         response.Data = (result.Item2 != null) ? result.Item2.ToJson() : null;
@@ -752,7 +752,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_retrieve_o2_test_results":
 					{
                         var result = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, List<JsonO2TestResults>>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, List<JsonO2TestResults>>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.RetrieveO2TestResultsAsync().ConfigureAwait(false);
                         var response = new JsonResponse(result.Item1);
                         response.Data = (result.Item2 != null) ? result.Item2.ToJson() : null;
@@ -763,7 +763,7 @@ namespace JalvoRix.JSCOM
                 case "vcomm_retrieve_performance_tracking_results":
 					{
                         var result = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, List<JsonNVInformation>>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, List<JsonNVInformation>>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.RetrieveInPerformanceTrackingAsync().ConfigureAwait(false);
 
                         var response = new JsonResponse(result.Item1);
@@ -775,7 +775,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_retrieve_fuel_system_status":
                     {
                         var result = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, List<JsonNVInformation>>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, List<JsonNVInformation>>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.RetrieveFuelSystemStatusAsync().ConfigureAwait(false);
 
                         var response = new JsonResponse(result.Item1);
@@ -787,7 +787,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_retrieve_module_information":
 					{
                         var result = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonModuleInformation>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonModuleInformation>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.RetrieveModuleInformationAsync().ConfigureAwait(false);
 
                         var response = new JsonResponse(result.Item1);
@@ -799,7 +799,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_retrieve_emission_monitors":
 					{
                         var result = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonEmissionMonitors>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonEmissionMonitors>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.RetrieveEmissionMonitorInformationAsync().ConfigureAwait(false);
 
                         var response = new JsonResponse(result.Item1);
@@ -811,7 +811,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_retrieve_emission_monitors_cycle":
 					{
                         var result = (VehicleInterface == null) ?
-                            new ValueTuple<ResponseStatus, JsonEmissionMonitors>(new ResponseStatus(-1), null) :
+                            new ValueTuple<ResponseStatus, JsonEmissionMonitors>(new ResponseStatus(ResponseCodes.ERR_FAILED), null) :
                             await VehicleInterface.RetrieveEmissionMonitorInformationThisCycleAsync().ConfigureAwait(false);
 
                         var response = new JsonResponse(result.Item1);
@@ -831,7 +831,7 @@ namespace JalvoRix.JSCOM
 					{
 						var actuation = JsonConvert.DeserializeObject<JsonActuationInfo>(eventObj.Data);
 						var result = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.ActivateActuationAsync(actuation.index, actuation.value).ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_actuation_start", new JsonResponse(result));
@@ -841,7 +841,7 @@ namespace JalvoRix.JSCOM
 					{
 						var actuation = JsonConvert.DeserializeObject<JsonActuationInfo>(eventObj.Data);
 						var result = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.UpdateActuationAsync(actuation.index, actuation.value).ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_actuation_update", new JsonResponse(result));
@@ -851,7 +851,7 @@ namespace JalvoRix.JSCOM
 					{
 						var index = JsonConvert.DeserializeObject<JsonActuationInfo>(eventObj.Data).index;
 						var result = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.DeactivateActuationAsync(index).ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_actuation_stop", new JsonResponse(result));
@@ -860,7 +860,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_actuation_stop_all":
 					{
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.StopAllActuationsAsync().ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_actuation_stop_all", new JsonResponse(connectResult));
@@ -869,7 +869,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_stop_all_actuations_and_sensors":
 					{
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.StopAllActuationsAsync().ConfigureAwait(false);
 
 						if (connectResult.Code == (int)ResponseCodes.SUCCESS)
@@ -881,7 +881,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_system_test_activate":
 					{
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.ActivateSystemTestAsync(eventObj.Data).ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_system_test_activate", new JsonResponse(connectResult));
@@ -890,7 +890,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_system_test_deactivate":
 					{
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.DeactivateSystemTestAsync().ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_system_test_deactivate", new JsonResponse(connectResult));
@@ -901,7 +901,7 @@ namespace JalvoRix.JSCOM
 						var systemTestCommand = JsonConvert.DeserializeObject<SystemTestUserInputCommand>(eventObj.Data);
 
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.SystemTestUserInputUpdateAsync(systemTestCommand).ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_system_test_user_input", new JsonResponse(connectResult));
@@ -910,7 +910,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_system_test_combobox_selection":
 					{
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.SystemTestComboBoxSelectionUpdateAsync(eventObj.Data).ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_system_test_combobox_selection", new JsonResponse(connectResult));
@@ -933,7 +933,7 @@ namespace JalvoRix.JSCOM
 						List<ushort> parametersToAdd = _liveDataManager?.AddParametersToActiveParameterList(sensorList);
 
 						var res = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.ActivateSensorsAsync(parametersToAdd).ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_activate_sensors", new JsonResponse(res));
@@ -945,7 +945,7 @@ namespace JalvoRix.JSCOM
 						List<ushort> sensorList = JsonConvert.DeserializeObject<List<ushort>>(eventObj.Data);
 
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.DeactivateSensorsAsync(sensorList).ConfigureAwait(false);
 
 						_liveDataManager?.RemoveParametersFromActiveParameterList(sensorList);
@@ -961,7 +961,7 @@ namespace JalvoRix.JSCOM
 						var sensorList = new List<ushort>() { sensor };
 
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.ActivateSensorsAsync(sensorList).ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_activate_single_sensor", new JsonResponse(connectResult));
@@ -972,7 +972,7 @@ namespace JalvoRix.JSCOM
 						List<ushort> sensor = JsonConvert.DeserializeObject<List<ushort>>(eventObj.Data);
 
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.DeactivateSensorsAsync(sensor).ConfigureAwait(false);
 
 						_liveDataManager?.RemoveParametersFromActiveParameterList(sensor);
@@ -983,7 +983,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_stop_all_sensors":
 					{
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.StopAllSensorsAsync().ConfigureAwait(false);
 
 						_liveDataManager?.RemoveAllParametersFromActiveParameterList();
@@ -994,7 +994,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_pause_sensors":
 					{
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.PauseSensorsAsync().ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_pause_sensors", new JsonResponse(connectResult));
@@ -1003,7 +1003,7 @@ namespace JalvoRix.JSCOM
 				case "vcomm_unpause_sensors":
 					{
 						var connectResult = (VehicleInterface == null) ?
-							new ResponseStatus(-1) { Message = "Vehicle Interface is null" } :
+							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.ResumeSensorsAsync().ConfigureAwait(false);
 
 						await CallJavaScriptEvent("vcomm_unpause_sensors", new JsonResponse(connectResult));
@@ -1023,7 +1023,7 @@ namespace JalvoRix.JSCOM
                     break;
                 case "mod_stop_live_data_recording":
                     _liveDataManager?.StopLiveDataRecording();
-                    await CallJavaScriptEvent("mod_stop_live_data_recording", new JsonResponse(0));
+                    await CallJavaScriptEvent("mod_stop_live_data_recording", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
                     break;
                 case "mod_save_live_data_recording":
                     var saveLiveDataRecordingResponse = await _liveDataManager?.SaveLiveDataRecording();
@@ -1035,7 +1035,7 @@ namespace JalvoRix.JSCOM
                     break;
                 case "mod_retrieve_live_data_recording_info":
                     var getLiveDataRecordingInfoListResponse = _liveDataManager?.LiveDataRecordingInfoList;
-                    var liveDataInfoResponse = new JsonResponse(0) { Data = getLiveDataRecordingInfoListResponse.ToJson() };
+                    var liveDataInfoResponse = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = getLiveDataRecordingInfoListResponse.ToJson() };
                     await CallJavaScriptEvent("mod_retrieve_live_data_recording_info", liveDataInfoResponse);
                     break;
                 case "mod_mark_live_data_recording_viewed_status":
@@ -1057,31 +1057,31 @@ namespace JalvoRix.JSCOM
                     break;
                 case "mod_pause_live_data_recording_playback":
                     _liveDataManager?.PauseLiveDataRecordingPlayback();
-                    await CallJavaScriptEvent("mod_pause_live_data_recording_playback", new JsonResponse(0));
+                    await CallJavaScriptEvent("mod_pause_live_data_recording_playback", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
                     break;
                 case "mod_resume_live_data_recording_playback":
                     _liveDataManager?.ResumeLiveDataRecordingPlayback();
-                    await CallJavaScriptEvent("mod_resume_live_data_recording_playback", new JsonResponse(0));
+                    await CallJavaScriptEvent("mod_resume_live_data_recording_playback", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
                     break;
                 case "mod_skip_to_next_live_data_recording_mark":
                     _liveDataManager?.SkipToNextLiveDataRecordingMark();
-                    await CallJavaScriptEvent("mod_skip_to_next_live_data_recording_mark", new JsonResponse(0));
+                    await CallJavaScriptEvent("mod_skip_to_next_live_data_recording_mark", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
                     break;
                 case "mod_set_live_data_recording_playback_direction":
                     _liveDataManager?.SetLiveDataRecordingPlaybackDirection(eventObj.Data);
-                    await CallJavaScriptEvent("mod_set_live_data_recording_playback_direction", new JsonResponse(0));
+                    await CallJavaScriptEvent("mod_set_live_data_recording_playback_direction", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
                     break;
                 case "mod_post_next_live_data_recording_frame":
                     _liveDataManager?.PostNextLiveDataRecordingFrame();
-                    await CallJavaScriptEvent("mod_post_next_live_data_recording_frame", new JsonResponse(0));
+                    await CallJavaScriptEvent("mod_post_next_live_data_recording_frame", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
                     break;
                 case "mod_increase_live_data_recording_playback_rate":
                     _liveDataManager?.IncreaseLiveDataRecordingPlaybackRate();
-                    await CallJavaScriptEvent("mod_increase_live_data_recording_playback_rate", new JsonResponse(0));
+                    await CallJavaScriptEvent("mod_increase_live_data_recording_playback_rate", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
                     break;
                 case "mod_decrease_live_data_recording_playback_rate":
                     _liveDataManager?.DecreaseLiveDataRecordingPlaybackRate();
-                    await CallJavaScriptEvent("mod_decrease_live_data_recording_playback_rate", new JsonResponse(0));
+                    await CallJavaScriptEvent("mod_decrease_live_data_recording_playback_rate", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
                     break;
                 case "mod_retrieve_live_data_recording_samples_by_uuid":
                     var requestedLiveDataRecordingSamples = JsonConvert.DeserializeObject<JsonLiveDataSamplesRequest>(eventObj.Data);
@@ -1180,7 +1180,7 @@ namespace JalvoRix.JSCOM
 			{
 				case "mod_set_account_info":
 					await _dataMngr.SetAccountInformationJsonAsync(eventObj.Data).ConfigureAwait(false);
-					await CallJavaScriptEvent("mod_set_account_info", new JsonResponse((int)0));
+					await CallJavaScriptEvent("mod_set_account_info", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
 					break;
 				case "mod_get_account_info":
 					{
@@ -1200,7 +1200,7 @@ namespace JalvoRix.JSCOM
                     }
                 case "mod_clear_account_info":
 					await _dataMngr.SetAccountInformationJsonAsync(null).ConfigureAwait(false);
-					await CallJavaScriptEvent("mod_clear_account_info", new JsonResponse((int)0));
+					await CallJavaScriptEvent("mod_clear_account_info", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
 					break;
 				case "mod_set_diagnostics_settings":
 					{
@@ -1210,7 +1210,7 @@ namespace JalvoRix.JSCOM
                             Settings.Instance.SetDeviceNickName(settings.defaultDevice.Address, settings.defaultDevice.Nickname);
 
                         _dataMngr.DiagnosticSettings = settings;
-						await CallJavaScriptEvent("mod_set_diagnostics_settings", new JsonResponse((int)0)).ConfigureAwait(false);
+						await CallJavaScriptEvent("mod_set_diagnostics_settings", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED)).ConfigureAwait(false);
 						break;
 					}
 				case "mod_get_diagnostics_settings":
@@ -1226,12 +1226,12 @@ namespace JalvoRix.JSCOM
 						var settings = _dataMngr.DiagnosticSettings;
 						settings.isManualScanEnabled = newSettings.isManualScanEnabled;
 						_dataMngr.DiagnosticSettings = settings;
-						await CallJavaScriptEvent("mod_set_diagnostics_connection_mode", new JsonResponse((int)0)).ConfigureAwait(false);
+						await CallJavaScriptEvent("mod_set_diagnostics_connection_mode", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED)).ConfigureAwait(false);
 						break;
 					}
 				case "mod_set_previous_vehicle_list":
 					await _dataMngr.SetPreviousVehiclesListJsonAsync(eventObj.Data).ConfigureAwait(false);
-					await CallJavaScriptEvent("mod_set_previous_vehicle_list", new JsonResponse((int)0));
+					await CallJavaScriptEvent("mod_set_previous_vehicle_list", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
 					break;
 				case "mod_get_previous_vehicle_list":
 					{
@@ -1241,7 +1241,7 @@ namespace JalvoRix.JSCOM
 					}
 				case "mod_set_user_profile":
 					await _dataMngr.SetUserProfileJsonAsync(eventObj.Data).ConfigureAwait(false);
-					await CallJavaScriptEvent("mod_set_user_profile", new JsonResponse((int)0));
+					await CallJavaScriptEvent("mod_set_user_profile", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
 					break;
 				case "mod_get_user_profile":
 					{
@@ -1413,7 +1413,7 @@ namespace JalvoRix.JSCOM
 					resultResponse = errorMessage
 				});
 
-				await CallJavaScriptCallbackEvent("conn_lost_event", new JsonResponse(0) { Data = errorMessage }, LogType.DEBUG).ConfigureAwait(false);
+				await CallJavaScriptCallbackEvent("conn_lost_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = errorMessage }, LogType.DEBUG).ConfigureAwait(false);
 			}
 		}
 
@@ -1425,7 +1425,7 @@ namespace JalvoRix.JSCOM
 		async void VehicleConnection_OnSystemConnectUpdateReceived(string updateString)
 		{
 			updateString += "%";
-			await CallJavaScriptCallbackEvent("vcomm_connect_to_system_progress_event", new JsonResponse(0) { Data = updateString }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_connect_to_system_progress_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = updateString }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -1435,34 +1435,34 @@ namespace JalvoRix.JSCOM
 		/// <param name="dtcProgressUpdate"></param>
 		async void VehicleConnection_OnDtcUpdateReceived(JsonDtcProgressUpdate dtcProgressUpdate)
 		{
-			await CallJavaScriptCallbackEvent("vcomm_dtc_progress_event", new JsonResponse(0) { Data = dtcProgressUpdate.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_dtc_progress_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = dtcProgressUpdate.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnBatteryVoltageUpdated(string voltage)
 		{
-			await CallJavaScriptCallbackEvent("conn_battery_voltage_event", new JsonResponse(0) { Data = voltage }, LogType.VERBOSE).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("conn_battery_voltage_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = voltage }, LogType.VERBOSE).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnMessageEventReceived(MessageResponse messageResponse)
 		{
-			await CallJavaScriptCallbackEvent("vcomm_message_box_event", new JsonResponse(0) { Data = messageResponse.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_message_box_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = messageResponse.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnPleaseWaitMessageReceived(JsonPleaseWait pleaseWaitMessage)
 		{
 			var notifyPleaseWait = pleaseWaitMessage.ToJson();
-			await CallJavaScriptCallbackEvent("vcomm_please_wait_event", new JsonResponse(0) { Data = notifyPleaseWait }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_please_wait_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = notifyPleaseWait }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnDisableActuationReceived(string index)
 		{
-			await CallJavaScriptCallbackEvent("vcomm_disable_actuation_event", new JsonResponse(0) { Data = index }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_disable_actuation_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = index }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnUpdateSensorsReceived(object sender, List<JsonSensorDefinition> jsonUpdatedSensorInfo)
 		{
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(jsonUpdatedSensorInfo);
-            await CallJavaScriptCallbackEvent("vcomm_update_sensor_infomation", new JsonResponse(0) { Data = json }, LogType.DEBUG).ConfigureAwait(false);
+            await CallJavaScriptCallbackEvent("vcomm_update_sensor_infomation", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = json }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		void VehicleConnection_OnInterruptCurrentProcess(object sender, string interruptCmdResponse)
@@ -1477,7 +1477,7 @@ namespace JalvoRix.JSCOM
 
 		async void VehicleConnection_OnUpdateSystemTestReceived(string _command, string _message, string _xtraInfo)
 		{
-			JsonResponse ret = new JsonResponse(0) { Data = JsonConvert.SerializeObject(new JsonSystemTestUpdate() 
+			JsonResponse ret = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = JsonConvert.SerializeObject(new JsonSystemTestUpdate() 
 				{ command = _command, message = _message, extra_info = _xtraInfo }) };
 
 			await CallJavaScriptCallbackEvent("vcomm_system_test_update_display", ret, LogType.DEBUG).ConfigureAwait(false);
@@ -1485,13 +1485,13 @@ namespace JalvoRix.JSCOM
 
 		public async void VehicleConnection_OnUpdateSetupSystemTestGraphingReceived(string setupSystemTestGraphingResp)
 		{
-			JsonResponse ret = new JsonResponse(0) { Data = setupSystemTestGraphingResp };
+			JsonResponse ret = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = setupSystemTestGraphingResp };
 			await CallJavaScriptCallbackEvent("vcomm_system_test_system_graphing_setup", ret, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnUpdateSystemTestComboBoxReceived(SystemTestComboBox systemTestComboBoxSetup)
 		{
-			JsonResponse ret = new JsonResponse(0) { Data = systemTestComboBoxSetup.ToJson() };
+			JsonResponse ret = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = systemTestComboBoxSetup.ToJson() };
 			await CallJavaScriptCallbackEvent("vcomm_system_test_combobox_setup", ret, LogType.DEBUG).ConfigureAwait(false);
 		}
 
@@ -1510,7 +1510,7 @@ namespace JalvoRix.JSCOM
 			// DIAG_920
 			if (command.Equals("iss_user_info_present"))
 			{
-				await CallJavaScriptCallbackEvent("secure_gateway_module_is_present", new JsonResponse(0), LogType.DEBUG).ConfigureAwait(false);
+				await CallJavaScriptCallbackEvent("secure_gateway_module_is_present", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED), LogType.DEBUG).ConfigureAwait(false);
 			}
 		}
 
@@ -1707,7 +1707,7 @@ namespace JalvoRix.JSCOM
 
 		public async Task<(int, JsonRetrieveLogFilesResponse)> RetrieveVciLogFilesAsync()
 		{
-			var result = -1;
+			var result = ResponseCodes.ERR_FAILED;
 			var fileInfo = new JsonRetrieveLogFilesResponse();
 
 			if (EnhancedVehicleConnection != null)
