@@ -194,11 +194,11 @@ namespace JalvoRix.JSCOM
                     _sessionLogRecord.sessionLog.deviceDescription = deviceDescription;
                     _sessionLogRecord.Actions.Add(new ActionConnectToDevice()
                     {
-                        result = (connectResult == (int)ResponseCodes.SUCCESS ? "true" : "false"),
-                        resultResponse = ResponseCodes.GetStatusMessage((int)connectResult)
+                        result = (connectResult == ResponseCodes.SUCCESS ? "true" : "false"),
+                        resultResponse = ResponseCodes.GetStatusMessage(connectResult)
                     });
 
-                    if (connectResult == (int)ResponseCodes.SUCCESS)
+                    if (connectResult == ResponseCodes.SUCCESS)
                     {
                         DeviceConnectionManager.DisconnectedBlePeripheralEvent += DeviceConnectionManager_DisconnectedPeripheralEvent;
                         device.LastConnectDate = Settings.Instance.SetLastConnectDate(device.Address);
@@ -269,7 +269,7 @@ namespace JalvoRix.JSCOM
                     var jsonResponse = new JsonResponse(result.Item1);
                     jsonResponse.Data = (result.Item2 != null) ? result.Item2.ToJson() : null;
 
-                    if ((result.Item1.Code == (int)ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
+                    if ((result.Item1.Code == ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
 						_sessionLogRecord.sessionLog.vciId = result.Item2.SerialNumber;
                     
                     await CallJavaScriptEvent("conn_device_init", jsonResponse);
@@ -318,7 +318,7 @@ namespace JalvoRix.JSCOM
                         Response retrieveLogFilesResponse = new Response() { ErrorMessage = "No Data or Not Supported" };
                         var result = await RetrieveVciLogFilesAsync();
 
-                        if ((result.Item2 != null) && (result.Item1 == (int)ResponseCodes.SUCCESS))
+                        if ((result.Item2 != null) && (result.Item1 == ResponseCodes.SUCCESS))
                         {
                             var fileBytes = _dataMngr.GetBinaryFileInfoString(result.Item2.filedata);
 
@@ -339,7 +339,7 @@ namespace JalvoRix.JSCOM
                         Response saveLogFilesResponse = new Response() { ErrorMessage = "No Data or Not Supported" };
                         var result = await RetrieveVciLogFilesAsync();
 
-                        if ((result.Item2 != null) && (result.Item1 == (int)ResponseCodes.SUCCESS))
+                        if ((result.Item2 != null) && (result.Item1 == ResponseCodes.SUCCESS))
                         {
                             _dataMngr.WriteBinaryFileInfoToUserLocalDataDirectory(result.Item2.filedata, result.Item2.filename);
 
@@ -364,7 +364,7 @@ namespace JalvoRix.JSCOM
 						if (EnhancedVehicleConnection != null)
 						{
 							var clearLogFileStatus = await EnhancedVehicleConnection.ClearVciLogFilesAsync();
-							clearLogFilesResponse.Result = (clearLogFileStatus.Code == (int)ResponseCodes.SUCCESS) ? true : false;
+							clearLogFilesResponse.Result = (clearLogFileStatus.Code == ResponseCodes.SUCCESS) ? true : false;
 							clearLogFilesResponse.ErrorMessage = clearLogFileStatus.Message;
 						}
 						await CallJavaScriptEvent("conn_clear_vci_log_files", clearLogFilesResponse);
@@ -427,7 +427,7 @@ namespace JalvoRix.JSCOM
                         var response = new JsonResponse(result.Item1);
                         response.Data = (result.Item2 != null) ? result.Item2.ToJson() : null;
 
-                        if ((result.Item1.Code == (int)ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
+                        if ((result.Item1.Code == ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
                         {
                             VehicleInfo.VIN = eventObj.Data;
 							_sessionLogRecord.sessionLog.vin = eventObj.Data;
@@ -480,7 +480,7 @@ namespace JalvoRix.JSCOM
                         VehicleInfo.VIN = (result.Item2 != null) ? result.Item2 : string.Empty;
                         var response = new JsonResponse(result.Item1);
                         response.Data = VehicleInfo.VIN;
-                        if ((result.Item1.Code == (int)ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
+                        if ((result.Item1.Code == ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
                             _sessionLogRecord.sessionLog.vin = VehicleInfo.VIN;
 
                         _sessionLogRecord?.Actions?.Add(new ActionReadingVin()
@@ -501,7 +501,7 @@ namespace JalvoRix.JSCOM
                         var response = new JsonResponse(result.Item1);
                         response.Data = (result.Item2 != null) ? result.Item2.ToJson() : null;
 
-                        if ((result.Item1.Code == (int)ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
+                        if ((result.Item1.Code == ResponseCodes.SUCCESS) && (_sessionLogRecord != null))
                         {
                             VehicleInfo.VIN = result.Item2?.vin;
 							_sessionLogRecord.sessionLog.vin = result.Item2?.vin;
@@ -680,7 +680,7 @@ namespace JalvoRix.JSCOM
 					});
 
 					_jsonCurrentScanData = null;
-					if ((scanResults.Item1.Code  == (int)ResponseCodes.SUCCESS)  && storeDemoScan)
+					if ((scanResults.Item1.Code  == ResponseCodes.SUCCESS)  && storeDemoScan)
                     {
                         _jsonCurrentScanData = new JsonTroubleCodeScanRecord(scanResults.Item2, _sessionLogRecord?.sessionLog.vin);
                         _jsonCurrentScanData.scanType = scanOptions.isVehicleWideScan ? "Vehicle Wide" : VehicleInterface.ConnectedSystem;
@@ -725,7 +725,7 @@ namespace JalvoRix.JSCOM
 						resultResponse = scanOption
 					});
 
-					if ((result.Code == (int)ResponseCodes.SUCCESS) && storeDemoScan)
+					if ((result.Code == ResponseCodes.SUCCESS) && storeDemoScan)
 					{
                         scanOption = scanOption.Equals("all") ? "Vehicle Wide" : VehicleInterface.ConnectedSystem;
                         _jsonCurrentScanData = new JsonClearCodesScanRecord(scanOption, _sessionLogRecord?.sessionLog.vin);
@@ -872,7 +872,7 @@ namespace JalvoRix.JSCOM
 							new ResponseStatus(ResponseCodes.ERR_FAILED) { Message = "Vehicle Interface is null" } :
 							await VehicleInterface.StopAllActuationsAsync().ConfigureAwait(false);
 
-						if (connectResult.Code == (int)ResponseCodes.SUCCESS)
+						if (connectResult.Code == ResponseCodes.SUCCESS)
 							connectResult = await VehicleInterface.StopAllSensorsAsync();
 
 						await CallJavaScriptEvent("vcomm_stop_all_actuations_and_sensors", new JsonResponse(connectResult));
@@ -1741,7 +1741,7 @@ namespace JalvoRix.JSCOM
 				// this function is where the log files are retrieved & parsed from the VCI and then the data is uploaded
 				(int result, JsonRetrieveLogFilesResponse parsedVCILogsResponse) = RetrieveVciLogFilesAsync().Result;
 
-                bool uploadStatus = (parsedVCILogsResponse != null) && (result == (int)ResponseCodes.SUCCESS) && CloudStorage.Instance.StoreVCILogFiles(parsedVCILogsResponse, _dataMngr.AccountInfo.userId, VehicleInfo.VIN);
+                bool uploadStatus = (parsedVCILogsResponse != null) && (result == ResponseCodes.SUCCESS) && CloudStorage.Instance.StoreVCILogFiles(parsedVCILogsResponse, _dataMngr.AccountInfo.userId, VehicleInfo.VIN);
                 if (!uploadStatus)
                 {
                     uploadLogFilesResponse = new Response() { Result = false, ErrorMessage = "Error uploading to the cloud" };
