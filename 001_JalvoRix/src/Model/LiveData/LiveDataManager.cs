@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using VehicleDiagnostics;
 using VehicleDiagnostics.BelroVio;
+using VehicleDiagnostics.Defines;
 using Xamarin.Forms;
 using System.Resources;
 using System.Timers;
@@ -122,12 +123,12 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse AddParameterToActiveParameterList(UInt16 paramId)
         {
-            var response = new JsonResponse(264);
+            var response = new JsonResponse(ResponseCodes.RESOURCE_NOT_AVAILABLE);
             if (VehicleInfo.IsParameterSupported(paramId) && !IsRecording)
             {
                 if (activeParameterDict.TryAdd(paramId, new JsonSensorUpdate(paramId)))
                 {
-                    response = new JsonResponse(0);
+                    response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
                     StartParameterUpdateTimer();
                 }
             }
@@ -168,7 +169,7 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse StartLiveDataRecording(string vehicleDescription)
         {
-            var response = new JsonResponse(-1);
+            var response = new JsonResponse(RETURN_CODE.FAIL);
             if ((activeParameterDict.Count > 0) && !IsRecording)
             {
                 _liveDataRecording = new LiveDataRecording()
@@ -212,7 +213,7 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse StopLiveDataRecording()
         {
-            var response = IsRecording ? _liveDataRecording.StopRecording() : new JsonResponse(-1);
+            var response = IsRecording ? _liveDataRecording.StopRecording() : new JsonResponse(RETURN_CODE.FAIL);
 
             saveLiveDataRecordingFrameTimer?.Stop();
             saveLiveDataRecordingFrameTimer = null;
@@ -222,10 +223,10 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse AddMarkToActiveLiveDataRecording()
         {
-            var response = new JsonResponse(-1);
+            var response = new JsonResponse(RETURN_CODE.FAIL);
             if (IsRecording)
             {
-                response = new JsonResponse(0);
+                response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
                 _liveDataRecording?.AddLiveDataFrame( activeParameterDict.Values.ToList(), true);
             }
             else
@@ -245,12 +246,12 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse RetrieveLiveDataRecordingByUUID(String UUID)
         {
-            return new JsonResponse(-1);
+            return new JsonResponse(RETURN_CODE.FAIL);
         }
 
         public async Task<JsonResponse> SaveLiveDataRecording()
         {
-            var response = new JsonResponse(-1);
+            var response = new JsonResponse(RETURN_CODE.FAIL);
             if ( (_liveDataRecording != null) && !IsRecording )
             {
                 var liveDataRecordingInfo = _liveDataRecording.GetLiveDataHeader();
@@ -266,7 +267,7 @@ namespace JalvoRix.Model.LiveData
                         LiveDataRecordingInfoList.Insert(0, liveDataRecordingInfo);
                         await UpdateLiveDataRecordingInfo();
 
-                        response = new JsonResponse(0);
+                        response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
                     }
                     catch (Exception ex)
                     {
@@ -296,14 +297,14 @@ namespace JalvoRix.Model.LiveData
 
         public Task<JsonResponse> DeleteLiveDataRecordingFile(string filename)
         {
-            var response = new JsonResponse(-1);
+            var response = new JsonResponse(RETURN_CODE.FAIL);
             var file = _dataMngr.GetCacheDataFilePath(filename, LIVE_DATA_RECORDINGS_DIRECTORY);
             try
             {
                 if (File.Exists(file))
                 {
                     File.Delete(file);
-                    response = new JsonResponse(0);
+                    response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
                 }
             }
             catch (Exception ex)
@@ -316,7 +317,7 @@ namespace JalvoRix.Model.LiveData
 
         public async Task<JsonResponse> DeleteLiveDataRecordingByUUID(string uuid)
         {
-            var response = new JsonResponse(-1);
+            var response = new JsonResponse(RETURN_CODE.FAIL);
             if (LiveDataRecordingInfoList.Exists(x => x.LiveDataId == uuid))
             {
                string fileName = LIVE_DATA_FRAMES_PREFIX + uuid + ".json";
@@ -325,7 +326,7 @@ namespace JalvoRix.Model.LiveData
                 {
                     LiveDataRecordingInfoList.RemoveAll(x => x.LiveDataId == uuid);
                     await UpdateLiveDataRecordingInfo();
-                    response = new JsonResponse(0);
+                    response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
                 }
                 catch (Exception ex)
                 {
@@ -340,7 +341,7 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse GetLiveDataPlaybackObject(String liveDataId)
         {
-            var response = new JsonResponse(-1);
+            var response = new JsonResponse(RETURN_CODE.FAIL);
             if( (_activeLiveDataPlayback == null) || (_activeLiveDataPlayback.LiveDataHeaderInfo.LiveDataId != liveDataId) )
             { 
                 if (LiveDataRecordingInfoList.Exists(x => x.LiveDataId == liveDataId))
@@ -354,7 +355,7 @@ namespace JalvoRix.Model.LiveData
                     _activeLiveDataPlayback.OnFramePostEvent += VehicleConnection_OnPostPlaybackFrame;
                     _activeLiveDataPlayback.OnLiveDataPlaybackFinishedEvent += VehicleConnection_OnPlaybackFinished;
 
-                    response = new JsonResponse(0);
+                    response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
                 }
                 else 
                 {
@@ -364,7 +365,7 @@ namespace JalvoRix.Model.LiveData
             }
             else
             {
-                response = new JsonResponse(0);
+                response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
             }
 
             return response;
@@ -379,7 +380,7 @@ namespace JalvoRix.Model.LiveData
 
         public async Task<Dictionary<UInt16, List<JsonLiveDataSample>>> GetLiveDataRecordingSamplesResponseByUUID(string uuid)
         {
-            var response = new JsonResponse(-1);
+            var response = new JsonResponse(RETURN_CODE.FAIL);
             var jsonLiveDataRecordingSamples = new Dictionary<UInt16, List<JsonLiveDataSample>>();
             try
             {
@@ -406,7 +407,7 @@ namespace JalvoRix.Model.LiveData
             if( response.Result)
             { 
                 recordingMarks = await _activeLiveDataPlayback.GetLiveDataRecordingMarksAsync();
-                response = new JsonResponse(0);
+                response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
             }
 
             if (!response.Result)
@@ -439,7 +440,7 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse StopLiveDataRecordingPlayback()
         {
-            var response = _activeLiveDataPlayback?.StopPlayback() ?? new JsonResponse(-1);
+            var response = _activeLiveDataPlayback?.StopPlayback() ?? new JsonResponse(RETURN_CODE.FAIL);
             return response;
         }
 
@@ -617,14 +618,14 @@ namespace JalvoRix.Model.LiveData
 
         public async Task<JsonResponse> SetLiveDataRecordingViewStatusByUUID(string uuid, bool viewedStatus = true)    
         {
-            var response = new JsonResponse(-1) { ErrorMessage = $"Live Data Record with UUID {uuid} Not Found" };
+            var response = new JsonResponse(RETURN_CODE.FAIL) { ErrorMessage = $"Live Data Record with UUID {uuid} Not Found" };
             foreach (var item in LiveDataRecordingInfoList)
             {
                 if (item.LiveDataId == uuid)
                 {
                     item.HasBeenViewed = viewedStatus;
                     await UpdateLiveDataRecordingInfo();
-                    response = new JsonResponse(0);
+                    response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
                     break;
                 }
             }
