@@ -1450,8 +1450,7 @@ namespace JalvoRix.JSCOM
 
 		async void VehicleConnection_OnPleaseWaitMessageReceived(JsonPleaseWait pleaseWaitMessage)
 		{
-			var notifyPleaseWait = pleaseWaitMessage.ToJson();
-			await CallJavaScriptCallbackEvent("vcomm_please_wait_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = notifyPleaseWait }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_please_wait_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = pleaseWaitMessage.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnDisableActuationReceived(string index)
@@ -1461,8 +1460,7 @@ namespace JalvoRix.JSCOM
 
 		async void VehicleConnection_OnUpdateSensorsReceived(object sender, List<JsonSensorDefinition> jsonUpdatedSensorInfo)
 		{
-            string json = Newtonsoft.Json.JsonConvert.SerializeObject(jsonUpdatedSensorInfo);
-            await CallJavaScriptCallbackEvent("vcomm_update_sensor_infomation", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = json }, LogType.DEBUG).ConfigureAwait(false);
+            await CallJavaScriptCallbackEvent("vcomm_update_sensor_infomation", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = Newtonsoft.Json.JsonConvert.SerializeObject(jsonUpdatedSensorInfo) }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		void VehicleConnection_OnInterruptCurrentProcess(object sender, string interruptCmdResponse)
@@ -1485,14 +1483,12 @@ namespace JalvoRix.JSCOM
 
 		public async void VehicleConnection_OnUpdateSetupSystemTestGraphingReceived(string setupSystemTestGraphingResp)
 		{
-			JsonResponse ret = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = setupSystemTestGraphingResp };
-			await CallJavaScriptCallbackEvent("vcomm_system_test_system_graphing_setup", ret, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_system_test_system_graphing_setup", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = setupSystemTestGraphingResp }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnUpdateSystemTestComboBoxReceived(SystemTestComboBox systemTestComboBoxSetup)
 		{
-			JsonResponse ret = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = systemTestComboBoxSetup.ToJson() };
-			await CallJavaScriptCallbackEvent("vcomm_system_test_combobox_setup", ret, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_system_test_combobox_setup", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = systemTestComboBoxSetup.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		void DeviceConnectionManager_DisconnectedPeripheralEvent(object sender, string errorMessage)

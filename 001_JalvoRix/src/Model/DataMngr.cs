@@ -644,8 +644,7 @@ namespace JalvoRix.Model
 
         public List<string> GetPdfScanReportNameInfo()
         {
-            List<string> reportNamesInfo = GetPdfFileNamesFromAppDataDirectory(PDF_SCAN_REPORTS_DIRECTORY);
-            return reportNamesInfo;
+            return GetPdfFileNamesFromAppDataDirectory(PDF_SCAN_REPORTS_DIRECTORY);
         }
 
         public ResponseStatus DeletePdfScanReportByName(string fileName)

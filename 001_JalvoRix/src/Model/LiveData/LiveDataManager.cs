@@ -374,8 +374,7 @@ namespace JalvoRix.Model.LiveData
 
         public async Task<Dictionary<UInt16, List<JsonLiveDataSample>>> GetLiveDataRecordingSamplesByUUID(string uuid)
         {
-            var response = await GetLiveDataRecordingSamplesResponseByUUID(uuid);
-            return response;
+            return await GetLiveDataRecordingSamplesResponseByUUID(uuid);
         }
 
         public async Task<Dictionary<UInt16, List<JsonLiveDataSample>>> GetLiveDataRecordingSamplesResponseByUUID(string uuid)
@@ -440,8 +439,7 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse StopLiveDataRecordingPlayback()
         {
-            var response = _activeLiveDataPlayback?.StopPlayback() ?? new JsonResponse(RETURN_CODE.FAIL);
-            return response;
+            return _activeLiveDataPlayback?.StopPlayback() ?? new JsonResponse(RETURN_CODE.FAIL);
         }
 
         public void IncreaseLiveDataRecordingPlaybackRate()
