@@ -30,8 +30,8 @@ namespace JalvoRix.Model.LiveData
         public int CompareTo(Object obj)
         {
             if (obj == null) return 1;
-            LiveDataRecordingHeader otherTemperature = obj as LiveDataRecordingHeader;
-            return UtcDateTime.CompareTo(otherTemperature.UtcDateTime);
+            LiveDataRecordingHeader otherHeader = obj as LiveDataRecordingHeader;
+            return UtcDateTime.CompareTo(otherHeader.UtcDateTime);
         }
     }
 
