@@ -40,11 +40,11 @@ namespace JalvoRix.Views
         public void OpenScanner(object source, EventArgs e)
         {
             App.Instance.SharedLog?.Log("Opening Barcode Scanner");
-            ScanPage s = new ScanPage(() =>
+            ScanPage scanPage = new ScanPage(() =>
             {
                 navigation.PopModalAsync(); javaScriptHandle.CallJavaScriptEvent("mod_scan_vin", new JsonResponse(true)).ConfigureAwait(false);
             });
-            s.Preview.OnBarcodeRead += delegate (string text)
+            scanPage.Preview.OnBarcodeRead += delegate (string text)
             {
                 App.Instance.SharedLog?.Log("Scanned Barcode with Text - " + text);
                 String vin = "";
@@ -70,7 +70,7 @@ namespace JalvoRix.Views
                     javaScriptHandle.CallJavaScriptEvent("mod_scan_vin", new JsonResponse(vin)).ConfigureAwait(false);
                 }
             };
-            PushModelNavigationPageOnMainThread(new NavigationPage(s));
+            PushModelNavigationPageOnMainThread(new NavigationPage(scanPage));
         }
 
         public void GoToHomePage()
