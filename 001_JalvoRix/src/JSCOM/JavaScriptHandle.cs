@@ -1039,8 +1039,8 @@ namespace JalvoRix.JSCOM
                     await CallJavaScriptEvent("mod_retrieve_live_data_recording_info", liveDataInfoResponse);
                     break;
                 case "mod_mark_live_data_recording_viewed_status":
-                    var json = JsonConvert.DeserializeObject<LiveDataRecordingViewedStatus>(eventObj.Data);
-                    var setLiveDataRecordingViewedStatusResponse = await _liveDataManager?.SetLiveDataRecordingViewStatusByUUID(json);
+                    var viewedStatus = JsonConvert.DeserializeObject<LiveDataRecordingViewedStatus>(eventObj.Data);
+                    var setLiveDataRecordingViewedStatusResponse = await _liveDataManager?.SetLiveDataRecordingViewStatusByUUID(viewedStatus);
                     await CallJavaScriptEvent("mod_mark_live_data_recording_viewed_status", setLiveDataRecordingViewedStatusResponse);
                     break;
                 case "mod_delete_live_data_recording_by_uuid":
