@@ -683,10 +683,10 @@ namespace JalvoRix.Model
 
         public async Task<string> OpenPdfScanReport(string filename)
         {
-            string str = await fileResource.OpenAsync(Path.GetFileName(filename), "application/pdf");
-            if (str != null)
+            string filePath = await fileResource.OpenAsync(Path.GetFileName(filename), "application/pdf");
+            if (filePath != null)
             {
-                return str;
+                return filePath;
             }
             else
             {
@@ -751,16 +751,16 @@ namespace JalvoRix.Model
 
         protected string GetScanRecordAt(int index)
         {
-            string richTextRecord = string.Empty;
+            string scanRecordJson = string.Empty;
 
             lock (_dtcScanRecordsLock)
             {
                 if (index >= 0 && _dtcScanRecordList?.Count > index)
                 {
-                    richTextRecord = _dtcScanRecordList[index];
+                    scanRecordJson = _dtcScanRecordList[index];
                 }
             }
-            return richTextRecord;
+            return scanRecordJson;
         }
 
         public int GetNumberOfStoredDtcRecords()
