@@ -309,13 +309,13 @@ namespace JalvoRix.Model
                 }
 
                 SizeF size = systemFont.MeasureString(dtc.troubleCode.code);
-                PdfLayoutResult toolLayout = DrawTextRectangle(dtc.troubleCode.code.ToUpper(), headerFont, PdfBrushes.Black, new RectangleF(xPositionOffset + 2, yPosition, width, 45));
+                PdfLayoutResult codeLayout = DrawTextRectangle(dtc.troubleCode.code.ToUpper(), headerFont, PdfBrushes.Black, new RectangleF(xPositionOffset + 2, yPosition, width, 45));
 
                 PdfLayoutResult layoutResultDescription = DrawTextRectangle(dtc.troubleCode.description, headerFont, PdfBrushes.Black, new RectangleF(xDescPosition, yPosition, descriptionWidth, pageheight));
 
-                layoutResult = DrawTextRectangle(dtc.troubleCode.status, dtcStatusFont, PdfBrushes.Black, new RectangleF(xPositionOffset + 2, yPosition + toolLayout.Bounds.Height + 1, width, 100));
+                layoutResult = DrawTextRectangle(dtc.troubleCode.status, dtcStatusFont, PdfBrushes.Black, new RectangleF(xPositionOffset + 2, yPosition + codeLayout.Bounds.Height + 1, width, 100));
 
-                if (layoutResultDescription.Bounds.Height > (layoutResult.Bounds.Height + toolLayout.Bounds.Height))
+                if (layoutResultDescription.Bounds.Height > (layoutResult.Bounds.Height + codeLayout.Bounds.Height))
                 {
                     layoutResult = layoutResultDescription;
                 }
@@ -340,10 +340,10 @@ namespace JalvoRix.Model
         /// <param name="title">File name of the report.</param>
         public void SaveDtcScanReportXamarin(string title)
         {
-            string folderPath = Path.Combine(FileSystem.CacheDirectory + "/DtcScanReports", title);
+            string filePath = Path.Combine(FileSystem.CacheDirectory + "/DtcScanReports", title);
             
-            if (!File.Exists(folderPath)) {
-              using (FileStream fileStream = new FileStream(folderPath, FileMode.CreateNew))
+            if (!File.Exists(filePath)) {
+              using (FileStream fileStream = new FileStream(filePath, FileMode.CreateNew))
               {
                   document.Save(fileStream);
                   document.Close(true);
