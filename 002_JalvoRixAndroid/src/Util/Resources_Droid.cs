@@ -57,7 +57,7 @@ namespace JalvoRix.Droid.Util
                 MainActivity.OnPermissionResult += HandleReadPermissionResult;
                 ActivityCompat.RequestPermissions(MainActivity.Activity,
                     new string[] { Android.Manifest.Permission.ReadExternalStorage },
-                    235);
+                    MainActivity.PERMISSION_READ_EXTERNAL_STORAGE);
             }
             else
             {
@@ -91,7 +91,7 @@ namespace JalvoRix.Droid.Util
                 MainActivity.OnPermissionWriteStorageResult += HandlePermissionResult;
                 ActivityCompat.RequestPermissions(MainActivity.Activity,
                     new string[] { Android.Manifest.Permission.WriteExternalStorage },
-                    234);
+                    MainActivity.PERMISSION_WRITE_EXTERNAL_STORAGE);
             }
             else
             {
@@ -187,7 +187,7 @@ namespace JalvoRix.Droid.Util
 
         protected void HandlePermissionResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] results)
         {
-            if (requestCode == 234 && permissions.Length > 0)
+            if (requestCode == MainActivity.PERMISSION_WRITE_EXTERNAL_STORAGE && permissions.Length > 0)
             {
                 for (int i = 0; i < permissions.Length; i++)
                 {
@@ -207,7 +207,7 @@ namespace JalvoRix.Droid.Util
         }
         protected void HandleReadPermissionResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] results)
         {
-            if (requestCode == 235 && permissions.Length > 0)
+            if (requestCode == MainActivity.PERMISSION_READ_EXTERNAL_STORAGE && permissions.Length > 0)
             {
                 for (int i = 0; i < permissions.Length; i++)
                 {
