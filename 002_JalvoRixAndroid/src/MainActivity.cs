@@ -151,8 +151,7 @@ namespace JalvoRix.Droid
             MobileBarcodeScanner.Initialize(Application);
 
             var version = PackageManager.GetPackageInfo(PackageName, 0).VersionName;
-            App _app = new App();
-            LoadApplication(_app);
+            LoadApplication(new App());
 
         }
     }

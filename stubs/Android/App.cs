@@ -92,6 +92,8 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Kitkat = 19,
+        Lollipop = 21,
         R = 30
     }
 

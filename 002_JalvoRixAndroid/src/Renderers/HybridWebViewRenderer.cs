@@ -37,7 +37,7 @@ namespace JalvoRix.Droid.Renderers
             if (e.NewElement != null)
             {
 #if DEBUG
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 {
                     Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
                 }
@@ -52,7 +52,7 @@ namespace JalvoRix.Droid.Renderers
                     webView.Settings.AllowUniversalAccessFromFileURLs = true;
                     webView.Settings.AllowFileAccessFromFileURLs = true;
 
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+                    if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                     {
                         webView.SetLayerType(LayerType.Hardware, null);
                     }
@@ -66,7 +66,7 @@ namespace JalvoRix.Droid.Renderers
 
                     webView.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                    if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                     {
                         Android.Webkit.CookieManager cookieManager = Android.Webkit.CookieManager.Instance;
                         cookieManager.SetAcceptThirdPartyCookies(webView, true);
