@@ -2,6 +2,7 @@ using JalvoRix.Shared;
 using Newtonsoft.Json;
 using System;
 using VehicleDiagnostics.BelroVio;
+using VehicleDiagnostics.Defines;
 
 namespace VehicleDiagnostics.Services.AE_Services
 {
@@ -38,11 +39,11 @@ namespace VehicleDiagnostics.Services.AE_Services
             }
             else if (cmdResp.command.Equals("unknown_command"))
             {
-                Result = 274;
+                Result = (int)ResponseStatusCodes.RESULT_UNKNOWN_COMMAND;
             }
             else
             {
-                Result = 1808;
+                Result = (int)ErrorCode.VCI_RESPONSE_ERROR;
             }
         }
         

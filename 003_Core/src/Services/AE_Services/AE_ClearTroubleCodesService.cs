@@ -1,6 +1,7 @@
 using JalvoRix.Shared;
 using Newtonsoft.Json;
 using VehicleDiagnostics.BelroVio;
+using VehicleDiagnostics.Defines;
 using System;
 
 namespace VehicleDiagnostics.Services.AE_Services
@@ -15,7 +16,7 @@ namespace VehicleDiagnostics.Services.AE_Services
             SystemsScanned = systems;
             aeClient = _interface;
             _interface.OnDtcProgressUpdate += ClearDtcsProgressUpdate;
-            Result = 1805;
+            Result = ResponseCodes.CODES_NOT_CLEARED;
             ResultMessage = systems.Equals("current") ? "Diagnostic Trouble Codes could not be cleared successfully" : "Unable to Clear Diagnostic Trouble Codes from all systems";
         }
 
@@ -30,7 +31,7 @@ namespace VehicleDiagnostics.Services.AE_Services
                 return;               
             }
 
-            Result = 1805;
+            Result = ResponseCodes.CODES_NOT_CLEARED;
             ResultMessage = SystemsScanned.Equals("current") ? "Diagnostic Trouble Codes could not be cleared successfully" : "Unable to Clear Diagnostic Trouble Codes from all systems";
         }
         protected void ClearDtcsProgressUpdate(DtcProgressUpdateResponse dtcProgress)
@@ -46,9 +47,9 @@ namespace VehicleDiagnostics.Services.AE_Services
             {                                                                   //by checking for a "get_dtc_status_all" and not reporting a comm error
                 base.ReceiveServiceResponse();                                  //at a "check_sum_progress" message
 
-                if (Result == 273 && clearDtcsProgressRecvd)          //Comm Time out                
+                if (Result == (int)JsonServiceResponse.DIAGNOSTIC_ACTIVE && clearDtcsProgressRecvd)          //Comm Time out                
                 {
-                    Result = 273;
+                    Result = (int)JsonServiceResponse.DIAGNOSTIC_ACTIVE;
                     clearDtcsProgressRecvd = false;
                     continue;
                 }

@@ -52,7 +52,7 @@ namespace VehicleDiagnostics.Services.AE_Services
             {                                                                   //by checking for a "connect_vehicle" and not reporting a comm error
                 base.ReceiveServiceResponse();                                  //at a "connect_vehicle_progress" message
 
-                if (Result == 273)                                   //Comm Time out                
+                if (Result == (int)JsonServiceResponse.DIAGNOSTIC_ACTIVE)                                   //Comm Time out                
                 {
                     if (progressUpdateReceived)
                     {
