@@ -225,22 +225,22 @@ namespace VehicleDiagnostics.DemoDevice
 			};
 				ActivateSystemTestRespWrapper(activateSystemTestResp);
 			});
-			return new ResponseStatus(0);
+			return new ResponseStatus(ResponseCodes.SUCCESS);
 		}
 
 		public override int DeactivateSystemTest()
 		{
-			return 0;
+			return ResponseCodes.SUCCESS;
 		}
 
 		public override int SystemTestComboBoxSelectionUpdate(string input)
 		{
-			return 0;
+			return ResponseCodes.SUCCESS;
 		}
 
 		public override int SystemTestUserInputUpdate(SystemTestUserInputCommand input)
 		{
-			return 0;
+			return ResponseCodes.SUCCESS;
 		}
 
 	}

@@ -83,13 +83,13 @@ namespace VehicleDiagnostics.DemoDevice
 
             if (index < 0 || _connectVehicleResponse == null || index >= _connectVehicleResponse.system_tests.Count)
             {
-                return new ResponseStatus(264, "Invalid system test selected");
+                return new ResponseStatus(ResponseCodes.RESOURCE_NOT_AVAILABLE, "Invalid system test selected");
             }
 
             if (_connectVehicleResponse.system_tests[index].name == "Power Balance")
             {
                 startPowerBalanceTest();
-                return new ResponseStatus(0, "");
+                return new ResponseStatus(ResponseCodes.SUCCESS, "");
             }
 
             if (_connectVehicleResponse.system_tests[index].name == "Key On Engine Off (KOEO)")
@@ -119,7 +119,7 @@ namespace VehicleDiagnostics.DemoDevice
                     ActivateSystemTestRespWrapper(respActivateSystemTest);
                 });
 
-                return new ResponseStatus(0, "");
+                return new ResponseStatus(ResponseCodes.SUCCESS, "");
             }
 
             if (_connectVehicleResponse.system_tests[index].name == "PATS Key Programming")
@@ -144,7 +144,7 @@ namespace VehicleDiagnostics.DemoDevice
 
                 });
 
-                return new ResponseStatus(0, "");
+                return new ResponseStatus(ResponseCodes.SUCCESS, "");
             }
             
             Task.Run(async () =>
@@ -160,7 +160,7 @@ namespace VehicleDiagnostics.DemoDevice
                 ActivateSystemTestRespWrapper(respActivateSystemTest);
             });
 
-            return new ResponseStatus(0, "System Test " + _connectVehicleResponse.system_tests[index].name + " Execution not supported in Demo Mode");
+            return new ResponseStatus(ResponseCodes.SUCCESS, "System Test " + _connectVehicleResponse.system_tests[index].name + " Execution not supported in Demo Mode");
         }
 
         public override int SystemTestComboBoxSelectionUpdate(string input)
@@ -178,7 +178,7 @@ namespace VehicleDiagnostics.DemoDevice
                 this.ActivateSystemTestRespWrapper(respActivateSystemTest);
             });
 
-            return 0;
+            return ResponseCodes.SUCCESS;
         }
 
         public override int DeactivateSystemTest()
@@ -198,7 +198,7 @@ namespace VehicleDiagnostics.DemoDevice
                 this.ActivateSystemTestRespWrapper(respActivateSystemTest);
             });
 
-            return 0;
+            return ResponseCodes.SUCCESS;
         }
 
         public override int SystemTestUserInputUpdate(SystemTestUserInputCommand input)
@@ -208,7 +208,7 @@ namespace VehicleDiagnostics.DemoDevice
                 _powerBalanceTestDone = true;
             }
 
-            return 0;
+            return ResponseCodes.SUCCESS;
         }
 
         private void startPowerBalanceTest()

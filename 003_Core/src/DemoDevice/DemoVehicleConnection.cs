@@ -106,7 +106,7 @@ namespace VehicleDiagnostics.DemoDevice
 
 		private Task<(ResponseStatus status, JsonVehicleSettings vehicleSettings)> VehicleSettings()
 		{
-			var result = (status: new ResponseStatus(264), vehicleSettings: (JsonVehicleSettings)null);
+			var result = (status: new ResponseStatus(ResponseCodes.RESOURCE_NOT_AVAILABLE), vehicleSettings: (JsonVehicleSettings)null);
 
 			if (this.demoVehicleData != null)
 			{
@@ -174,7 +174,7 @@ namespace VehicleDiagnostics.DemoDevice
 
 		public Task<(ResponseStatus status, string vin)> GetVinAsync()
 		{
-			var result = (status: new ResponseStatus(264), vin: "Not Reported");
+			var result = (status: new ResponseStatus(ResponseCodes.RESOURCE_NOT_AVAILABLE), vin: "Not Reported");
 
 			if (this.demoVehicleData != null)
 			{
@@ -249,7 +249,7 @@ namespace VehicleDiagnostics.DemoDevice
 
 			if (this.demoVehicleData == null)
 			{
-				connectedDiagnosticInfo.SetResult((status: new ResponseStatus(264), systemInfo: null));
+				connectedDiagnosticInfo.SetResult((status: new ResponseStatus(ResponseCodes.RESOURCE_NOT_AVAILABLE), systemInfo: null));
 
 				DisplayMessageBox(new MessageResponse { message_type = "display_message_box", title = "Connect to System", message = "No demo data for this vehicle." });
 			}
@@ -292,7 +292,7 @@ namespace VehicleDiagnostics.DemoDevice
 
 		public async Task<ResponseStatus> SetParameterUnitsAsync(string units)
 		{
-			int result = 0;
+			int result = ResponseCodes.SUCCESS;
 
 			return await Task.Run(() =>
 			{
@@ -306,7 +306,7 @@ namespace VehicleDiagnostics.DemoDevice
 
 			if (this.demoVehicleData == null)
 			{
-				connectedDiagnosticInfo.SetResult((status: new ResponseStatus(264), dtcInfo: null));
+				connectedDiagnosticInfo.SetResult((status: new ResponseStatus(ResponseCodes.RESOURCE_NOT_AVAILABLE), dtcInfo: null));
 				return connectedDiagnosticInfo.Task;
 			}
 
@@ -478,7 +478,7 @@ namespace VehicleDiagnostics.DemoDevice
 			}
 			catch (NotImplementedException)
 			{
-				milInformation.SetResult((status: new ResponseStatus(1794), milInfo: null));
+				milInformation.SetResult((status: new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), milInfo: null));
 			}
 			return milInformation.Task;
 		}
@@ -586,7 +586,7 @@ namespace VehicleDiagnostics.DemoDevice
 			}
 			catch (NotImplementedException)
 			{
-				monitorTestInformation.SetResult((status: new ResponseStatus(1794), info: null));
+				monitorTestInformation.SetResult((status: new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), info: null));
 			}
 			return monitorTestInformation.Task;
 		}
@@ -594,25 +594,25 @@ namespace VehicleDiagnostics.DemoDevice
 		public Task<(ResponseStatus status, List<JsonNVInformation> inPerformanceDataList)> RetrieveInPerformanceTrackingAsync()
 		{
 			var metrics = new List<JsonNVInformation>();
-			return Task.FromResult((status: new ResponseStatus(1794), performanceMetrics: metrics));
+			return Task.FromResult((status: new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), performanceMetrics: metrics));
 		}
 
 		public Task<(ResponseStatus status, JsonModuleInformation moduleInformation)> RetrieveModuleInformationAsync()
 		{
 			var info = new JsonModuleInformation();
-			return Task.FromResult((status: new ResponseStatus(1794), moduleInformation: info));
+			return Task.FromResult((status: new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), moduleInformation: info));
 		}
 
 		public Task<(ResponseStatus status, List<JsonNVInformation> statusList)> RetrieveFuelSystemStatusAsync()
 		{
 			var fss = new List<JsonNVInformation>();
-			return Task.FromResult((status: new ResponseStatus(1794), fuelSystemStatus: fss));
+			return Task.FromResult((status: new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), fuelSystemStatus: fss));
 		}
 
 		public Task<(ResponseStatus status, List<JsonO2TestResults> o2TestResults)> RetrieveO2TestResultsAsync()
 		{
 			var o2 = new List<JsonO2TestResults>();
-			return Task.FromResult((status: new ResponseStatus(1794), o2TestResults: o2));
+			return Task.FromResult((status: new ResponseStatus(ResponseCodes.SERVICE_UNSUPPORTED), o2TestResults: o2));
 		}
 
 		public Task<(ResponseStatus status, string batteryVoltage)> GetBatteryVoltageAsync()
