@@ -1636,7 +1636,7 @@ namespace VehicleDiagnostics
         public async Task<ResponseStatus> ActivateSystemTestAsync(string indexString)
         {
             logger?.Log("Activating system test with index: " + indexString, LogType.VCI);
-            if (_connectedSystemInfo != null && _connectedSystemInfo.DiagnosticInformation.system_tests[(ushort)ushort.Parse(indexString)].supports_graphing)
+            if (_connectedSystemInfo != null && _connectedSystemInfo.DiagnosticInformation.system_tests[ushort.Parse(indexString)].supports_graphing)
             {
                 _graphingSysTestUpdateTimer = DateTime.Now;
                 aeInterface.OnUpdateSystemTest += UpdatePowerBalanceTest;

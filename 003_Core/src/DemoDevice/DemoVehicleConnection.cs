@@ -624,7 +624,7 @@ namespace VehicleDiagnostics.DemoDevice
 
 		public void UpdatePowerBalanceTest(ResponseUpdateSystemTestDisplay updateSystemTestResp)
 		{
-			var timeElapsed = (TimeSpan)(DateTime.Now - _powerBalanceTimer);
+			var timeElapsed = DateTime.Now - _powerBalanceTimer;
 
 			if (OnUpdateSystemTest != null)
 			{
