@@ -1132,8 +1132,8 @@ namespace VehicleDiagnostics
         {
             JsonModuleInformation moduleInfo = new JsonModuleInformation();
 
-            RetrieveModuleInformationCommand getPreloadSystemInfoCmd = new RetrieveModuleInformationCommand();
-            AE_RetrieveModuleInformationService moduleInformationService = new AE_RetrieveModuleInformationService(getPreloadSystemInfoCmd, aeInterface, logger);
+            RetrieveModuleInformationCommand moduleInformationCmd = new RetrieveModuleInformationCommand();
+            AE_RetrieveModuleInformationService moduleInformationService = new AE_RetrieveModuleInformationService(moduleInformationCmd, aeInterface, logger);
             await moduleInformationService.ExecuteServiceAsync();
 
             if ((int)ResponseStatusCodes.RESULT_SUCCESS == moduleInformationService.Result)
@@ -1187,15 +1187,15 @@ namespace VehicleDiagnostics
 
             RetrieveO2TestResultsCommand o2TestResultsCmd = new RetrieveO2TestResultsCommand();
 
-            AE_RetrieveO2TestResultsService fuelsystemStatusService = new AE_RetrieveO2TestResultsService(o2TestResultsCmd, aeInterface, logger);
-            await fuelsystemStatusService.ExecuteServiceAsync();
+            AE_RetrieveO2TestResultsService o2TestResultsService = new AE_RetrieveO2TestResultsService(o2TestResultsCmd, aeInterface, logger);
+            await o2TestResultsService.ExecuteServiceAsync();
 
-            if ((int)ResponseStatusCodes.RESULT_SUCCESS == fuelsystemStatusService.Result)
+            if ((int)ResponseStatusCodes.RESULT_SUCCESS == o2TestResultsService.Result)
             {
-                O2TestResults = JsonO2TestResults.GetO2TestResultsFromAeResponse(fuelsystemStatusService.ConvertedResponse);
+                O2TestResults = JsonO2TestResults.GetO2TestResultsFromAeResponse(o2TestResultsService.ConvertedResponse);
             }
 
-            return (new ResponseStatus(fuelsystemStatusService.Result), O2TestResults);
+            return (new ResponseStatus(o2TestResultsService.Result), O2TestResults);
         }
 
         #endregion RetrieveO2TestResultAsync
@@ -1528,8 +1528,8 @@ namespace VehicleDiagnostics
         public async Task<ResponseStatus> ActivateActuationAsync(ushort index, string value)
         {
             _actuationsRunning = true;
-            AE_Service stopAllSensors = new AE_Service(new ActivateActuationCommand(index, value), aeInterface, logger, ServiceType.SEND_RECEIVE);
-            int responseCode = await stopAllSensors.ExecuteServiceAsync();
+            AE_Service activateActuationService = new AE_Service(new ActivateActuationCommand(index, value), aeInterface, logger, ServiceType.SEND_RECEIVE);
+            int responseCode = await activateActuationService.ExecuteServiceAsync();
 
             return new ResponseStatus(responseCode);
         }
@@ -1546,8 +1546,8 @@ namespace VehicleDiagnostics
         /// <returns></returns>
         public async Task<ResponseStatus> UpdateActuationAsync(ushort index, string value)
         {
-            AE_Service stopAllSensors = new AE_Service(new UpdateActuationCommand(index, value), aeInterface, logger, ServiceType.SEND_RECEIVE);
-            int responseCode = await stopAllSensors.ExecuteServiceAsync();
+            AE_Service updateActuationService = new AE_Service(new UpdateActuationCommand(index, value), aeInterface, logger, ServiceType.SEND_RECEIVE);
+            int responseCode = await updateActuationService.ExecuteServiceAsync();
 
             return new ResponseStatus(responseCode);
         }
@@ -1564,8 +1564,8 @@ namespace VehicleDiagnostics
         /// <returns>Task<int></returns>
         public async Task<ResponseStatus> DeactivateActuationAsync(ushort index)
         {
-            AE_Service stopAllSensors = new AE_Service(new DeactivateActuationCommand(index), aeInterface, logger, ServiceType.SEND_RECEIVE);
-            int responseCode = await stopAllSensors.ExecuteServiceAsync();
+            AE_Service deactivateActuationService = new AE_Service(new DeactivateActuationCommand(index), aeInterface, logger, ServiceType.SEND_RECEIVE);
+            int responseCode = await deactivateActuationService.ExecuteServiceAsync();
 
             return new ResponseStatus(responseCode);
         }
@@ -1618,8 +1618,8 @@ namespace VehicleDiagnostics
         {
             SystemTestSelectionCommand systemTestSelectionCommand = new SystemTestSelectionCommand(selectedComboboxIndex);
             logger?.Log("User combobox selection index: " + selectedComboboxIndex, LogType.VCI);
-            AE_Service systemTestUserInputService = new AE_Service(systemTestSelectionCommand, aeInterface, logger, ServiceType.SEND_ONLY);
-            int responseCode = await systemTestUserInputService.ExecuteServiceAsync();
+            AE_Service systemTestSelectionService = new AE_Service(systemTestSelectionCommand, aeInterface, logger, ServiceType.SEND_ONLY);
+            int responseCode = await systemTestSelectionService.ExecuteServiceAsync();
             return new ResponseStatus(responseCode);
         }
         #endregion SystemTestComboBoxSelectionUpdateAsync

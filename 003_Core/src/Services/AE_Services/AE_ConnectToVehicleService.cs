@@ -75,7 +75,7 @@ namespace VehicleDiagnostics.Services.AE_Services
             progressUpdateReceived = true;
         }
 
-        private void EnhancedSystemProgressUpdate(object sender, NotifyUpdate obdIINotifyUpdate)
+        private void EnhancedSystemProgressUpdate(object sender, NotifyUpdate enhancedSystemNotifyUpdate)
         {
             progressUpdateReceived = true;
         }
