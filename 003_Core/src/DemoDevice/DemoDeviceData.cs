@@ -181,10 +181,10 @@ namespace VehicleDiagnostics.DemoDevice
 
         public static JsonDeviceSettingsInfo DeviceSettingsInfoObd()
         {
-            var j = VehicleConnection.GetDefaultDeviceSettings();
-            j.ProtocolVersion = "OBDLinkMX + r2.0";
-            j.ScantoolVersion = "DEMO_STN2255v5.3.1";
-            return j;
+            var deviceSettings = VehicleConnection.GetDefaultDeviceSettings();
+            deviceSettings.ProtocolVersion = "OBDLinkMX + r2.0";
+            deviceSettings.ScantoolVersion = "DEMO_STN2255v5.3.1";
+            return deviceSettings;
         }
 
     }
