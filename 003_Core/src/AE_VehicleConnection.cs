@@ -838,8 +838,7 @@ namespace VehicleDiagnostics
             SetUnitsCommand unitsCmd = new SetUnitsCommand(units);
             AE_ConfigurationService configurationService = new AE_ConfigurationService(unitsCmd, aeInterface, null);
             int responseCode = await configurationService.ExecuteServiceAsync();
-            ResponseStatus responseStatus = new ResponseStatus(responseCode);
-            return responseStatus;
+            return new ResponseStatus(responseCode);
         }
         #endregion SetParameterUnitsAsync
 
