@@ -132,8 +132,8 @@ namespace VehicleDiagnostics.BelroVio
                 if (Logger != null)
                     Logger.Log("AE pause sensors info resp: " + response, LogType.VCI);
 
-                AE_Response sensorInfoResponse = JsonConvert.DeserializeObject<AE_Response>(response);
-                string cmdString = sensorInfoResponse.command;
+                AE_Response pauseSensorsResponse = JsonConvert.DeserializeObject<AE_Response>(response);
+                string cmdString = pauseSensorsResponse.command;
 
                 //Dispatch pause sensors response
                 OnPauseSensorsResp?.Invoke(this, new EventArgs());
