@@ -302,12 +302,12 @@ namespace VehicleDiagnostics.DemoDevice
 
 		public Task<(ResponseStatus status, List<JsonSystemTroubleCodes> codeData)> ReadTroubleCodeInformationAsync(ScanningOptions scanningOptions)
 		{
-			var connectedDiagnosticInfo = new TaskCompletionSource<(ResponseStatus status, List<JsonSystemTroubleCodes> dtcInfo)>();
+			var troubleCodeInformation = new TaskCompletionSource<(ResponseStatus status, List<JsonSystemTroubleCodes> dtcInfo)>();
 
 			if (this.demoVehicleData == null)
 			{
-				connectedDiagnosticInfo.SetResult((status: new ResponseStatus(ResponseCodes.RESOURCE_NOT_AVAILABLE), dtcInfo: null));
-				return connectedDiagnosticInfo.Task;
+				troubleCodeInformation.SetResult((status: new ResponseStatus(ResponseCodes.RESOURCE_NOT_AVAILABLE), dtcInfo: null));
+				return troubleCodeInformation.Task;
 			}
 
 			var dtcInfo = this.demoVehicleData?.GetTroubleCodeInformation(scanningOptions);
@@ -330,8 +330,8 @@ namespace VehicleDiagnostics.DemoDevice
 				Task.Delay(2500).Wait();
 			}
 
-			connectedDiagnosticInfo.SetResult((status: new ResponseStatus(), dtcInfo: dtcInfo));
-			return connectedDiagnosticInfo.Task;
+			troubleCodeInformation.SetResult((status: new ResponseStatus(), dtcInfo: dtcInfo));
+			return troubleCodeInformation.Task;
 		}
 
 		public Task<ResponseStatus> ClearTroubleCodesAsync(string systems)
