@@ -219,11 +219,11 @@ namespace VehicleDiagnostics.Diag.Obd2
 
             MaxWideRangeO2SensorVoltage = 7.999f;
             MinWideRangeO2SensorVoltage = 0.0f;
-            WideRangeO2SensorVoltageScaling = (float)0.000122f;
+            WideRangeO2SensorVoltageScaling = 0.000122f;
 
             MinWideRangeO2SensorCurrentmA = -128.0f;
             MaxWideRangeO2SensorCurrentmA = 128.0f;
-            WideRangeO2SensorCurrentScalingmA = (float)0.00390625f;
+            WideRangeO2SensorCurrentScalingmA = 0.00390625f;
 
             IntakeManifoldAbsolutePressueMax = 255;
             IntakeManifoldAbsolutePressueMin = 0;
