@@ -80,9 +80,7 @@ namespace JalvoRix.Shared.Util
 
         public static float ParseTwoByteScaledLinear(int byte1, int byte2, float multiplier, float divisor, int b)
         {
-            var a = byte1;
-            var a2 = byte2;
-            return (float)(a * 256 + a2) * multiplier / divisor + b;
+            return (float)(byte1 * 256 + byte2) * multiplier / divisor + b;
         }
     }
 }
