@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using System.Threading;
+using VehicleDiagnostics.Defines;
 
 namespace VehicleDiagnostics
 {
@@ -29,7 +30,7 @@ namespace VehicleDiagnostics
 
         public int TransmitData(string txMsg)
         {
-            int result = -1; 
+            int result = ResponseCodes.ERR_FAILED; 
 
             try
             {
@@ -38,15 +39,15 @@ namespace VehicleDiagnostics
                     _writer.Write(txMsg.ToCharArray());
                 }
 
-                result = 0;
+                result = ResponseCodes.SUCCESS;
             }
             catch (ArgumentException)
             {
-                result = 274;
+                result = ResponseCodes.ERR_INVALID_PARAMETERS;
             }
             catch (Exception)
             {
-                result = 263;
+                result = ResponseCodes.LOST_COMMUNICATIONS_WITH_DEVICE;
             }
 
             return result;

@@ -146,7 +146,7 @@ namespace VehicleDiagnostics
         /// <param name="command">Command to transmit to device.</param>
         public virtual int TransmitCommand(string command, bool isLogging = true)
         {
-            int status = -1;
+            int status = ResponseCodes.ERR_FAILED;
 
             status = WriteCommand(command);
             if (isLogging)
@@ -196,7 +196,7 @@ namespace VehicleDiagnostics
         /// <returns>Status. 0 is good</returns>
         protected virtual int WriteMessage(string message)
         {
-            int status = -1;
+            int status = ResponseCodes.ERR_FAILED;
 
             lock (_commLock)
             {

@@ -103,7 +103,7 @@ namespace VehicleDiagnostics
 
         public async Task<(ResponseStatus, JsonDeviceSettingsInfo)> GetDeviceSettingsAsync()
         {
-            int returnValue = 0;
+            int returnValue = ResponseCodes.SUCCESS;
             deviceSettings.ProtocolVersion = elmInterface.DeviceInformation;
             deviceSettings.ScantoolVersion = elmInterface.FirmwareVersion;
 
@@ -144,7 +144,7 @@ namespace VehicleDiagnostics
 
         public async Task<(ResponseStatus, JsonVehicleSettings)> ReadVehicleInfoAsync()
         {
-            ResponseStatus responseStatus = new ResponseStatus(-1);
+            ResponseStatus responseStatus = new ResponseStatus(ResponseCodes.ERR_FAILED);
 
             if (!isEcuCommEstablished)
             {
@@ -280,7 +280,7 @@ namespace VehicleDiagnostics
         public async Task<(int, List<ushort>)> GetSupportedIdsAsync(byte mode, byte? subFunction = null)
         {
             List<ushort> supportedIds = new List<ushort>();
-            int returnValue = -1;
+            int returnValue = ResponseCodes.ERR_FAILED;
 
             for (byte pid = 0; pid < 0xE0; pid += 0x20)
             {
@@ -422,7 +422,7 @@ namespace VehicleDiagnostics
 
         protected async Task<(int, List<JsonTroubleCode>)> ReadEmissionsRelatedDtcsAsync()
         {
-            int scanResult = -1;
+            int scanResult = ResponseCodes.ERR_FAILED;
             List<JsonTroubleCode> troubleCodes = new List<JsonTroubleCode>();
             byte[] scanModes = new byte[] { OBDCommands.OBD2_MODE_03, OBDCommands.OBD2_MODE_07, OBDCommands.OBD2_MODE_0A };
 
@@ -527,7 +527,7 @@ namespace VehicleDiagnostics
 
         protected async Task<int> UpdateFreezeFrameAsync()
         {
-            int returnValue = -1;
+            int returnValue = ResponseCodes.ERR_FAILED;
             var freezeFrameDtc = await GetFreezeFrameDtcAsync(0);
 
             if ((freezeFrameDtc.Item1 != ResponseCodes.SUCCESS) && (freezeFrameDtc.Item1 != ResponseCodes.NO_RESP_FROM_VEHICLE))
@@ -755,7 +755,7 @@ namespace VehicleDiagnostics
 
         public async Task<(ResponseStatus, JsonMonitorSet)> RetrieveOnboardTestInformationAsync()
         {
-            int returnValue = -1;
+            int returnValue = ResponseCodes.ERR_FAILED;
             JsonMonitorSet jsonMonitorSet = new JsonMonitorSet();
 
             var emissionsMonitors = await RetrieveEmissionMonitorInformationAsync().ConfigureAwait(false);

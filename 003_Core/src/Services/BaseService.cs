@@ -68,7 +68,7 @@ namespace VehicleDiagnostics.Services
         public BaseService()
         {
             Command = null;
-            Result = -1;
+            Result = ResponseCodes.ERR_FAILED;
             this.ServiceType = ServiceType.SEND_RECEIVE;
             this.ServiceStatus = ServiceStatus.SERVICE_CREATED;
             NumRxRetries = 0;
@@ -81,7 +81,7 @@ namespace VehicleDiagnostics.Services
 
         public async Task<int> ExecuteServiceAsync()
         {
-            Result = -1;
+            Result = ResponseCodes.ERR_FAILED;
             ServiceStatus = ServiceStatus.SERVICE_RUNNING;
 
             switch (ServiceType)
@@ -135,12 +135,12 @@ namespace VehicleDiagnostics.Services
         public virtual void ProcessResponse()
         {
             ValidateResponse();
-            if (0 == Result) ConvertResponse();
+            if (ResponseCodes.SUCCESS == Result) ConvertResponse();
         }
 
         protected virtual void ExecuteService()
         {
-            Result = -1;
+            Result = ResponseCodes.ERR_FAILED;
             if (_vciInterface == null) return;
 
             lock (_vciInterface)
@@ -153,12 +153,12 @@ namespace VehicleDiagnostics.Services
 
                 }
 
-                if (0 == Result || (ServiceType.RECEIVE_ONLY == ServiceType))
+                if (ResponseCodes.SUCCESS == Result || (ServiceType.RECEIVE_ONLY == ServiceType))
                 {
                     Result = ReceiveServiceResponse();
                 }
 
-                if (0 == Result)
+                if (ResponseCodes.SUCCESS == Result)
                 {
                     ResponseEvent?.Invoke(this, ConvertedResponse);
                 }
@@ -171,13 +171,13 @@ namespace VehicleDiagnostics.Services
 
         protected virtual async Task ExecuteSendReceiveMultiple()
         {
-            Result = -1;
+            Result = ResponseCodes.ERR_FAILED;
             int cycles = NumServiceCycles;
             // make task cancellable to cancel service
             _serviceCancelTokenSource = new CancellationTokenSource();
             CancellationToken p_cancel = _serviceCancelTokenSource.Token;
 
-            bool sendRecvInfinte = ((NumServiceCycles == -1) ? true : false);
+            bool sendRecvInfinte = ((NumServiceCycles == Definitions.SEND_RECV_CONTINUOUS) ? true : false);
             int numInterCycleSegments = 10;
 
             int serviceDelayTime = this.CycleTime / numInterCycleSegments;
@@ -192,7 +192,7 @@ namespace VehicleDiagnostics.Services
                 }
 
                 ExecuteService();
-                if (Result == 0)
+                if (Result == ResponseCodes.SUCCESS)
                 {
                     // if num cycles goes to zero break after running for the given number of cycles
                     if (!sendRecvInfinte)
@@ -221,9 +221,9 @@ namespace VehicleDiagnostics.Services
 
         protected virtual void ExecuteSendOnceReceiveMultiple()
         {
-            bool sendRecvInfinte = ((NumServiceCycles == -1) ? true : false);
+            bool sendRecvInfinte = ((NumServiceCycles == Definitions.SEND_RECV_CONTINUOUS) ? true : false);
             int cycles = NumServiceCycles;
-            Result = -1;
+            Result = ResponseCodes.ERR_FAILED;
             if (_vciInterface == null) return;
 
 
@@ -239,7 +239,7 @@ namespace VehicleDiagnostics.Services
                 if (Command != null)
                 {
                     Result = _vciInterface.TransmitMessage(Command.CommandJson, true);
-                    if (Result != 0) { ServiceStatus = ServiceStatus.SERVICE_FINISHED; return ;}
+                    if (Result != ResponseCodes.SUCCESS) { ServiceStatus = ServiceStatus.SERVICE_FINISHED; return ;}
 
                 }
 
@@ -260,7 +260,7 @@ namespace VehicleDiagnostics.Services
                     Result = ReceiveServiceResponse();
 
 
-                    if (Result == 0)
+                    if (Result == ResponseCodes.SUCCESS)
                     {
                         if (sendRecvInfinte || (cycles > 0))
                         {
@@ -283,14 +283,14 @@ namespace VehicleDiagnostics.Services
             string response = string.Empty;
             int retryCount = (NumRxRetries > 0) ? NumRxRetries : 1;
             bool retry = true;
-            Result = -1;
+            Result = ResponseCodes.ERR_FAILED;
             Response = string.Empty;
             if (_vciInterface == null) return (Result);
 
             while (retry && (ServiceStatus == ServiceStatus.SERVICE_RUNNING))
             {
                 Result = _vciInterface.ReceiveMessage(out response, Command?.Timeout,0, true);
-                if (0 == Result)
+                if (ResponseCodes.SUCCESS == Result)
                 {
                     Response = response;
                     ProcessResponse();
@@ -304,7 +304,7 @@ namespace VehicleDiagnostics.Services
                     retry = false;
                 }
 
-                if ((0 == Result) || (0 == retryCount--)) retry = false;
+                if ((ResponseCodes.SUCCESS == Result) || (0 == retryCount--)) retry = false;
             }
 
             return (Result);

@@ -30,7 +30,7 @@ namespace VehicleDiagnostics.Services.DiagServices
                 if (0 == string.Compare(Response, 0, obdCmd.Command, 0, obdCmd.Command.Length, true)
                 || 0 == string.Compare(Response, 0, obdCmd.NegativeResponse, 0, obdCmd.NegativeResponse.Length, true))
                 {
-                    Result = 0;
+                    Result = (int)ErrorCode.VCI_SUCCESS;
                 }
             }
             catch { }

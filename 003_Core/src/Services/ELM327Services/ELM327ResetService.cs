@@ -26,7 +26,7 @@ namespace VehicleDiagnostics.Services.ELM327Services
                     !resp.Equals(string.Empty))
                 {
                     ConvertedResponse = resp;
-                    Result = 0;
+                    Result = (int)ErrorCode.VCI_SUCCESS;
                     return;
                 }
             }

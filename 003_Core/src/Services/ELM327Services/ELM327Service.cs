@@ -16,7 +16,7 @@ namespace VehicleDiagnostics.Services.ELM327Services
         protected override void ValidateResponse()
         {
             //  validate that the response contains the command
-            if (Command.Command.Equals(string.Empty) || Response.ToUpperInvariant().Contains(Command.Command.ToUpperInvariant())) { Result = 0; return; }
+            if (Command.Command.Equals(string.Empty) || Response.ToUpperInvariant().Contains(Command.Command.ToUpperInvariant())) { Result = (int)VehicleDiagnostics.Defines.ErrorCode.VCI_SUCCESS; return; }
 
             Result = (int)VehicleDiagnostics.Defines.ErrorCode.VCI_RESPONSE_ERROR;
         }
@@ -34,12 +34,12 @@ namespace VehicleDiagnostics.Services.ELM327Services
                     if (resp.ToUpperInvariant().Equals(Command.Command.ToUpperInvariant()))
                     {
                         ConvertedResponse = resp;
-                        Result = 0;
+                        Result = (int)VehicleDiagnostics.Defines.ErrorCode.VCI_SUCCESS;
                         return;
                     }
                     else
                     {
-                        Result = -1;
+                        Result = VehicleDiagnostics.Defines.ResponseCodes.ERR_FAILED;
                     }
                 }
                 
