@@ -1,5 +1,6 @@
 using JalvoRix.Shared;
 using System.Collections.Generic;
+using VehicleDiagnostics.Defines;
 using VehicleDiagnostics.Diag.Obd2;
 
 namespace VehicleDiagnostics.Services.DiagServices.Obd
@@ -16,12 +17,12 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
             if (VcommResponses.Count == 0 || VcommResponses[0].DataBytes.Length < 6)
             {
                 Logger?.Log("No Emission response to parse", LogType.Error);
-                Result = 1795;
+                Result = ResponseCodes.NO_RESP_FROM_VEHICLE;
                 return;
             }
 
             //Set the engine type
-            if ((VcommResponses[0].DataBytes[3] & 8) == 8)
+            if ((VcommResponses[0].DataBytes[EmissionMonitor.VEHICLE_TYPE_BYTE] & EmissionMonitor.VEHICLE_TYPE_FLAG) == EmissionMonitor.VEHICLE_TYPE_FLAG)
             {
                 Logger?.Log("Compression Engine", LogType.VCI);
                 ConvertedResponse.EngineType = EngineType.Compression;
@@ -32,47 +33,47 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
                 ConvertedResponse.EngineType = EngineType.Spark;
             }
 
-            var A = VcommResponse.AggregateByteFromAllResponses(VcommResponses, 2);
+            var A = VcommResponse.AggregateByteFromAllResponses(VcommResponses, EmissionMonitor.DTC_STATUS_BYTE);
 
             //Set the DTC count
             ConvertedResponse.DtcCount = (byte)(A & 0x7F);
             Logger?.Log("DTC Count " + ConvertedResponse.DtcCount, LogType.VCI);
 
             //Shared tests
-            ConvertedResponse.Malfunction = (A & 0x80) == 0x80;
+            ConvertedResponse.Malfunction = (A & EmissionMonitor.MIL_STATUS_FLAG) == EmissionMonitor.MIL_STATUS_FLAG;
             Logger?.Log("MIL Status " + ConvertedResponse.Malfunction);
 
-            var B = VcommResponse.AggregateByteFromAllResponses(VcommResponses, 3);
+            var B = VcommResponse.AggregateByteFromAllResponses(VcommResponses, EmissionMonitor.CONTINUOUS_TESTS_BYTE);
 
-            SetSupportedMonitorStatus(ConvertedResponse.ContinuousMonitors, B, B, 0x01, 0x10, "Misfire Monitoring");
-            SetSupportedMonitorStatus(ConvertedResponse.ContinuousMonitors, B, B, 0x02, 0x20, "Fuel System Monitoring");
-            SetSupportedMonitorStatus(ConvertedResponse.ContinuousMonitors, B, B, 0x04, 0x40, "Comprehensive Component Monitoring");
+            SetSupportedMonitorStatus(ConvertedResponse.ContinuousMonitors, B, B, EmissionMonitor.MISFIRE_FLAG, EmissionMonitor.MISFIRE_STATUS_FLAG, "Misfire Monitoring");
+            SetSupportedMonitorStatus(ConvertedResponse.ContinuousMonitors, B, B, EmissionMonitor.FUEL_SYSTEM_FLAG, EmissionMonitor.FUEL_SYSTEM_STATUS_FLAG, "Fuel System Monitoring");
+            SetSupportedMonitorStatus(ConvertedResponse.ContinuousMonitors, B, B, EmissionMonitor.COMPONENTS_FLAG, EmissionMonitor.COMPONENTS_STATUS_FLAG, "Comprehensive Component Monitoring");
 
                 //Non contiuous tests
                 if (ConvertedResponse.EngineType == EngineType.Spark)
                 {
-                    var C = VcommResponse.AggregateByteFromAllResponses(VcommResponses, 4);
-                    var D = VcommResponse.AggregateByteFromAllResponses(VcommResponses, 5);
+                    var C = VcommResponse.AggregateByteFromAllResponses(VcommResponses, EmissionMonitor.NON_CONTINUOUS_TESTS_SUPPORTED_BYTE);
+                    var D = VcommResponse.AggregateByteFromAllResponses(VcommResponses, EmissionMonitor.NON_CONTINUOUS_TESTS_STATUS_BYTE);
                     //Spark Engine
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x01, 0x01, "Catalyst Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x02, 0x02, "Heated Catalyst Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x04, 0x04, "Evaporative System Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x08, 0x08, "Secondary Air System Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x20, 0x20, "Oxygen Sensor Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x40, 0x40, "Oxygen Sensor Heater Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x80, 0x80, "EGR System Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.CATALYST_FLAG, EmissionMonitor.CATALYST_FLAG, "Catalyst Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.HEATED_CATALYST_FLAG, EmissionMonitor.HEATED_CATALYST_FLAG, "Heated Catalyst Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.EVAP_SYSTEM_FLAG, EmissionMonitor.EVAP_SYSTEM_FLAG, "Evaporative System Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.SECONDARY_AIR_FLAG, EmissionMonitor.SECONDARY_AIR_FLAG, "Secondary Air System Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.O2_SENSOR_FLAG, EmissionMonitor.O2_SENSOR_FLAG, "Oxygen Sensor Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.O2_SENSOR_HEATER_FLAG, EmissionMonitor.O2_SENSOR_HEATER_FLAG, "Oxygen Sensor Heater Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.EGR_SPARK_FLAG, EmissionMonitor.EGR_SPARK_FLAG, "EGR System Monitoring");
                 }
                 else if (ConvertedResponse.EngineType == EngineType.Compression)
                 {
-                    var C = VcommResponse.AggregateByteFromAllResponses(VcommResponses, 4);
-                    var D = VcommResponse.AggregateByteFromAllResponses(VcommResponses, 5);
+                    var C = VcommResponse.AggregateByteFromAllResponses(VcommResponses, EmissionMonitor.NON_CONTINUOUS_TESTS_SUPPORTED_BYTE);
+                    var D = VcommResponse.AggregateByteFromAllResponses(VcommResponses, EmissionMonitor.NON_CONTINUOUS_TESTS_STATUS_BYTE);
                     //Compression Engine
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x01, 0x01, "NMHC Catalyst Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x02, 0x02, "NOx Absorber Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x08, 0x08, "Boost Pressure System Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x20, 0x20, "Exhaust Gas Sensor Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x40, 0x40, "PM Filter Monitoring");
-                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, 0x80, 0x80, "EGR System Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.NMHC_CATALYST_FLAG, EmissionMonitor.NMHC_CATALYST_FLAG, "NMHC Catalyst Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.NOX_ABSORBER_FLAG, EmissionMonitor.NOX_ABSORBER_FLAG, "NOx Absorber Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.BOOST_PRESSURE_FLAG, EmissionMonitor.BOOST_PRESSURE_FLAG, "Boost Pressure System Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.EXHAUST_GAS_SENSOR_FLAG, EmissionMonitor.EXHAUST_GAS_SENSOR_FLAG, "Exhaust Gas Sensor Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.PM_FILTER_FLAG, EmissionMonitor.PM_FILTER_FLAG, "PM Filter Monitoring");
+                    SetSupportedMonitorStatus(ConvertedResponse.NonContinuousMonitors, C, D, EmissionMonitor.EGR_COMPRESSION_FLAG, EmissionMonitor.EGR_COMPRESSION_FLAG, "EGR System Monitoring");
                 }
 
                 Logger?.Log("Parsed Emission Monitors", LogType.VCI);
