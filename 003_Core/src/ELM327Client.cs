@@ -7,6 +7,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using VehicleDiagnostics.Diag;
+using VehicleDiagnostics.Diag.Obd2;
 using VehicleDiagnostics.Services;
 using VehicleDiagnostics.Services.DiagServices;
 using VehicleDiagnostics.Services.DiagServices.Obd;
@@ -534,7 +535,7 @@ namespace VehicleDiagnostics
             int errorCode = await WriteConfigurationParameterAsync(ConfigurationParameters.SHOW_HEADERS, On_Off.On);
             if (errorCode == ERR_NONE)
             {
-                var readMonitorStatusService = new ObdReadParameterServiceRaw(0x01, 0x01, default(byte?), Logger);
+                var readMonitorStatusService = new ObdReadParameterServiceRaw(Constants.Mode01, Constants.PID_Monitor_Status, default(byte?), Logger);
                 errorCode = await ExecuteVcommServiceAsync(readMonitorStatusService);
                 headers = readMonitorStatusService.ConvertedResponse;
                 //format each header for proper 8 characters

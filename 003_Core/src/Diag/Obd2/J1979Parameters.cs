@@ -320,7 +320,7 @@ namespace VehicleDiagnostics.Diag.Obd2
 			if (convertedResponse.DataBytes.Length == 6)
 			{
 				// combination configuration
-				if (convertedResponse.DataBytes[1] == 0x4F)
+				if (convertedResponse.DataBytes[1] == OBDCommands.OBD2_PID_4F)
 				{
 					if (convertedResponse.DataBytes[2] != 0)
 					{
@@ -397,7 +397,7 @@ namespace VehicleDiagnostics.Diag.Obd2
 					}
 				}
 				// mass air flow configuration
-				else if (convertedResponse.DataBytes[1] == 0x50)
+				else if (convertedResponse.DataBytes[1] == OBDCommands.OBD2_PID_50)
 				{
 					MassAirflowSensorMaxValue = (float)(convertedResponse.DataBytes[2] * 10);
 					MassAirflowSensorScaling = Conversion.ParseOneByteScaledLinear(convertedResponse.DataBytes[2], 10, (2 << 15) - 1, 0);

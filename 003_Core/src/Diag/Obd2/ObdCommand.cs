@@ -21,7 +21,7 @@ namespace VehicleDiagnostics.Diag.Obd2
         public ObdCommand(byte mode)
         {
             CommandJson = string.Format("{0:x2}", mode);
-            Command = string.Format("{0:x2}", (0x40 | mode));
+            Command = string.Format("{0:x2}", ((byte)EObdProccessingSequence.DDC | mode));
             NegativeResponse = string.Format("7F{0:x2}", mode);
         }
 
@@ -32,12 +32,12 @@ namespace VehicleDiagnostics.Diag.Obd2
             if (subfunction == null)
             {
                 CommandJson = string.Format("{0:x2}{1:x2}", mode, pid);
-                Command = string.Format("{0:x2}{1:x2}", (0x40 | mode), pid);
+                Command = string.Format("{0:x2}{1:x2}", ((byte)EObdProccessingSequence.DDC | mode), pid);
             }
             else
             {
                 CommandJson = string.Format("{0:x2}{1:x2}{2:x2}", mode, pid, subfunction);
-                Command = string.Format("{0:x2}{1:x2}{2:x2}", (0x40 | mode), pid, subfunction);
+                Command = string.Format("{0:x2}{1:x2}{2:x2}", ((byte)EObdProccessingSequence.DDC | mode), pid, subfunction);
             }
         }
 
@@ -148,7 +148,7 @@ namespace VehicleDiagnostics.Diag.Obd2
 
     public class FreezeFrameDtcCommand : ObdCommand
     {
-        public FreezeFrameDtcCommand() : base(Constants.Mode01, 0x02)
+        public FreezeFrameDtcCommand() : base(Constants.Mode01, OBDCommands.OBD2_PID_02)
         {
             Timeout = 1000; // msec
         }

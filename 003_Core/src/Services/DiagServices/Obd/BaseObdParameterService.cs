@@ -91,11 +91,11 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
         /// <param name="vcommResponse">vcomm response</param>
         private void ValidateVcommParameterResponse(VcommResponse vcommResponse)
         {
-            if (vcommResponse.DataBytes.Length >= 2 && vcommResponse.DataBytes[0] == (0x40 | this.Mode) && vcommResponse.DataBytes[1] == this.PidNumber)
+            if (vcommResponse.DataBytes.Length >= 2 && vcommResponse.DataBytes[0] == ((byte)ObdCommand.EObdProccessingSequence.DDC | this.Mode) && vcommResponse.DataBytes[1] == this.PidNumber)
             {
                 vcommResponse.ResponseType = ResponseType.PositiveResponse;
             }
-            else if (vcommResponse.DataBytes.Length >= 3 && vcommResponse.DataBytes[0] == 0x7F && vcommResponse.DataBytes[1] == this.Mode)
+            else if (vcommResponse.DataBytes.Length >= 3 && vcommResponse.DataBytes[0] == (byte)ObdCommand.EObdProccessingSequence.EDC && vcommResponse.DataBytes[1] == this.Mode)
             {
                 vcommResponse.ResponseType = ResponseType.NegativeResponse;
                 vcommResponse.NegativeResponseCode = vcommResponse.DataBytes[2];
@@ -112,7 +112,7 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
         /// <param name="vcommResponse">vcomm response</param>
         private void ValidateVcommParameterResponseWithSubfunction(VcommResponse vcommResponse)
         {
-            if (vcommResponse.DataBytes.Length >= 3 && vcommResponse.DataBytes[0] == (0x40 | this.Mode) && vcommResponse.DataBytes[1] == this.PidNumber)
+            if (vcommResponse.DataBytes.Length >= 3 && vcommResponse.DataBytes[0] == ((byte)ObdCommand.EObdProccessingSequence.DDC | this.Mode) && vcommResponse.DataBytes[1] == this.PidNumber)
             {
                 if (vcommResponse.DataBytes[2] == this.SubFunction.Value)
                 {
@@ -121,7 +121,7 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
                 }
             }
 
-            if (vcommResponse.DataBytes.Length >= 3 && vcommResponse.DataBytes[0] == 0x7F && vcommResponse.DataBytes[1] == this.Mode)
+            if (vcommResponse.DataBytes.Length >= 3 && vcommResponse.DataBytes[0] == (byte)ObdCommand.EObdProccessingSequence.EDC && vcommResponse.DataBytes[1] == this.Mode)
             {
                 vcommResponse.ResponseType = ResponseType.NegativeResponse;
                 vcommResponse.NegativeResponseCode = vcommResponse.DataBytes[2];

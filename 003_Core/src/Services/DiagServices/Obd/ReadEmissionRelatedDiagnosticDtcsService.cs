@@ -22,9 +22,9 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
             if (VcommResponses.Count == 0)
                 return;
 
-            if (VcommResponses.Exists(resp => resp.DataBytes[0] == 0x7F))
+            if (VcommResponses.Exists(resp => resp.DataBytes[0] == (byte)ObdCommand.EObdProccessingSequence.EDC))
             {
-                VcommResponses.RemoveAll(resp => resp.DataBytes[0] == 0x7F);
+                VcommResponses.RemoveAll(resp => resp.DataBytes[0] == (byte)ObdCommand.EObdProccessingSequence.EDC);
                 if (VcommResponses.Count == 0)
                     return;
             }

@@ -18,7 +18,7 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
         /// </summary>
         /// <param name="logger">generic log</param>
         public ReadObdVinService(ILogger logger = null)
-            : base(0x09, 0x02, null, logger, 6000)
+            : base(Constants.Mode09, Constants.PID_VIN, null, logger, 6000)
         {
             this.ConvertedResponse = "Not Reported";
         }

@@ -8,7 +8,7 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
     {
         private bool _isCanProtocol;
         public ReadOnboardTestInformationService(byte mtId, bool isCanProtocol = true,
-            ILogger logger = null) : base(0x06, mtId, null, logger, 500)
+            ILogger logger = null) : base(Constants.Mode06, mtId, null, logger, 500)
         {
             ConvertedResponse = new List<OnboardTestResult>();
             _isCanProtocol = isCanProtocol;
