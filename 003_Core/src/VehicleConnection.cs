@@ -65,7 +65,7 @@ namespace VehicleDiagnostics
             isEcuCommEstablished = false;
             ConnectedSystem = string.Empty;
 
-            protocolScanningOrder = new List<byte>() { 6, 7, 1, 2, 5 };
+            protocolScanningOrder = new List<byte>() { ELM327Defines.ISO15765_11_BIT, ELM327Defines.ISO15765_29_BIT, ELM327Defines.J1850PWM, ELM327Defines.J1850VPW, ELM327Defines.ISO14230_FAST_INIT };
             pauseBatteryVoltageMonitoring = false;
         }
 
@@ -1149,7 +1149,7 @@ namespace VehicleDiagnostics
             
             foreach (var protocol in protocolScanningOrder)
             {
-                if (protocol == 5)
+                if (protocol == ELM327Defines.ISO14230_FAST_INIT)
                 {
                     elmInterface.AutoDetectProtocol = true;
                     await Task.Delay(5500);

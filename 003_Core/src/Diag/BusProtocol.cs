@@ -52,32 +52,32 @@ namespace VehicleDiagnostics.Diag
         {
             switch (protocolNumber)
             {
-                case 1:
+                case ELM327Defines.J1850PWM:
                     return new BusProtocol() { Name = ProtocolNames.J1850PWM, Pins = BusPin.J1962_PINS_2_10, Baud = BaudRate.BR_41600 };
 
-                case 2:
+                case ELM327Defines.J1850VPW:
                     return new BusProtocol() { Name = ProtocolNames.J1850VPW, Pins = BusPin.J1962_PIN_2, Baud = BaudRate.BR_10400 };
 
-                case 3:
+                case ELM327Defines.ISO9141:
                     return new BusProtocol() { Name = ProtocolNames.ISO9141, Pins = BusPin.J1962_PINS_7_15, Baud = BaudRate.BR_10400, InitType = FIVE_BAUD_INIT };
 
-                case 4:
+                case ELM327Defines.ISO14230_FIVE_BAUD:
                     return new BusProtocol() { Name = ProtocolNames.ISO14230, Pins = BusPin.J1962_PINS_7_15, Baud = BaudRate.BR_10400, InitType = FIVE_BAUD_INIT };
 
-                case 5:
+                case ELM327Defines.ISO14230_FAST_INIT:
                     return new BusProtocol() { Name = ProtocolNames.ISO14230, Pins = BusPin.J1962_PINS_7_15, Baud = BaudRate.BR_10400, InitType = FAST_INIT };
 
-                case 6:
+                case ELM327Defines.ISO15765_11_BIT:
                     return new BusProtocol() { Name = ProtocolNames.ISO15765, Pins = BusPin.J1962_PINS_6_14, Baud = BaudRate.BR_500Kbps, IsCAN = true, IsCAN_11_Bit = true };
-                case 7:
+                case ELM327Defines.ISO15765_29_BIT:
                     return new BusProtocol() { Name = ProtocolNames.ISO15765_29_BIT, Pins = BusPin.J1962_PINS_6_14, Baud = BaudRate.BR_500Kbps, IsCAN = true, IsCAN_11_Bit = false };
-                case 31:
+                case ELM327Defines.ISO11898_11_BIT:
                     return new BusProtocol() { Name = ProtocolNames.ISO11898, Pins = BusPin.J1962_PINS_6_14, Baud = BaudRate.BR_500Kbps, IsCAN = true, IsCAN_11_Bit = true };
-                case 32:
+                case ELM327Defines.ISO11898_29_BIT:
                     return new BusProtocol() { Name = ProtocolNames.ISO11898_29_BIT, Pins = BusPin.J1962_PINS_6_14, Baud = BaudRate.BR_500Kbps, IsCAN = true, IsCAN_11_Bit = false };
-                case 63:
+                case ELM327Defines.SW_ISO15765_11_BIT:
                     return new BusProtocol() { Name = ProtocolNames.SW_ISO15765, Pins = BusPin.J1962_PIN_1, Baud = BaudRate.BR_33Kbps, IsCAN = true, IsCAN_11_Bit = true };
-                case 64:
+                case ELM327Defines.SW_ISO15765_29_BIT:
                     return new BusProtocol() { Name = ProtocolNames.SW_ISO15765_29_BIT, Pins = BusPin.J1962_PIN_1, Baud = BaudRate.BR_33Kbps, IsCAN = true, IsCAN_11_Bit = false };
 
                 default:
@@ -87,57 +87,57 @@ namespace VehicleDiagnostics.Diag
 
         public static BusProtocol J1850_PWM
         {
-            get { return BusProtocol.GetBusProtocol(1); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.J1850PWM); }
         }
 
         public static BusProtocol J1850_VPW
         {
-            get { return BusProtocol.GetBusProtocol(2); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.J1850VPW); }
         }
 
         public static BusProtocol ISO_9141
         {
-            get { return BusProtocol.GetBusProtocol(3); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.ISO9141); }
         }
 
         public static BusProtocol ISO_14230_5Baud
         {
-            get { return BusProtocol.GetBusProtocol(4); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.ISO14230_FIVE_BAUD); }
         }
 
         public static BusProtocol ISO_14230_Fast
         {
-            get { return BusProtocol.GetBusProtocol(5); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.ISO14230_FAST_INIT); }
         }
 
         public static BusProtocol ISO_15765_11
         {
-            get { return BusProtocol.GetBusProtocol(6); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.ISO15765_11_BIT); }
         }
 
         public static BusProtocol ISO_15765_29
         {
-            get { return BusProtocol.GetBusProtocol(7); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.ISO15765_29_BIT); }
         }
 
         public static BusProtocol ISO_11898_11
         {
-            get { return BusProtocol.GetBusProtocol(31); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.ISO11898_11_BIT); }
         }
 
         public static BusProtocol ISO_11898_29
         {
-            get { return BusProtocol.GetBusProtocol(32); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.ISO11898_29_BIT); }
         }
 
         public static BusProtocol SW_ISO_15765_11
         {
-            get { return BusProtocol.GetBusProtocol(63); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.SW_ISO15765_11_BIT); }
         }
 
         public static BusProtocol SW_ISO_15765_29
         {
-            get { return BusProtocol.GetBusProtocol(64); }
+            get { return BusProtocol.GetBusProtocol(ELM327Defines.SW_ISO15765_29_BIT); }
         }
 
         public BusProtocol()
