@@ -319,12 +319,12 @@ namespace VehicleDiagnostics
 
             if (J1979Parameters.ObdPid50Supported)
             {
-                var obdConfigService4F = new ObdReadParameterService(OBDCommands.OBD2_MODE_01, OBDCommands.OBD2_PID_50);
+                var obdConfigService50 = new ObdReadParameterService(OBDCommands.OBD2_MODE_01, OBDCommands.OBD2_PID_50);
 
-                var returnValue = await elmInterface.ExecuteVcommServiceAsync<VcommResponse>(obdConfigService4F);
+                var returnValue = await elmInterface.ExecuteVcommServiceAsync<VcommResponse>(obdConfigService50);
                 if (ResponseCodes.SUCCESS.Equals(returnValue))
                 {
-                    J1979Parameters.ParseObdConfigurationParameter(obdConfigService4F.ConvertedResponse);
+                    J1979Parameters.ParseObdConfigurationParameter(obdConfigService50.ConvertedResponse);
                 }
             }
         }

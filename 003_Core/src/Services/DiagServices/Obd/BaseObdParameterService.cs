@@ -452,11 +452,11 @@ namespace VehicleDiagnostics.Services.DiagServices.Obd
                         break;
 
                     case 0x30:
-                        var catTemp = new JsonSensorUpdate((ushort)this.PidNumber);
+                        var warmUpsValue = new JsonSensorUpdate((ushort)this.PidNumber);
 
-                        catTemp.number = (double)vcommResponse.DataBytes[this._startDataIndex];
-                        catTemp.text = ConvertNumberToString(catTemp.number);
-                        jsonSensorUpdates.Add(catTemp);
+                        warmUpsValue.number = (double)vcommResponse.DataBytes[this._startDataIndex];
+                        warmUpsValue.text = ConvertNumberToString(warmUpsValue.number);
+                        jsonSensorUpdates.Add(warmUpsValue);
                         break;
 
                     case 0x32:
