@@ -180,7 +180,7 @@ namespace JalvoRix.JSCOM
                 case "conn_rename_device":
                     var renameDevice = JsonConvert.DeserializeObject<JsonObdDevice>(eventObj.Data);
                     Settings.Instance.SetDeviceNickName(renameDevice.Address, renameDevice.Nickname);
-                    await CallJavaScriptEvent("conn_rename_device", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED)).ConfigureAwait(false);
+                    await CallJavaScriptEvent("conn_rename_device", new JsonResponse(ResponseCodes.SUCCESS)).ConfigureAwait(false);
                     break;
                 case "conn_connect_device":
 				{
@@ -254,7 +254,7 @@ namespace JalvoRix.JSCOM
 
 					DeviceConnectionManager.DisconnectedBlePeripheralEvent -= DeviceConnectionManager_DisconnectedPeripheralEvent;
 					await DeviceConnectionManager.EndConnection().ConfigureAwait(false);
-					await CallJavaScriptEvent("conn_disconnect_device", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+					await CallJavaScriptEvent("conn_disconnect_device", new JsonResponse(ResponseCodes.SUCCESS));
 					_sessionLogRecord?.Actions?.Add(new ActionDisconnectFromDevice() { result = "true", resultResponse = "Success" });
 					if (_sessionLogRecord != null)
                         await _dataMngr.AddSessionLogRecord(_sessionLogRecord);
@@ -372,11 +372,11 @@ namespace JalvoRix.JSCOM
                     break;
 				case "conn_start_battery_voltage_monitoring":
 					VehicleInterface?.StartBatteryVoltageMonitoring();
-					await CallJavaScriptEvent("conn_start_battery_voltage_monitoring", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED)).ConfigureAwait(false);
+					await CallJavaScriptEvent("conn_start_battery_voltage_monitoring", new JsonResponse(ResponseCodes.SUCCESS)).ConfigureAwait(false);
 					break;
 				case "conn_stop_battery_voltage_monitoring":
 					VehicleInterface?.StopBatteryVoltageMonitoring();
-					await CallJavaScriptEvent("conn_stop_battery_voltage_monitoring", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED)).ConfigureAwait(false);
+					await CallJavaScriptEvent("conn_stop_battery_voltage_monitoring", new JsonResponse(ResponseCodes.SUCCESS)).ConfigureAwait(false);
 					break;
 				case "conn_get_battery_voltage":
 					{
@@ -392,11 +392,11 @@ namespace JalvoRix.JSCOM
 				case "conn_send_question_response":
 					{
 						var response = eventObj.Data;
-						var jsonResponse = new JsonResponse(RETURN_CODE.FAIL);
+						var jsonResponse = new JsonResponse(ResponseCodes.ERR_FAILED);
 						if (VehicleInterface != null)
 						{
 							VehicleInterface.SendQuestionResponse(response);
-							jsonResponse = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
+							jsonResponse = new JsonResponse(ResponseCodes.SUCCESS);
 						}
 						await CallJavaScriptEvent("conn_send_question_response", jsonResponse).ConfigureAwait(false);
 					}
@@ -1023,7 +1023,7 @@ namespace JalvoRix.JSCOM
                     break;
                 case "mod_stop_live_data_recording":
                     _liveDataManager?.StopLiveDataRecording();
-                    await CallJavaScriptEvent("mod_stop_live_data_recording", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+                    await CallJavaScriptEvent("mod_stop_live_data_recording", new JsonResponse(ResponseCodes.SUCCESS));
                     break;
                 case "mod_save_live_data_recording":
                     var saveLiveDataRecordingResponse = await _liveDataManager?.SaveLiveDataRecording();
@@ -1035,7 +1035,7 @@ namespace JalvoRix.JSCOM
                     break;
                 case "mod_retrieve_live_data_recording_info":
                     var getLiveDataRecordingInfoListResponse = _liveDataManager?.LiveDataRecordingInfoList;
-                    var liveDataInfoResponse = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = getLiveDataRecordingInfoListResponse.ToJson() };
+                    var liveDataInfoResponse = new JsonResponse(ResponseCodes.SUCCESS) { Data = getLiveDataRecordingInfoListResponse.ToJson() };
                     await CallJavaScriptEvent("mod_retrieve_live_data_recording_info", liveDataInfoResponse);
                     break;
                 case "mod_mark_live_data_recording_viewed_status":
@@ -1057,31 +1057,31 @@ namespace JalvoRix.JSCOM
                     break;
                 case "mod_pause_live_data_recording_playback":
                     _liveDataManager?.PauseLiveDataRecordingPlayback();
-                    await CallJavaScriptEvent("mod_pause_live_data_recording_playback", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+                    await CallJavaScriptEvent("mod_pause_live_data_recording_playback", new JsonResponse(ResponseCodes.SUCCESS));
                     break;
                 case "mod_resume_live_data_recording_playback":
                     _liveDataManager?.ResumeLiveDataRecordingPlayback();
-                    await CallJavaScriptEvent("mod_resume_live_data_recording_playback", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+                    await CallJavaScriptEvent("mod_resume_live_data_recording_playback", new JsonResponse(ResponseCodes.SUCCESS));
                     break;
                 case "mod_skip_to_next_live_data_recording_mark":
                     _liveDataManager?.SkipToNextLiveDataRecordingMark();
-                    await CallJavaScriptEvent("mod_skip_to_next_live_data_recording_mark", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+                    await CallJavaScriptEvent("mod_skip_to_next_live_data_recording_mark", new JsonResponse(ResponseCodes.SUCCESS));
                     break;
                 case "mod_set_live_data_recording_playback_direction":
                     _liveDataManager?.SetLiveDataRecordingPlaybackDirection(eventObj.Data);
-                    await CallJavaScriptEvent("mod_set_live_data_recording_playback_direction", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+                    await CallJavaScriptEvent("mod_set_live_data_recording_playback_direction", new JsonResponse(ResponseCodes.SUCCESS));
                     break;
                 case "mod_post_next_live_data_recording_frame":
                     _liveDataManager?.PostNextLiveDataRecordingFrame();
-                    await CallJavaScriptEvent("mod_post_next_live_data_recording_frame", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+                    await CallJavaScriptEvent("mod_post_next_live_data_recording_frame", new JsonResponse(ResponseCodes.SUCCESS));
                     break;
                 case "mod_increase_live_data_recording_playback_rate":
                     _liveDataManager?.IncreaseLiveDataRecordingPlaybackRate();
-                    await CallJavaScriptEvent("mod_increase_live_data_recording_playback_rate", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+                    await CallJavaScriptEvent("mod_increase_live_data_recording_playback_rate", new JsonResponse(ResponseCodes.SUCCESS));
                     break;
                 case "mod_decrease_live_data_recording_playback_rate":
                     _liveDataManager?.DecreaseLiveDataRecordingPlaybackRate();
-                    await CallJavaScriptEvent("mod_decrease_live_data_recording_playback_rate", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+                    await CallJavaScriptEvent("mod_decrease_live_data_recording_playback_rate", new JsonResponse(ResponseCodes.SUCCESS));
                     break;
                 case "mod_retrieve_live_data_recording_samples_by_uuid":
                     var requestedLiveDataRecordingSamples = JsonConvert.DeserializeObject<JsonLiveDataSamplesRequest>(eventObj.Data);
@@ -1180,7 +1180,7 @@ namespace JalvoRix.JSCOM
 			{
 				case "mod_set_account_info":
 					await _dataMngr.SetAccountInformationJsonAsync(eventObj.Data).ConfigureAwait(false);
-					await CallJavaScriptEvent("mod_set_account_info", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+					await CallJavaScriptEvent("mod_set_account_info", new JsonResponse(ResponseCodes.SUCCESS));
 					break;
 				case "mod_get_account_info":
 					{
@@ -1200,7 +1200,7 @@ namespace JalvoRix.JSCOM
                     }
                 case "mod_clear_account_info":
 					await _dataMngr.SetAccountInformationJsonAsync(null).ConfigureAwait(false);
-					await CallJavaScriptEvent("mod_clear_account_info", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+					await CallJavaScriptEvent("mod_clear_account_info", new JsonResponse(ResponseCodes.SUCCESS));
 					break;
 				case "mod_set_diagnostics_settings":
 					{
@@ -1210,7 +1210,7 @@ namespace JalvoRix.JSCOM
                             Settings.Instance.SetDeviceNickName(settings.defaultDevice.Address, settings.defaultDevice.Nickname);
 
                         _dataMngr.DiagnosticSettings = settings;
-						await CallJavaScriptEvent("mod_set_diagnostics_settings", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED)).ConfigureAwait(false);
+						await CallJavaScriptEvent("mod_set_diagnostics_settings", new JsonResponse(ResponseCodes.SUCCESS)).ConfigureAwait(false);
 						break;
 					}
 				case "mod_get_diagnostics_settings":
@@ -1226,12 +1226,12 @@ namespace JalvoRix.JSCOM
 						var settings = _dataMngr.DiagnosticSettings;
 						settings.isManualScanEnabled = newSettings.isManualScanEnabled;
 						_dataMngr.DiagnosticSettings = settings;
-						await CallJavaScriptEvent("mod_set_diagnostics_connection_mode", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED)).ConfigureAwait(false);
+						await CallJavaScriptEvent("mod_set_diagnostics_connection_mode", new JsonResponse(ResponseCodes.SUCCESS)).ConfigureAwait(false);
 						break;
 					}
 				case "mod_set_previous_vehicle_list":
 					await _dataMngr.SetPreviousVehiclesListJsonAsync(eventObj.Data).ConfigureAwait(false);
-					await CallJavaScriptEvent("mod_set_previous_vehicle_list", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+					await CallJavaScriptEvent("mod_set_previous_vehicle_list", new JsonResponse(ResponseCodes.SUCCESS));
 					break;
 				case "mod_get_previous_vehicle_list":
 					{
@@ -1241,7 +1241,7 @@ namespace JalvoRix.JSCOM
 					}
 				case "mod_set_user_profile":
 					await _dataMngr.SetUserProfileJsonAsync(eventObj.Data).ConfigureAwait(false);
-					await CallJavaScriptEvent("mod_set_user_profile", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED));
+					await CallJavaScriptEvent("mod_set_user_profile", new JsonResponse(ResponseCodes.SUCCESS));
 					break;
 				case "mod_get_user_profile":
 					{
@@ -1413,7 +1413,7 @@ namespace JalvoRix.JSCOM
 					resultResponse = errorMessage
 				});
 
-				await CallJavaScriptCallbackEvent("conn_lost_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = errorMessage }, LogType.DEBUG).ConfigureAwait(false);
+				await CallJavaScriptCallbackEvent("conn_lost_event", new JsonResponse(ResponseCodes.SUCCESS) { Data = errorMessage }, LogType.DEBUG).ConfigureAwait(false);
 			}
 		}
 
@@ -1425,7 +1425,7 @@ namespace JalvoRix.JSCOM
 		async void VehicleConnection_OnSystemConnectUpdateReceived(string updateString)
 		{
 			updateString += "%";
-			await CallJavaScriptCallbackEvent("vcomm_connect_to_system_progress_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = updateString }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_connect_to_system_progress_event", new JsonResponse(ResponseCodes.SUCCESS) { Data = updateString }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -1435,32 +1435,32 @@ namespace JalvoRix.JSCOM
 		/// <param name="dtcProgressUpdate"></param>
 		async void VehicleConnection_OnDtcUpdateReceived(JsonDtcProgressUpdate dtcProgressUpdate)
 		{
-			await CallJavaScriptCallbackEvent("vcomm_dtc_progress_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = dtcProgressUpdate.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_dtc_progress_event", new JsonResponse(ResponseCodes.SUCCESS) { Data = dtcProgressUpdate.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnBatteryVoltageUpdated(string voltage)
 		{
-			await CallJavaScriptCallbackEvent("conn_battery_voltage_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = voltage }, LogType.VERBOSE).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("conn_battery_voltage_event", new JsonResponse(ResponseCodes.SUCCESS) { Data = voltage }, LogType.VERBOSE).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnMessageEventReceived(MessageResponse messageResponse)
 		{
-			await CallJavaScriptCallbackEvent("vcomm_message_box_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = messageResponse.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_message_box_event", new JsonResponse(ResponseCodes.SUCCESS) { Data = messageResponse.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnPleaseWaitMessageReceived(JsonPleaseWait pleaseWaitMessage)
 		{
-			await CallJavaScriptCallbackEvent("vcomm_please_wait_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = pleaseWaitMessage.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_please_wait_event", new JsonResponse(ResponseCodes.SUCCESS) { Data = pleaseWaitMessage.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnDisableActuationReceived(string index)
 		{
-			await CallJavaScriptCallbackEvent("vcomm_disable_actuation_event", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = index }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_disable_actuation_event", new JsonResponse(ResponseCodes.SUCCESS) { Data = index }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnUpdateSensorsReceived(object sender, List<JsonSensorDefinition> jsonUpdatedSensorInfo)
 		{
-            await CallJavaScriptCallbackEvent("vcomm_update_sensor_infomation", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = Newtonsoft.Json.JsonConvert.SerializeObject(jsonUpdatedSensorInfo) }, LogType.DEBUG).ConfigureAwait(false);
+            await CallJavaScriptCallbackEvent("vcomm_update_sensor_infomation", new JsonResponse(ResponseCodes.SUCCESS) { Data = Newtonsoft.Json.JsonConvert.SerializeObject(jsonUpdatedSensorInfo) }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		void VehicleConnection_OnInterruptCurrentProcess(object sender, string interruptCmdResponse)
@@ -1475,7 +1475,7 @@ namespace JalvoRix.JSCOM
 
 		async void VehicleConnection_OnUpdateSystemTestReceived(string _command, string _message, string _xtraInfo)
 		{
-			JsonResponse ret = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = JsonConvert.SerializeObject(new JsonSystemTestUpdate() 
+			JsonResponse ret = new JsonResponse(ResponseCodes.SUCCESS) { Data = JsonConvert.SerializeObject(new JsonSystemTestUpdate() 
 				{ command = _command, message = _message, extra_info = _xtraInfo }) };
 
 			await CallJavaScriptCallbackEvent("vcomm_system_test_update_display", ret, LogType.DEBUG).ConfigureAwait(false);
@@ -1483,12 +1483,12 @@ namespace JalvoRix.JSCOM
 
 		public async void VehicleConnection_OnUpdateSetupSystemTestGraphingReceived(string setupSystemTestGraphingResp)
 		{
-			await CallJavaScriptCallbackEvent("vcomm_system_test_system_graphing_setup", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = setupSystemTestGraphingResp }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_system_test_system_graphing_setup", new JsonResponse(ResponseCodes.SUCCESS) { Data = setupSystemTestGraphingResp }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		async void VehicleConnection_OnUpdateSystemTestComboBoxReceived(SystemTestComboBox systemTestComboBoxSetup)
 		{
-			await CallJavaScriptCallbackEvent("vcomm_system_test_combobox_setup", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED) { Data = systemTestComboBoxSetup.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
+			await CallJavaScriptCallbackEvent("vcomm_system_test_combobox_setup", new JsonResponse(ResponseCodes.SUCCESS) { Data = systemTestComboBoxSetup.ToJson() }, LogType.DEBUG).ConfigureAwait(false);
 		}
 
 		void DeviceConnectionManager_DisconnectedPeripheralEvent(object sender, string errorMessage)
@@ -1506,7 +1506,7 @@ namespace JalvoRix.JSCOM
 			// DIAG_920
 			if (command.Equals("iss_user_info_present"))
 			{
-				await CallJavaScriptCallbackEvent("secure_gateway_module_is_present", new JsonResponse(RETURN_CODE.REQUEST_COMPLETED), LogType.DEBUG).ConfigureAwait(false);
+				await CallJavaScriptCallbackEvent("secure_gateway_module_is_present", new JsonResponse(ResponseCodes.SUCCESS), LogType.DEBUG).ConfigureAwait(false);
 			}
 		}
 

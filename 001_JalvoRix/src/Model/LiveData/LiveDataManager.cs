@@ -128,7 +128,7 @@ namespace JalvoRix.Model.LiveData
             {
                 if (activeParameterDict.TryAdd(paramId, new JsonSensorUpdate(paramId)))
                 {
-                    response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
+                    response = new JsonResponse(ResponseCodes.SUCCESS);
                     StartParameterUpdateTimer();
                 }
             }
@@ -169,7 +169,7 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse StartLiveDataRecording(string vehicleDescription)
         {
-            var response = new JsonResponse(RETURN_CODE.FAIL);
+            var response = new JsonResponse(ResponseCodes.ERR_FAILED);
             if ((activeParameterDict.Count > 0) && !IsRecording)
             {
                 _liveDataRecording = new LiveDataRecording()
@@ -213,7 +213,7 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse StopLiveDataRecording()
         {
-            var response = IsRecording ? _liveDataRecording.StopRecording() : new JsonResponse(RETURN_CODE.FAIL);
+            var response = IsRecording ? _liveDataRecording.StopRecording() : new JsonResponse(ResponseCodes.ERR_FAILED);
 
             saveLiveDataRecordingFrameTimer?.Stop();
             saveLiveDataRecordingFrameTimer = null;
@@ -223,10 +223,10 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse AddMarkToActiveLiveDataRecording()
         {
-            var response = new JsonResponse(RETURN_CODE.FAIL);
+            var response = new JsonResponse(ResponseCodes.ERR_FAILED);
             if (IsRecording)
             {
-                response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
+                response = new JsonResponse(ResponseCodes.SUCCESS);
                 _liveDataRecording?.AddLiveDataFrame( activeParameterDict.Values.ToList(), true);
             }
             else
@@ -246,12 +246,12 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse RetrieveLiveDataRecordingByUUID(String UUID)
         {
-            return new JsonResponse(RETURN_CODE.FAIL);
+            return new JsonResponse(ResponseCodes.ERR_FAILED);
         }
 
         public async Task<JsonResponse> SaveLiveDataRecording()
         {
-            var response = new JsonResponse(RETURN_CODE.FAIL);
+            var response = new JsonResponse(ResponseCodes.ERR_FAILED);
             if ( (_liveDataRecording != null) && !IsRecording )
             {
                 var liveDataRecordingInfo = _liveDataRecording.GetLiveDataHeader();
@@ -267,7 +267,7 @@ namespace JalvoRix.Model.LiveData
                         LiveDataRecordingInfoList.Insert(0, liveDataRecordingInfo);
                         await UpdateLiveDataRecordingInfo();
 
-                        response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
+                        response = new JsonResponse(ResponseCodes.SUCCESS);
                     }
                     catch (Exception ex)
                     {
@@ -297,14 +297,14 @@ namespace JalvoRix.Model.LiveData
 
         public Task<JsonResponse> DeleteLiveDataRecordingFile(string filename)
         {
-            var response = new JsonResponse(RETURN_CODE.FAIL);
+            var response = new JsonResponse(ResponseCodes.ERR_FAILED);
             var file = _dataMngr.GetCacheDataFilePath(filename, LIVE_DATA_RECORDINGS_DIRECTORY);
             try
             {
                 if (File.Exists(file))
                 {
                     File.Delete(file);
-                    response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
+                    response = new JsonResponse(ResponseCodes.SUCCESS);
                 }
             }
             catch (Exception ex)
@@ -317,7 +317,7 @@ namespace JalvoRix.Model.LiveData
 
         public async Task<JsonResponse> DeleteLiveDataRecordingByUUID(string uuid)
         {
-            var response = new JsonResponse(RETURN_CODE.FAIL);
+            var response = new JsonResponse(ResponseCodes.ERR_FAILED);
             if (LiveDataRecordingInfoList.Exists(x => x.LiveDataId == uuid))
             {
                string fileName = LIVE_DATA_FRAMES_PREFIX + uuid + ".json";
@@ -326,7 +326,7 @@ namespace JalvoRix.Model.LiveData
                 {
                     LiveDataRecordingInfoList.RemoveAll(x => x.LiveDataId == uuid);
                     await UpdateLiveDataRecordingInfo();
-                    response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
+                    response = new JsonResponse(ResponseCodes.SUCCESS);
                 }
                 catch (Exception ex)
                 {
@@ -341,7 +341,7 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse GetLiveDataPlaybackObject(String liveDataId)
         {
-            var response = new JsonResponse(RETURN_CODE.FAIL);
+            var response = new JsonResponse(ResponseCodes.ERR_FAILED);
             if( (_activeLiveDataPlayback == null) || (_activeLiveDataPlayback.LiveDataHeaderInfo.LiveDataId != liveDataId) )
             { 
                 if (LiveDataRecordingInfoList.Exists(x => x.LiveDataId == liveDataId))
@@ -355,7 +355,7 @@ namespace JalvoRix.Model.LiveData
                     _activeLiveDataPlayback.OnFramePostEvent += VehicleConnection_OnPostPlaybackFrame;
                     _activeLiveDataPlayback.OnLiveDataPlaybackFinishedEvent += VehicleConnection_OnPlaybackFinished;
 
-                    response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
+                    response = new JsonResponse(ResponseCodes.SUCCESS);
                 }
                 else 
                 {
@@ -365,7 +365,7 @@ namespace JalvoRix.Model.LiveData
             }
             else
             {
-                response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
+                response = new JsonResponse(ResponseCodes.SUCCESS);
             }
 
             return response;
@@ -379,7 +379,7 @@ namespace JalvoRix.Model.LiveData
 
         public async Task<Dictionary<UInt16, List<JsonLiveDataSample>>> GetLiveDataRecordingSamplesResponseByUUID(string uuid)
         {
-            var response = new JsonResponse(RETURN_CODE.FAIL);
+            var response = new JsonResponse(ResponseCodes.ERR_FAILED);
             var jsonLiveDataRecordingSamples = new Dictionary<UInt16, List<JsonLiveDataSample>>();
             try
             {
@@ -406,7 +406,7 @@ namespace JalvoRix.Model.LiveData
             if( response.Result)
             { 
                 recordingMarks = await _activeLiveDataPlayback.GetLiveDataRecordingMarksAsync();
-                response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
+                response = new JsonResponse(ResponseCodes.SUCCESS);
             }
 
             if (!response.Result)
@@ -439,7 +439,7 @@ namespace JalvoRix.Model.LiveData
 
         public JsonResponse StopLiveDataRecordingPlayback()
         {
-            return _activeLiveDataPlayback?.StopPlayback() ?? new JsonResponse(RETURN_CODE.FAIL);
+            return _activeLiveDataPlayback?.StopPlayback() ?? new JsonResponse(ResponseCodes.ERR_FAILED);
         }
 
         public void IncreaseLiveDataRecordingPlaybackRate()
@@ -616,14 +616,14 @@ namespace JalvoRix.Model.LiveData
 
         public async Task<JsonResponse> SetLiveDataRecordingViewStatusByUUID(string uuid, bool viewedStatus = true)    
         {
-            var response = new JsonResponse(RETURN_CODE.FAIL) { ErrorMessage = $"Live Data Record with UUID {uuid} Not Found" };
+            var response = new JsonResponse(ResponseCodes.ERR_FAILED) { ErrorMessage = $"Live Data Record with UUID {uuid} Not Found" };
             foreach (var item in LiveDataRecordingInfoList)
             {
                 if (item.LiveDataId == uuid)
                 {
                     item.HasBeenViewed = viewedStatus;
                     await UpdateLiveDataRecordingInfo();
-                    response = new JsonResponse(RETURN_CODE.REQUEST_COMPLETED);
+                    response = new JsonResponse(ResponseCodes.SUCCESS);
                     break;
                 }
             }
